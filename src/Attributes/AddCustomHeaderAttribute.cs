@@ -1,0 +1,62 @@
+using System.Linq;
+using System.Net.Http;
+using System.Web.Http.Filters;
+
+namespace WSReport.Web.Attributes
+{
+	public class AddCustomHeaderAttribute : ActionFilterAttribute
+	{
+		#region Constants
+
+		private const string EXPOSE_HEADERS_HEADER = "Access-Control-Expose-Headers";
+
+		#endregion
+
+		#region Private members
+
+		private readonly string _customHeaderName;
+
+		#endregion
+
+		#region Constructors
+
+		public AddCustomHeaderAttribute(string customHeaderName)
+		{
+			_customHeaderName = customHeaderName;
+		}
+
+		#endregion
+
+		#region Methods
+
+		public override void OnActionExecuted(HttpActionExecutedContext actionExecutedContext)
+		{
+			// The action must have put a value under this header name in Request.Properties, or
+			// the indexer throws.
+			var value = actionExecutedContext.Request.Properties[_customHeaderName];
+			var header = actionExecutedContext.Response.Content.Headers;
+			header.Add(_customHeaderName, value.ToString());
+			// The header is exposed to cross-origin scripts, which see only headers listed in
+			// Access-Control-Expose-Headers.
+			if (!header.Contains(EXPOSE_HEADERS_HEADER))
+			{
+				header.Add(EXPOSE_HEADERS_HEADER, _customHeaderName);
+			}
+			else
+			{
+				// The value list is rebuilt and the header re-added, so the name is appended once
+				// and not duplicated on later calls.
+				var exposeHeaderValue = header.Where(x => x.Key == EXPOSE_HEADERS_HEADER).First();
+				var exposeHeader = exposeHeaderValue.Value.ToList();
+				if (!exposeHeader.Contains(_customHeaderName))
+				{
+					exposeHeader.Add(_customHeaderName);
+					header.Remove(EXPOSE_HEADERS_HEADER);
+					header.Add(EXPOSE_HEADERS_HEADER, exposeHeader);
+				}
+			}
+		}
+
+		#endregion
+	}
+}
