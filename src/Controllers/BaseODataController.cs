@@ -1,5 +1,6 @@
 using System;
 using System.Security.Principal;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;

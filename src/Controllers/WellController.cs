@@ -254,6 +254,60 @@ namespace WSReport.Web.Controllers
 			return result.ToArray();
 		}
 
+		internal static ApiResult[] InternalGetDataType8(IIdentity identity, CrsContext ctx)
+		{
+			// Скважины в бурении сейчас, по правилу ActiveWellsCount, в доступных пользователю ДЗО
+			var acl = DomainQueryHelper.GetUserAcl(ctx, identity);
+			var now = DateTime.Now;
+			var wells = DomainQueryHelper.FilterByAcl(ctx.wsr_well_work, acl)
+				.Join(ctx.CRS_smb_well, uid => uid.dbid, f => f.uidSmbGtm, (ww, smbw) => new {ww, smbw})
+				.Where(h1 => h1.ww.@operator.company.uidParent == CrsDataHelper.RootCompany)
+				.Where(h1 => CrsDataHelper.IncludedSmbDzo.Contains(h1.ww.@operator.dbid))
+				.Where(h1 => h1.smbw.drillBeginActual < now)
+				.Where(h1 => h1.smbw.drillEndActual == null || h1.smbw.drillEndActual > now)
+				.OrderBy(h => h.ww.@operator.num)
+				.Select(h => new
+				{
+					gtmId = h.ww.dbid, gtmName = h.ww.well_phase.name,
+					dzoId = h.ww.@operator.dbid, dzoName = h.ww.@operator.company.name, dzoFullName = h.ww.@operator.company.fullName,
+					uidLocality = h.ww.well.well_cluster.uidLocality, localityName = h.ww.well.well_cluster.locality.name,
+					uidCluster = h.ww.well.uidCluster, clusterName = h.ww.well.well_cluster.name,
+					h.smbw.drillBeginActual,
+				})
+				.AsEnumerable()
+				.DistinctBy(f => f.gtmId);
+			return wells
+				.GroupBy(f => new {f.dzoId, f.dzoName, f.dzoFullName})
+				.Select(dzo => new ApiResult
+				{
+					data_id = dzo.Key.dzoId.ToString().ToUpperInvariant(), data_type = 8,
+					json = new
+					{
+						objUID = dzo.Key.dzoId.ToString().ToUpperInvariant(),
+						dzoName = dzo.Key.dzoName,
+						dzoFullName = dzo.Key.dzoFullName,
+						localities = dzo.GroupBy(f => new {f.uidLocality, f.localityName}).Select(fld => new
+						{
+							objUID = fld.Key.uidLocality.ToString().ToUpperInvariant(),
+							localityName = fld.Key.localityName,
+							clusters = fld.GroupBy(f => new {f.uidCluster, f.clusterName}).Select(wc => new
+							{
+								objUID = wc.Key.uidCluster.ToString().ToUpperInvariant(),
+								clusterName = wc.Key.clusterName,
+								wells = wc.OrderByDescending(f => f.drillBeginActual).Select(iGtm => new
+								{
+									gtmUid = iGtm.gtmId.ToString().ToUpperInvariant(),
+									gtmName = iGtm.gtmName,
+									drillBeginActual = iGtm.drillBeginActual?.ToString("dd.MM.yyyy"),
+								}).ToArray()
+							}).ToArray()
+						}).ToArray()
+					},
+					changeTime = now, year = now.Year,
+				})
+				.ToArray();
+		}
+
 		private static Dictionary<string, CRS_ois_well> GetOisWells(CrsContext ctx)
 		{
 			var oisWells = ctx.CRS_ois_well

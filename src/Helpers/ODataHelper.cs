@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 
 namespace WSReport.Web.Helpers
 {
@@ -9,7 +10,7 @@ namespace WSReport.Web.Helpers
         /// Filters and sorts an in-memory array by an OData query string; only $filter and $orderby
         /// are applied, other options in the string are parsed but ignored.
         /// </summary>
-        public static T[] ApplyODataQueryString<T>(T[] result, string odataQuery) where T : class
+        public static T[] ApplyODataQueryString<T>(this T[] result, string odataQuery) where T : class
         {
             // The EDM model is rebuilt on every call, with one entity set named after the type.
             var builder = new Microsoft.AspNet.OData.Builder.ODataConventionModelBuilder();
@@ -26,7 +27,7 @@ namespace WSReport.Web.Helpers
             // configuration attached to the request, so these steps must run before
             // ODataQueryOptions is built.
             config.EnsureInitialized();
-            System.Net.Http.HttpRequestMessageExtensions.SetConfiguration(request, config);
+            request.SetConfiguration(config);
             Microsoft.AspNet.OData.Routing.ODataPath path = Microsoft.AspNet.OData.Extensions.HttpRequestMessageExtensions.ODataProperties(request).Path;
 
             Microsoft.AspNet.OData.ODataQueryContext odataQueryContext = new Microsoft.AspNet.OData.ODataQueryContext(edmModel, typeof(T), path);
@@ -38,7 +39,7 @@ namespace WSReport.Web.Helpers
             odataQueryContext.DefaultQuerySettings.EnableSelect = true;
             // MaxTop is raised so a large $top would not fail validation.
             odataQueryContext.DefaultQuerySettings.MaxTop = System.Int32.MaxValue;
-            var queryable = result.AsQueryable();
+            IQueryable queryable = result.AsQueryable();
             var sett = new Microsoft.AspNet.OData.Query.ODataQuerySettings();
             var opts = new Microsoft.AspNet.OData.Query.ODataQueryOptions<T>(odataQueryContext, request);
             // An empty query string leaves Filter and OrderBy null and returns the array in its

@@ -29,6 +29,15 @@ namespace WSReport.Web.Model {
         public GtmId GtmId { get; set; }
 
         [Display(AutoGenerateField = false)]
+        public Guid SmbGtmId { get; set; }
+
+        [Display(AutoGenerateField = false)]
+        public Guid SmbWellId { get; set; }
+
+        [Display(AutoGenerateField = false)]
+        public Guid SmbLocalityId { get; set; }
+
+        [Display(AutoGenerateField = false)]
         public Guid DzoId { get; set; }
 
         [Display(AutoGenerateField = false)]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Principal;
 using System.Threading.Tasks;
 using LinqToDB;
+using LinqToDB.Async;
 using WSReport.Web.Model;
 using Crs.Db;
 using crs.Helpers;

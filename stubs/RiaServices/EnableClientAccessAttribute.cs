@@ -1,0 +1,14 @@
+// Stand-in for WCF RIA Services (System.ServiceModel.DomainServices.*), which no registry serves: only the members this project calls, plus the host part IIS and the RIA runtime would play.
+using System;
+
+namespace System.ServiceModel.DomainServices.Hosting
+{
+	/// <summary>
+	/// Marks a domain service the host serves. With RequiresSecureEndpoint the host serves it over HTTPS only.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
+	public sealed class EnableClientAccessAttribute : Attribute
+	{
+		public bool RequiresSecureEndpoint { get; set; }
+	}
+}
