@@ -3,6 +3,9 @@ using System.Net.Http.Headers;
 using System.Text;
 using Npgsql;
 
+// Тесты кладут строки в общие базы и считают их: по одному
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WSReport.Tests;
 
 /// <summary>Запущенный сайт (scripts/start.sh) и его базы: клиент HTTP и строки, которые тест кладёт сам.</summary>

@@ -41,6 +41,7 @@ namespace WSReport.Web.Controllers
 					{
 						var identity = new GenericIdentity(f.ToString());
 						LogEvent(logEvent, identity);
+						CrsDataHelper.FlushDbLog();
 					}, TraceEventType.Error);
 				}, identityName);
 				return Ok();

@@ -12,7 +12,7 @@ namespace WSReport.Web.Controllers
     using Microsoft.AspNet.OData.Query;
 
     [EnableQuery(AllowedQueryOptions = AllowedQueryOptions.All, AllowedFunctions = AllowedFunctions.AllFunctions)]
-    public class RefWellController : BaseODataController
+    public class RefWellGtmController : BaseODataController
     {
         public IHttpActionResult Get()
         {
@@ -28,7 +28,7 @@ namespace WSReport.Web.Controllers
                         WellName = f.wellName,
                         WellType = (Dn7WellTypeEnum)f.profileType
                     });
-                return Ok(wells);
+                return Ok(wells.ToArray());
             }
         }
     }
