@@ -24,7 +24,8 @@ public static class Site
 
 	public static NpgsqlConnection Db(string name)
 	{
-		var cn = new NpgsqlConnection($"Host=127.0.0.1;Database={name};Username=wsreport;Password=wsreport");
+		var port = Environment.GetEnvironmentVariable("WSREPORT_PGPORT") ?? "5432";
+		var cn = new NpgsqlConnection($"Host=127.0.0.1;Port={port};Database={name};Username=wsreport;Password=wsreport");
 		cn.Open();
 		return cn;
 	}

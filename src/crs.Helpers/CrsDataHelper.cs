@@ -18,7 +18,7 @@ using WSReport.Web.Model;
 namespace crs.Helpers
 {
 	/// <summary>Данные: контексты БД, пользователи и роли, доступ к компаниям, журнал аудита, справочники</summary>
-	public static class CrsDataHelper
+	public static partial class CrsDataHelper
 	{
 		// Роли: имена профилей udpsys
 		public const string AdminRole = "Администратор";
@@ -247,76 +247,6 @@ namespace crs.Helpers
 			return wellIds.Select(id => names.TryGetValue(id, out var w)
 				? $"{w.localityName}, куст {w.clusterName}, скв. {w.wellName}"
 				: id.ToString()).ToArray();
-		}
-
-		#endregion
-
-		#region Документы
-
-		public static string PsdRoot => throw new NotImplementedException();
-
-		public static string LessonsRoot => throw new NotImplementedException();
-
-		public static string NmdRoot => throw new NotImplementedException();
-
-		public static PsdOdataItem[] GetPsdOdataItems(CrsContext ctx, IIdentity identity, Guid? key = null)
-		{
-			throw new NotImplementedException();
-		}
-
-		public static IQueryable<RdItem> GetRdItemsQuery(CrsContext ctx, IIdentity identity, Guid? uidWell = null)
-		{
-			throw new NotImplementedException();
-		}
-
-		public static WellDocOdataItem[] GetWellDocOdataItems(CrsContext ctx, IIdentity identity, Guid? key = null)
-		{
-			throw new NotImplementedException();
-		}
-
-		public static void DeleteDocumentById(CrsContext ctx, Guid id, StringBuilder log)
-		{
-			throw new NotImplementedException();
-		}
-
-		public static FsEntry[] ParseDir(string root)
-		{
-			throw new NotImplementedException();
-		}
-
-		public static FsEntry[] GetLessonsEntities(string subFolder)
-		{
-			throw new NotImplementedException();
-		}
-
-		public static CRS_doc_object GetFsDocumentContent(string root, string docId)
-		{
-			throw new NotImplementedException();
-		}
-
-		public static string ComputeHashAsString(HashAlgorithm algorithm, byte[] data)
-		{
-			throw new NotImplementedException();
-		}
-
-		#endregion
-
-		#region SAP и скважины
-
-		public static IQueryable<CRS_sap_spp> GetTableSapSpp(this CrsContext ctx, IIdentity identity)
-		{
-			throw new NotImplementedException();
-		}
-
-		public static IQueryable<CRS_sap_transaction> GetTableSapTransaction(CrsContext ctx, IIdentity identity)
-		{
-			throw new NotImplementedException();
-		}
-
-		public static WellInfo[] GetWellInfos(CrsContext ctx, IIdentity identity, bool withDeleted, bool withComplexes,
-			Expression<Func<CRS_smb_well, bool>>[] filters, Guid[] companyIds, bool withSap, Guid[] wellIds)
-		{
-			throw new NotImplementedException();
 		}
 
 		#endregion
