@@ -227,6 +227,19 @@ CREATE TABLE "CRS_v_drill_plan" (
 	PRIMARY KEY ("dbid")
 );
 
+CREATE TABLE "CRS_v_drill_plan_well" (
+	"dbid" uuid NOT NULL,
+	"uidPlan" uuid NOT NULL,
+	"uidLocality" uuid,
+	"localityName" text,
+	"uidCluster" uuid,
+	"clusterName" text,
+	"uidWell" uuid NOT NULL,
+	"wellName" text,
+	"dn7Type" integer NOT NULL DEFAULT 0,
+	PRIMARY KEY ("dbid")
+);
+
 CREATE TABLE "REF_company" (
 	"dbid" uuid NOT NULL,
 	"uidParent" uuid,

@@ -20,6 +20,8 @@ namespace crs.DrillPlan
 		/// <summary>Кто опубликовал план в ДЗО</summary>
 		public string DzoPublisherName { get; set; }
 
+		public DateTime? DzoPublishDate { get; set; }
+
 		/// <summary>Кто согласовал в ДЗО (user2)</summary>
 		public string DzoApprovalName { get; set; }
 
@@ -34,5 +36,8 @@ namespace crs.DrillPlan
 		public string ReviewUserName { get; set; }
 
 		public DateTime? ReviewDate { get; set; }
+
+		/// <summary>Планируемые скважины (CRS_v_drill_plan_well)</summary>
+		public PlannedWellItem[] Wells { get; set; }
 	}
 }

@@ -1,13 +1,16 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace crs.DrillPlan
 {
 	/// <summary>Статус плана бурения, как его видит клиент</summary>
 	public enum DrillPlanStatusEnum
 	{
 		/// <summary>Не рассмотрен (в БД reviewStatus = null)</summary>
+		[Display(Name = "Не рассмотрен")]
 		None = 0,
-		/// <summary>Согласован ДЗО</summary>
+		[Display(Name = "Согласован ДЗО")]
 		Approved = 1,
-		/// <summary>Принят головным офисом</summary>
+		[Display(Name = "Принят головным офисом")]
 		Accepted = 2,
 	}
 }

@@ -17,6 +17,8 @@ namespace crs.DrillPlan
 		/// <summary>Месторождение</summary>
 		public Guid? LocalityId { get; set; }
 
+		public string LocalityName { get; set; }
+
 		public Guid? PlannedClusterId { get; set; }
 
 		public string PlannedClusterName { get; set; }
