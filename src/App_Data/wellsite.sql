@@ -16,6 +16,22 @@ CREATE TABLE "CRS_SapVendor" (
 	PRIMARY KEY ("code")
 );
 
+CREATE TABLE "CRS_agreement" (
+	"DocumentId" text NOT NULL,
+	"BaseDocumentId" text,
+	"DocumentTypeName" text,
+	"ExternalID" text,
+	"BranchName" text,
+	"uidBranch" uuid,
+	"Contragent" text,
+	"Code_KT020" text,
+	"ServiceName" text,
+	"SignDate" timestamp,
+	"BeginDate" timestamp NOT NULL,
+	"EndDate" timestamp NOT NULL,
+	PRIMARY KEY ("DocumentId")
+);
+
 CREATE TABLE "CRS_doc_object" (
 	"dbid" uuid NOT NULL,
 	"name" text,

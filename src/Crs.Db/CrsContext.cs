@@ -36,6 +36,7 @@ namespace Crs.Db
 		public ITable<T> GetTable<T>() where T : class => DataExtensions.GetTable<T>(this);
 
 		public ITable<APP_settings> APP_settings => GetTable<APP_settings>();
+		public ITable<CRS_agreement> CRS_agreement => GetTable<CRS_agreement>();
 		public ITable<CRS_doc_object> CRS_doc_object => GetTable<CRS_doc_object>();
 		public ITable<CRS_doc_project> CRS_doc_project => GetTable<CRS_doc_project>();
 		public ITable<CRS_doc_sanction> CRS_doc_sanction => GetTable<CRS_doc_sanction>();

@@ -7,7 +7,7 @@ namespace crs.Api
 	public class AgreementItem
 	{
 		/// <summary>Идентификатор документа Lotus; ключ OData</summary>
-		[Key]
+		[Key, Required]
 		public string DocId { get; set; }
 
 		/// <summary>Идентификатор основного документа (для доп. соглашений)</summary>

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Security.Principal;
-using System.Threading.Tasks;
+using System.Linq;
 using crs.Api;
 using Crs.Db;
-using crs.reports;
 
 namespace crs.Helpers
 {
@@ -13,13 +11,30 @@ namespace crs.Helpers
 		/// <summary>Все договоры (без фильтра по пользователю)</summary>
 		public static AgreementItem[] GetAgreementItems()
 		{
-			throw new NotImplementedException();
+			using (var ctx = CrsDataHelper.CreateWellsiteContext())
+			{
+				return ctx.CRS_agreement.AsEnumerable().Select(f => new AgreementItem
+				{
+					DocId = f.DocumentId,
+					BaseDocId = f.BaseDocumentId,
+					DocTypeName = f.DocumentTypeName,
+					externalID = f.ExternalID,
+					branchUID = f.uidBranch?.ToString(),
+					branchName = f.BranchName,
+					contractorName = f.Contragent,
+					serviceCode = f.Code_KT020,
+					serviceName = f.ServiceName,
+					signatureDate = f.SignDate,
+					startDate = f.BeginDate,
+					finalDate = f.EndDate,
+				}).ToArray();
+			}
 		}
 
-		/// <summary>Порядок договоров по умолчанию для выгрузки</summary>
+		/// <summary>Порядок договоров по умолчанию для выгрузки: филиал, затем дата подписания, новые первыми</summary>
 		public static AgreementItem[] DefaultSort(IEnumerable<AgreementItem> items)
 		{
-			throw new NotImplementedException();
+			return items.OrderBy(f => f.branchName).ThenByDescending(f => f.signatureDate).ToArray();
 		}
 	}
 }
