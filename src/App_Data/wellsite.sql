@@ -227,6 +227,14 @@ CREATE TABLE "CRS_v_drill_plan" (
 	PRIMARY KEY ("dbid")
 );
 
+CREATE TABLE "CRS_well_contractor" (
+	"dbid" uuid NOT NULL,
+	"uidWellWork" uuid NOT NULL,
+	"uidCompany" uuid NOT NULL,
+	"uidCompanyLine" uuid NOT NULL,
+	PRIMARY KEY ("dbid")
+);
+
 CREATE TABLE "REF_company" (
 	"dbid" uuid NOT NULL,
 	"uidParent" uuid,

@@ -14,7 +14,10 @@ namespace crs.Api
 		/// <summary>Полное наименование</summary>
 		public string FullName { get; set; }
 
-		/// <summary>Код подрядчика в SAP, если сопоставлен</summary>
-		public string SapCode { get; set; }
+		/// <summary>Направления деятельности на скважинах (ref_company_line)</summary>
+		public Guid[] Lines { get; set; }
+
+		/// <summary>Коды подрядчика в SAP (CRS_SapVendor.code), сопоставленные с ним</summary>
+		public string[] SapCodes { get; set; }
 	}
 }

@@ -1,11 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Security.Principal;
-using crs.Api;
-using Crs.Db;
-using NPOI.HSSF.UserModel;
-using NPOI.SS.UserModel;
 
 namespace crs.Helpers
 {
@@ -14,7 +8,12 @@ namespace crs.Helpers
 		/// <summary>Компания СМБ по коду балансовой единицы SAP; null, если код неизвестен</summary>
 		public static Guid? TryGetSmbCompanyFromSapBe(string sapBeCode)
 		{
-			throw new NotImplementedException();
+			if (sapBeCode == null)
+				return null;
+			using (var ctx = CrsDataHelper.CreateWellsiteContext())
+			{
+				return ctx.REF_company.Where(f => f.sapBeCode == sapBeCode).Select(f => (Guid?)f.dbid).FirstOrDefault();
+			}
 		}
 	}
 }
