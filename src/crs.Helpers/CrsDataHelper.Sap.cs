@@ -43,7 +43,7 @@ namespace crs.Helpers
 			var query = ctx.CRS_smb_well.FilterByAcl(DomainQueryHelper.GetUserAcl(ctx, identity));
 			if (!withDeleted)
 				query = query.Where(f => !f.isDeleted);
-			foreach (var filter in filters ?? new Expression<Func<CRS_smb_well, bool>>[0])
+			foreach (var filter in filters)
 				query = query.Where(filter);
 			if (companyIds != null)
 				query = query.Where(f => companyIds.Contains(f.uidSmbCompany));
