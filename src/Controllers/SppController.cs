@@ -210,6 +210,7 @@ namespace WSReport.Web.Controllers
 				var sppIds = updatedSppElements.Select(f => f.SppId).ToArray();
 				// Edited element ids are logged one per line.
 				CrsDataHelper.LogEvent(identity, CeresModuleId, CeresModuleName, $"Сохранение данных по скважинам: {string.Join(Environment.NewLine, sppIds)}");
+				CrsDataHelper.FlushDbLog();
 				db.CommitTransaction();
 			}
 
