@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Security.Principal;
 using crs.Api;
 using Crs.Db;
+using NPOI.HSSF.UserModel;
 
 namespace crs.reports
 {
@@ -31,7 +35,51 @@ namespace crs.reports
 		/// <summary>Простая книга .xls: один лист sheetName, по строке на элемент, по столбцу на открытое свойство</summary>
 		public static byte[] GetSimpleExcelSheet<T>(ReportContextBase context, string sheetName, IEnumerable<T> items)
 		{
-			throw new NotImplementedException();
+			var properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(f => f.CanRead).ToArray();
+			var workbook = new HSSFWorkbook();
+			var sheet = workbook.CreateSheet(sheetName);
+			var dateCellStyle = workbook.CreateCellStyle();
+			dateCellStyle.DataFormat = HSSFDataFormat.GetBuiltinFormat("m/d/yy h:mm");
+
+			var rowIndex = 0;
+			var headerRow = sheet.CreateRow(rowIndex++);
+			for (var i = 0; i < properties.Length; i++)
+			{
+				headerRow.CreateCell(i).SetCellValue(properties[i].Name);
+			}
+
+			foreach (var item in items)
+			{
+				var row = sheet.CreateRow(rowIndex++);
+				for (var i = 0; i < properties.Length; i++)
+				{
+					var value = properties[i].GetValue(item);
+					var cell = row.CreateCell(i);
+					if (value is DateTime date)
+					{
+						cell.SetCellValue(date);
+						cell.CellStyle = dateCellStyle;
+					}
+					else if (value is bool flag)
+					{
+						cell.SetCellValue(flag);
+					}
+					else if (value != null && value.GetType().IsPrimitive)
+					{
+						cell.SetCellValue(Convert.ToDouble(value));
+					}
+					else if (value != null)
+					{
+						cell.SetCellValue(value.ToString());
+					}
+				}
+			}
+
+			using (var stream = new MemoryStream())
+			{
+				workbook.Write(stream);
+				return stream.ToArray();
+			}
 		}
 
 		#endregion
