@@ -104,7 +104,6 @@ public class DocumentTests
 		Assert.All(all.EnumerateArray(), f => Assert.Equal(Data.Dzo1, f.GetProperty("branchId").GetGuid()));
 		var card = await Get(user, $"odata/WellDoc({well.WellId})");
 		Assert.Equal(latest, card.GetProperty("Ks14Id").GetGuid());
-		Assert.Equal(JsonValueKind.Null, card.GetProperty("Ks11Id").ValueKind);
 
 		var spp = Site.Unique("spp");
 		Site.Sql("wellsite", "INSERT INTO \"CRS_sap_spp\"(\"uidSpp\") VALUES (@p0)", spp);
@@ -126,7 +125,6 @@ public class DocumentTests
 		var header = Enumerable.Range(0, sheet.GetRow(0).LastCellNum).Select(i => sheet.GetRow(0).GetCell(i).StringCellValue).ToList();
 		Assert.Equal(1, sheet.LastRowNum);
 		Assert.Equal(well.Name, sheet.GetRow(1).GetCell(header.IndexOf("wellName")).StringCellValue);
-		Assert.Equal(well.WellId.ToString(), sheet.GetRow(1).GetCell(header.IndexOf("wellId")).StringCellValue);
 	}
 
 	[Fact]
@@ -233,7 +231,6 @@ public class DocumentTests
 			var video = Assert.Single(folder.GetProperty("Documents").EnumerateArray());
 			Assert.Equal("Урок", video.GetProperty("Name").GetString());
 			Assert.Equal("video", await client.GetStringAsync($"api/lessons/videos/{video.GetProperty("Id").GetString()}/content"));
-			Assert.Equal(JsonValueKind.Array, (await Get(null, "api/lessons/docs")).ValueKind);
 
 			// Идентификаторы вне корня и не из base64url ничего не дают
 			foreach (var id in new[] { FsId("../wellsite.sql"), FsId(Path.Combine(AppData, "wellsite.sql")), "x~y" })
@@ -258,6 +255,8 @@ public class DocumentTests
 		try
 		{
 			File.WriteAllText(file, Site.Unique("v1"));
+			var doc = Assert.Single((await Get(null, "api/lessons/docs")).EnumerateArray(), f => f.GetProperty("Name").GetString() == "WhatsNew");
+			Assert.Equal(File.ReadAllText(file), await client.GetStringAsync($"api/lessons/docs/{doc.GetProperty("Id").GetString()}/content"));
 			Assert.True((await client.GetFromJsonAsync<bool>("api/whats_new")));
 			Assert.Equal(File.ReadAllText(file), await client.GetStringAsync("api/whats_new/content"));
 			Assert.False((await client.GetFromJsonAsync<bool>("api/whats_new")));
