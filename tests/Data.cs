@@ -54,4 +54,22 @@ public static class Data
 			Guid.NewGuid(), gtm, well, dzo, locality, cluster, "М-" + name, "К-" + name, name, drillBegin, drillEnd);
 		return new Well(gtm, well, cluster, locality, name);
 	}
+
+	/// <summary>Операция бурения работы скважины (вид ЭБ): проходка, баланс времени (с), инцидент с причиной (НПВ).</summary>
+	public static void AddDrilling(Well w, DateTime time, float? penetration, double seconds, Guid? lostReason = null)
+	{
+		var id = Enumerable.Range(0, 10).Select(_ => Guid.NewGuid()).ToArray();
+		Site.Sql("wellsite", "UPDATE \"wsr_well_work\" SET \"uidType\" = 'C14EED9F-E6E2-49ED-829E-7968664A6151' WHERE dbid = @p0;" +
+			"INSERT INTO \"wsr_complex\"(dbid, \"uidWellPhase\", \"uidType\") VALUES (@p1, @p0, @p1);" +
+			"INSERT INTO \"wsr_stage\"(dbid, \"uidComplex\") VALUES (@p2, @p1);" +
+			"INSERT INTO \"wsr_drill_stage\"(dbid, \"uidStage\") VALUES (@p3, @p2);" +
+			"INSERT INTO \"wsr_drill_stage_fact\"(dbid, \"uidDrillStage\") VALUES (@p4, @p3);" +
+			"INSERT INTO \"wsr_activity\"(dbid, \"timeBegin\") VALUES (@p5, @p10);" +
+			"INSERT INTO \"wsr_drill_activity\"(dbid, \"uidDrillStageFact\", \"uidActivity\") VALUES (@p6, @p4, @p5);" +
+			"INSERT INTO \"wsr_wellbore\"(dbid, \"uidWellPhase\") VALUES (@p7, @p0);" +
+			(lostReason == null ? "" : "INSERT INTO \"wsr_losttime_incident\"(dbid, \"uidReason\") VALUES (@p9, @p13);") +
+			"INSERT INTO \"wsr_drill_base_work\"(dbid, \"uidDrillActivity\", \"uidWellbore\", \"uidIncident\", penetration) VALUES (@p8, @p6, @p7, " + (lostReason == null ? "NULL" : "@p9") + ", @p11);" +
+			"INSERT INTO \"wsr_drill_time_balance\"(dbid, \"uidDrillBaseWork\", duration) VALUES (@p9, @p8, @p12)",
+			w.Gtm, id[1], id[2], id[3], id[4], id[5], id[6], id[7], id[8], id[9], time, (object)penetration ?? DBNull.Value, seconds, lostReason ?? Guid.Empty);
+	}
 }

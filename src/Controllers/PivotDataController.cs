@@ -424,7 +424,7 @@ namespace WSReport.Web.Controllers
         /// <param name="wwDbid">Активность</param>
         /// <param name="crsSmbWells">Скважины</param>
         /// <returns>Выборка проходки</returns>
-        private static IQueryable<PenetrationDataItem> GetPenetrationQuery(CrsContext db, TimeAnalyzeMode mode,
+        internal static IQueryable<PenetrationDataItem> GetPenetrationQuery(CrsContext db, TimeAnalyzeMode mode,
             DateTime start, DateTime end, Guid drillType, Guid[] wwDbid, Guid[] crsSmbWells)
         {
             // Work on wellbores liquidated for geological or technological reasons is left out of
@@ -506,7 +506,7 @@ namespace WSReport.Web.Controllers
         /// <param name="wwDbid">Активность</param>
         /// <param name="crsSmbWells">Скважины</param>
         /// <returns>Выборка баланса времени</returns>
-        private static IQueryable<BalanceDataItem> GetDurationQuery(CrsContext db, TimeAnalyzeMode mode, DateTime start,
+        internal static IQueryable<BalanceDataItem> GetDurationQuery(CrsContext db, TimeAnalyzeMode mode, DateTime start,
             DateTime end, Guid drillType, Guid[] refIncidents, Guid[] wwDbid, Guid[] crsSmbWells)
         {
             // Durations are stored in seconds and cast to int. Every mode filters by drill type
@@ -572,7 +572,7 @@ namespace WSReport.Web.Controllers
         /// <param name="wwDbid">Активность</param>
         /// <param name="crsSmbWells">Скважины</param>
         /// <returns>Выборка аварий</returns>
-        private static IQueryable<IncidentDataItem> GetIncidentQuery(CrsContext db, TimeAnalyzeMode mode, DateTime start,
+        internal static IQueryable<IncidentDataItem> GetIncidentQuery(CrsContext db, TimeAnalyzeMode mode, DateTime start,
             DateTime end, Guid drillType, Guid[] refIncidents, Guid[] wwDbid, Guid[] crsSmbWells)
         {
             {
@@ -637,7 +637,7 @@ namespace WSReport.Web.Controllers
         /// <param name="ctx">Контекст генерации запроса</param>
         /// <param name="firstLevelFilter">Фильтр для сущности родителя каскада</param>
         /// <returns>WSR Reason с иерархией</returns>
-        private static IQueryable<HierarchyCte> GetIncidentHierarchyCte(CrsContext ctx,
+        internal static IQueryable<HierarchyCte> GetIncidentHierarchyCte(CrsContext ctx,
             Expression<Func<REF_losttime_reason, bool>> firstLevelFilter = null)
         {
             // Without a filter, every reason is an anchor at level 1.
@@ -673,13 +673,13 @@ namespace WSReport.Web.Controllers
         /// Date is nullable because the well end dates used in the Drilled and Builded modes are
         /// nullable columns.
         /// </summary>
-        private class PivotDataItem
+        internal class PivotDataItem
         {
             public Guid GtmId;
             public DateTime? Date;
         }
 
-        private class IncidentDataItem
+        internal class IncidentDataItem
         {
             public Guid GtmId;
             public DateTime? Date;
@@ -693,12 +693,12 @@ namespace WSReport.Web.Controllers
             public string SubCategory;
         }
 
-        private class PenetrationDataItem : PivotDataItem
+        internal class PenetrationDataItem : PivotDataItem
         {
             public float Penetration;
         }
 
-        private class BalanceDataItem : PivotDataItem
+        internal class BalanceDataItem : PivotDataItem
         {
             public int Duration;
             public int NpvDuration;
@@ -714,7 +714,7 @@ namespace WSReport.Web.Controllers
         /// <summary>
         /// This is the time mode chosen from the well stage in the endpoint.
         /// </summary>
-        private enum TimeAnalyzeMode
+        internal enum TimeAnalyzeMode
         {
             Calendar,
             Drilled,
@@ -820,7 +820,7 @@ namespace WSReport.Web.Controllers
         /// <summary>
         /// The anchor and recursive parts of the CTE must project the same two members.
         /// </summary>
-        private class HierarchyCte
+        internal class HierarchyCte
         {
             public Guid dbid;
             public int HierarchyLevel;
