@@ -118,6 +118,30 @@ public class AnalyticsTests
 	}
 
 	[Fact]
+	public async Task ObjectCategoryProfileAndDn7FiltersLimitTheWells()
+	{
+		var y = Year();
+		var (w1, w2) = (Data.AddWell(Data.Dzo1), Data.AddWell(Data.Dzo1));
+		Site.Sql("wellsite", "INSERT INTO \"REF_well_category\"(dbid, value) VALUES (@p0, 'Нагнетательная');" +
+			"UPDATE \"wsr_well_work\" SET \"uidCategory\" = @p0 WHERE dbid = @p1;" +
+			"UPDATE \"CRS_smb_well\" SET \"profileType\" = 2, \"dn7CodeActual\" = 3 WHERE \"uidSmbGtm\" = @p1", Guid.NewGuid(), w1.Gtm);
+		Data.AddDrilling(w1, new DateTime(y, 1, 10), 10, 0);
+		Data.AddDrilling(w2, new DateTime(y, 1, 10), 5, 0);
+		var user = Reader(Data.PhysicReader, Data.Dzo1);
+		async Task<double> Sum(string filter) =>
+			Series(await Get(user, $"api/ЭБ/Начато/{y}-01-01/{y}-01-31?parameter=penetration&{filter}")).Values.Sum(f => f[0]);
+
+		Assert.Equal(15, await Sum("targetObject=Branch"));
+		Assert.Equal(5, await Sum($"wellId={w2.WellId}"));
+		Assert.Equal(10, await Sum($"clusterId={w1.Cluster}"));
+		Assert.Equal(10, await Sum("categories=Нагнетательная"));
+		Assert.Equal(10, await Sum("profiles=Wellsight"));
+		Assert.Equal(10, await Sum("dn7Gs=Мзс"));
+		Assert.Equal(0, await Sum("dn7Gs=Гс"));
+		Assert.Equal(0, await Sum("dn7Nns=Ннс"));
+	}
+
+	[Fact]
 	public async Task FinancialSeriesOfSapAndDailyCosts()
 	{
 		var y = Year();

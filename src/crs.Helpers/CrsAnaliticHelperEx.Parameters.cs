@@ -83,6 +83,12 @@ namespace crs.Helpers
 					.Select(f => new MeasureRow { GtmId = f.uidSmbGtm, Date = f.First == null ? (DateTime?)null : new DateTime(f.First.year, f.First.month, f.First.day), Value = f.Value }) },
 		};
 
+		/// <summary>Показатель по коду; null, если такого нет</summary>
+		internal static Measure GetMeasure(string name)
+		{
+			return Measures.FirstOrDefault(f => f.Name == name);
+		}
+
 		private static IEnumerable<MeasureRow> GetDurations(CrsContext db, Mode mode, DateTime start, DateTime end, Guid drillType, Guid[] gtms,
 			Func<PivotDataController.BalanceDataItem, int> seconds)
 		{
@@ -210,7 +216,7 @@ namespace crs.Helpers
 			Guid? branchId, Guid? localityId, Guid? clusterId, Guid? wellId,
 			Dn7GsEnum? dn7Gs, Dn7NnsEnum? dn7Nns, WellCategoryEnum? categories, Dn7WellTypeEnum? profiles, bool? lastParValueOnly)
 		{
-			var measures = (parameters ?? new string[0]).Select(p => Measures.FirstOrDefault(f => f.Name == p && f.Fin == fin)).Where(f => f != null).ToArray();
+			var measures = (parameters ?? new string[0]).Select(GetMeasure).Where(f => f != null && f.Fin == fin).ToArray();
 			if (measures.Length == 0)
 			{
 				return new ParameterOut[0];

@@ -33,7 +33,7 @@ namespace crs.reports
 					ExcelChart chart = group.Length == 0 ? null : ws.Drawings.AddChart("chart", eChartType.ColumnClustered);
 					for (var c = 0; c < group.Length; c++)
 					{
-						var caption = CrsAnaliticHelperEx.Measures.FirstOrDefault(f => f.Name == group[c].ParameterName)?.Caption ?? group[c].ParameterName;
+						var caption = CrsAnaliticHelperEx.GetMeasure(group[c].ParameterName)?.Caption ?? group[c].ParameterName;
 						ws.Cells[1, c + 2].Value = group[c].DisplayName + ": " + caption;
 						foreach (var v in group[c].Values)
 						{
@@ -61,7 +61,7 @@ namespace crs.reports
 		public static string GetExcelName(int level, DrillTypeEnum drillType, WellStateEnum wellState, DateTime end, string[] parameter,
 			ParameterOut.PeriodGroupModeEnum periodBy, ParameterOut.ObjectGroupModeEnum targetObject, Guid? id, string sectionCaption, string targetObjectName)
 		{
-			var captions = parameter.Select(p => CrsAnaliticHelperEx.Measures.FirstOrDefault(f => f.Name == p)?.Caption ?? p);
+			var captions = parameter.Select(p => CrsAnaliticHelperEx.GetMeasure(p)?.Caption ?? p);
 			var name = $"{sectionCaption} {drillType} {wellState} на {end:dd.MM.yyyy} {string.Join(", ", captions)}";
 			return level > 0 && targetObjectName != null ? name + " " + targetObjectName : name;
 		}
