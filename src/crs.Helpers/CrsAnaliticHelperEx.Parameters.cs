@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Principal;
 using crs.Api;
 using Crs.Db;
-using LinqToDB;
 using WSReport.Web.Controllers;
 using Mode = WSReport.Web.Controllers.PivotDataController.TimeAnalyzeMode;
 
