@@ -65,6 +65,22 @@ CREATE TABLE "CRS_document2object" (
 	PRIMARY KEY ("dbid")
 );
 
+CREATE TABLE "CRS_dzo_rating" (
+	"uidDzo" uuid NOT NULL,
+	"uidParam" uuid NOT NULL,
+	"period" timestamp NOT NULL,
+	"value" double precision,
+	PRIMARY KEY ("uidDzo", "uidParam", "period")
+);
+
+CREATE TABLE "CRS_dzo_rating_param" (
+	"dbid" uuid NOT NULL,
+	"name" text NOT NULL,
+	"measure" text NOT NULL,
+	"uidDrillType" uuid NOT NULL,
+	PRIMARY KEY ("dbid")
+);
+
 CREATE TABLE "CRS_nsi_field" (
 	"Code" text NOT NULL,
 	"Name" text,

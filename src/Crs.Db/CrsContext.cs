@@ -41,6 +41,8 @@ namespace Crs.Db
 		public ITable<CRS_doc_project> CRS_doc_project => GetTable<CRS_doc_project>();
 		public ITable<CRS_doc_sanction> CRS_doc_sanction => GetTable<CRS_doc_sanction>();
 		public ITable<CRS_document2object> CRS_document2object => GetTable<CRS_document2object>();
+		public ITable<CRS_dzo_rating> CRS_dzo_rating => GetTable<CRS_dzo_rating>();
+		public ITable<CRS_dzo_rating_param> CRS_dzo_rating_param => GetTable<CRS_dzo_rating_param>();
 		public ITable<CRS_nsi_field> CRS_nsi_field => GetTable<CRS_nsi_field>();
 		public ITable<CRS_nsi_well> CRS_nsi_well => GetTable<CRS_nsi_well>();
 		public ITable<CRS_ois_well> CRS_ois_well => GetTable<CRS_ois_well>();
