@@ -253,6 +253,8 @@ CREATE TABLE "CRS_v_drill_plan_well" (
 	"uidWell" uuid NOT NULL,
 	"wellName" text,
 	"dn7Type" integer NOT NULL DEFAULT 0,
+	"depthPlan" double precision,
+	"durationPlan" double precision,
 	PRIMARY KEY ("dbid")
 );
 

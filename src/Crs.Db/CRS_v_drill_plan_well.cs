@@ -21,5 +21,9 @@ namespace Crs.Db
 		[Column, Nullable] public string wellName { get; set; }
 		/// <summary>(int)Dn7WellTypeEnum; 0 — не задан</summary>
 		[Column, NotNull] public int dn7Type { get; set; }
+		/// <summary>Плановая глубина, м</summary>
+		[Column, Nullable] public double? depthPlan { get; set; }
+		/// <summary>Плановая продолжительность бурения, сут</summary>
+		[Column, Nullable] public double? durationPlan { get; set; }
 	}
 }

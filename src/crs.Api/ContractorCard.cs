@@ -27,7 +27,10 @@ namespace crs.Api
 		/// <summary>Число скважин подрядчика в периоде (с учётом фильтров)</summary>
 		public int WellCount { get; set; }
 
-		/// <summary>Показатели карточки</summary>
+		/// <summary>Скважины подрядчика в периоде с их показателями</summary>
+		public List<WellCard> Wells { get; set; } = new List<WellCard>();
+
+		/// <summary>Показатели карточки: итоги по скважинам</summary>
 		public List<CardParameter> Parameters { get; set; } = new List<CardParameter>();
 	}
 }

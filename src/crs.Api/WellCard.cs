@@ -27,11 +27,26 @@ namespace crs.Api
 		/// <summary>Скважина</summary>
 		public string WellName { get; set; }
 
+		/// <summary>Вид бурения</summary>
+		public string DrillType { get; set; }
+
+		/// <summary>Профиль (тип по ДН-7)</summary>
+		public string Profile { get; set; }
+
 		/// <summary>Фактическое начало бурения</summary>
 		public DateTime? DrillBegin { get; set; }
 
 		/// <summary>Фактическое окончание бурения</summary>
 		public DateTime? DrillEnd { get; set; }
+
+		/// <summary>Фактическое начало освоения</summary>
+		public DateTime? ExplorationBegin { get; set; }
+
+		/// <summary>Фактическое окончание освоения</summary>
+		public DateTime? ExplorationEnd { get; set; }
+
+		/// <summary>Дата ввода в основные фонды</summary>
+		public DateTime? EnterDate { get; set; }
 
 		/// <summary>Буровой подрядчик</summary>
 		public string Contractor { get; set; }
