@@ -167,6 +167,7 @@ CREATE TABLE "CRS_sap_transaction" (
 	"CostItem" text,
 	"EkubrdService" text,
 	"CostCategoryItem" text,
+	"uidCalculationSet" uuid,
 	PRIMARY KEY ("dbid")
 );
 

@@ -19,5 +19,7 @@ namespace Crs.Db
 		[Column, Nullable] public string CostItem { get; set; }
 		[Column, Nullable] public string EkubrdService { get; set; }
 		[Column, Nullable] public string CostCategoryItem { get; set; }
+		/// <summary>Категория классификации затрат (TblSapCalculationSet.dbid), UpdateCostCategories</summary>
+		[Column, Nullable] public Guid? uidCalculationSet { get; set; }
 	}
 }

@@ -72,7 +72,7 @@ namespace WSReport.Web.Services
                 using (var taskDb = CrsDataHelper.CreateWellsiteContext())
                 {
                     var nzUidWell = taskDb.GetTable<wsr_well_work>()
-                        .Where(f => f.dbid == uidWell && f.well.uidCluster != null).Select(f => f.well.uidCluster)
+                        .Where(f => f.uidWell == uidWell && f.well.uidCluster != null).Select(f => f.well.uidCluster)
                         .Single();
                     var smbDzoId = taskDb.GetTable<CRS_smb_well>().Where(f => f.uidSmbWell == uidWell).Select(f => f.uidSmbCompany).FirstOrDefault();
                     if (smbDzoId == Guid.Empty)

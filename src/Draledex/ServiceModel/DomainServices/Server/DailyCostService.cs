@@ -142,7 +142,65 @@ namespace Draledex.ServiceModel.DomainServices.Server
         [Invoke]
         public DailyCostWellInfo GetDailyCostInfo(Guid uidWell)
         {
-            return null;
+            using (var ctx = CrsDataHelper.CreateWellsiteContext())
+            {
+                var well = GetTableSmbWell(ctx, ServiceContext.User.Identity).FirstOrDefault(f => f.uidSmbWell == uidWell && f.uidNarZakazWell != null);
+                var nzWell = well == null ? null : ctx.TblNarZakazWell.FirstOrDefault(f => f.dbid == well.uidNarZakazWell);
+                if (nzWell == null)
+                    return null;
+                var ops = GetBuildingOperations(ctx, uidWell);
+                var kinds = ops.Select(o => o.uidKindStage).Distinct().ToArray();
+                var names = ctx.wsr_drill_stage.Where(f => kinds.Contains(f.dbid)).ToDictionary(f => f.dbid, f => f.name);
+                return new DailyCostWellInfo
+                {
+                    NzWell = nzWell,
+                    NzStages = ctx.TblNarZakazStage.Where(f => f.uidNarZakazWell == nzWell.dbid).ToArray(),
+                    NzPositions = ctx.TblNarZakazPosition.Where(f => f.uidNarZakaz == nzWell.uidNarZakaz).OrderBy(f => f.num).ToArray(),
+                    NzPositionsStages = ctx.TblNarZakazPosition2Stage.Where(f => f.uidNarZakazWell == nzWell.dbid).ToArray(),
+                    NzDailyItems = (from d in ctx.TblNarZakazPositionDay
+                                    join p in ctx.TblNarZakazPosition2Stage on d.uidNarZakazPosition2Stage equals p.dbid
+                                    where p.uidNarZakazWell == nzWell.dbid && d.uidSmbWell == uidWell
+                                    select d).ToArray(),
+                    StageDay = ops.GroupBy(o => o.uidKindStage).Select(g => new StageDay
+                    {
+                        DateBegin = g.Min(o => o.timeBegin.Value),
+                        DateFinish = g.Max(o => o.timeEnd.Value),
+                        uidStageKind = g.Key,
+                        StageName = names[g.Key]
+                    }).OrderBy(f => f.DateBegin).ToArray(),
+                    UidWell = uidWell,
+                    WellName = well.wellName
+                };
+            }
+        }
+
+        /// <summary>
+        /// Операции бурения скважины по времени: этап бурения — вид этапа; конец операции без timeEnd — начало плюс баланс времени
+        /// </summary>
+        private static List<BuildingOperation> GetBuildingOperations(CrsContext ctx, Guid uidWell)
+        {
+            return ctx.GetTable<wsr_drill_activity>()
+                .Where(a => a.drill_stage_fact.drill_stage.stage.complex.well_phase.uidWell == uidWell)
+                .Select(a => new
+                {
+                    a.activity,
+                    a.drill_stage_fact.uidDrillStage,
+                    a.drill_stage_fact.drill_stage.stage.complex,
+                    seconds = ctx.wsr_drill_time_balance.Where(t => t.drill_base_work.uidDrillActivity == a.dbid).Sum(t => (double?)t.duration)
+                })
+                .AsEnumerable()
+                .OrderBy(a => a.activity.timeBegin)
+                .Select((a, i) => new BuildingOperation
+                {
+                    timeBegin = a.activity.timeBegin,
+                    timeEnd = a.activity.timeEnd ?? a.activity.timeBegin.AddSeconds(a.seconds ?? 0),
+                    uidKindStage = a.uidDrillStage,
+                    num = i,
+                    uidAction = a.activity.dbid,
+                    uidKind = a.complex.uidType,
+                    endComplex = a.complex.timeEnd
+                })
+                .ToList();
         }
 
 
@@ -267,11 +325,62 @@ namespace Draledex.ServiceModel.DomainServices.Server
             public DateTime? endComplex { get; set; }
         }
 
+        /// <summary>
+        /// Расчёт суточных затрат за [dayFrom, dayTo] по операциям бурения: суточные ставки — в дни операций этапа
+        /// по доле отработанных часов, позиции этапов и оборудования — в день окончания этапа (по диаметру, если он в названии),
+        /// позиции завершения — в день окончания последней операции
+        /// </summary>
         [Invoke]
         public Boolean CalcCost(Guid uidWell, DateTime dayFrom, DateTime dayTo, Guid[] narZakazPosition)
         {
-           
+            ClearCost(uidWell, dayFrom, dayTo, narZakazPosition);
+            var costs = GetDailyCostInfo(uidWell);
+            if (costs == null)
+                return false;
+            List<BuildingOperation> ops;
+            using (var ctx = CrsDataHelper.CreateWellsiteContext())
+                ops = GetBuildingOperations(ctx, uidWell);
+            var positions = costs.NzPositions
+                .Where(p => !narZakazPosition.Any() || narZakazPosition.Contains(p.dbid))
+                .Select(p => new { pos = p, name = GetName(p.name ?? "") })
+                .ToArray();
+            var last = ops.OrderBy(o => o.timeEnd).LastOrDefault();
+            for (var date = dayFrom.Date; date <= dayTo.Date; date = date.AddDays(1))
+            {
+                foreach (var dayOps in GetOperations(ops, date))
+                {
+                    var stageName = costs.StageDay.First(s => s.uidStageKind == dayOps.Key).StageName;
+                    var hours = dayOps.Sum(o => (o.timeEnd.Value - o.timeBegin.Value).TotalHours);
+                    foreach (var p in positions.Where(p => EqualName(p.name, Position_Ops) || EqualName(p.name, Position_Employees)))
+                        SetPositionValue(date.Year, date.Month, date.Day, (p.pos.price ?? 0) * hours / 24, costs, p.pos, dayOps.Key, stageName);
+                }
+                foreach (var stage in costs.StageDay.Where(s => s.DateFinish.Date == date))
+                {
+                    var stageDiameter = GetDiameter(GetName(stage.StageName ?? ""));
+                    foreach (var p in positions.Where(p => EqualName(p.name, Position_Plan_Этап) || EqualName(p.name, Position_Оборудование) || EqualName(p.name, Position_Оборудование_Класс)))
+                    {
+                        var diameter = GetDiameter(p.name);
+                        var match = diameter != null
+                            ? stageDiameter != null && Math.Abs(diameter.Value - stageDiameter.Value) < 1e-6
+                            : costs.NzPositionsStages.Any(n2s => n2s.uidNarZakazPosition == p.pos.dbid && n2s.positionValue > 0
+                                && costs.NzStages.Any(s => s.dbid == n2s.uidNarZakazStage && (s.uidStageKind == stage.uidStageKind || GetName(s.stageName ?? "") == GetName(stage.StageName ?? ""))));
+                        if (match)
+                            SetPositionValue(date.Year, date.Month, date.Day, GetPlanValue(costs, p.pos), costs, p.pos, stage.uidStageKind, stage.StageName);
+                    }
+                }
+                if (last != null && last.timeEnd.Value.Date == date)
+                {
+                    var stageName = costs.StageDay.First(s => s.uidStageKind == last.uidKindStage).StageName;
+                    foreach (var p in positions.Where(p => EqualName(p.name, Position_Plan_WellEnd)))
+                        SetPositionValue(date.Year, date.Month, date.Day, GetPlanValue(costs, p.pos), costs, p.pos, last.uidKindStage, stageName);
+                }
+            }
             return true;
+        }
+
+        private double? GetDiameter(string posName)
+        {
+            return GetCasingDiameter(posName) ?? GetBitDiameter(posName);
         }
 
         private IEnumerable<IGrouping<Guid, BuildingOperation>> GetOperations(List<BuildingOperation> ops, DateTime date)
