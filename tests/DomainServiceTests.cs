@@ -195,4 +195,89 @@ public class DomainServiceTests
 			await Call(Daily + "InsertOrUpdateNarZakazPositionDay", new { position = new { dbid = day, uidNarZakazPosition2Stage = n2s, uidSmbWell = w.WellId, year = 2024, month = 3, day = 5, amount } }, user);
 		Assert.Equal($"{Admin}|{editor}|20", Rows("SELECT \"creatorName\", \"editorName\", amount FROM \"TblNarZakazPositionDay\" WHERE dbid = @p0", day).Single());
 	}
+
+	[Fact]
+	public async Task OutsideWellsAndSapContractor()
+	{
+		var ois = Site.Unique("ois");
+		Scalar("INSERT INTO \"CRS_ois_well\"(\"wellId\", \"localityName\", \"clusterName\", \"wellName\") VALUES (@p0, 'М', 'К', 'С')", ois);
+		Assert.Contains((await Call(Pivot + "GetOisWells", new { })).EnumerateArray(), f => f.GetProperty("Id").GetString() == ois && f.GetProperty("Name").GetString() == "м. М, к. К, скв. С");
+
+		var (company, be) = (Guid.NewGuid(), Site.Unique("BE"));
+		Scalar("INSERT INTO \"REF_company\"(dbid, name, \"sapBeCode\") VALUES (@p0, @p1, @p1)", company, be);
+		var spp = Site.Unique("SPP");
+		Scalar("INSERT INTO \"CRS_sap_spp\"(\"uidSpp\", \"SppName\", \"DzoCode\") VALUES (@p0, @p0, @p1)", spp, be);
+		var sap = (await Call(Pivot + "GetSapWells", new { }, Data.User(("Профиль " + be, company)))).EnumerateArray().Single();
+		Assert.Equal(spp, sap.GetProperty("Id").GetString());
+		Assert.Equal(company, sap.GetProperty("SmbDzoId").GetGuid());
+
+		var vendor = Site.Unique("V");
+		Scalar("INSERT INTO \"CRS_SapVendor\"(code, \"VendorName\") VALUES (@p0, @p0)", vendor);
+		await Call(Pivot + "UpdateSmb2SapContractor", new { sapVendors = new[] { new { Code = vendor, UidSmbCompany = (Guid?)company } } });
+		Assert.Equal(company, Scalar("SELECT \"uidSmbCompany\" FROM \"CRS_SapVendor\" WHERE code = @p0", vendor));
+		Assert.NotNull(Site.Sql("udpsys", "SELECT 1 FROM \"udp_Log\" WHERE \"userName\" = @p0 AND \"msgText\" LIKE @p1", Admin, $"%САП ({vendor}) и СМБ ({be})%"));
+	}
+
+	[Fact]
+	public async Task SapCalculationSets()
+	{
+		var info = await Call(Pivot + "GetSapCalculationSetInfo", new { });
+		var drilling = Guid.Parse("5A24B873-6D8D-465D-887A-BD96BE2EE379");
+		Assert.Contains(info.GetProperty("Sets").EnumerateArray(), f => f.GetProperty("dbid").GetGuid() == drilling && f.GetProperty("name").GetString() == "Бурение");
+		var (set, item, costItem) = (Guid.NewGuid(), Guid.NewGuid(), Site.Unique("ci"));
+		var transaction = Guid.NewGuid();
+		Scalar("INSERT INTO \"CRS_sap_transaction\"(dbid, \"WorkBreakdownStructure\", \"PostingDate\", \"CostItem\") VALUES (@p0, 'spp', '2024-03-01', @p1)", transaction, costItem);
+		object Save(object[] sets, object[] items, Guid[] deletedSets, Guid[] deletedItems) => new { setInfo = new { Sets = sets, SetItems = items, DeletedSets = deletedSets, DeletedSetsItems = deletedItems } };
+
+		// Установки по умолчанию не сохраняются, новая — да; статья привязывается, проводка получает её установку
+		await Call(Pivot + "UpdateSapCalculationSetInfo", Save(
+			new object[] { new { dbid = drilling, name = "Бурение" }, new { dbid = set, uidParent = drilling, name = costItem } },
+			new object[] { new { dbid = item, uidSet = set, CostItem = costItem } }, new Guid[0], new Guid[0]));
+		Assert.Null(Scalar("SELECT 1 FROM \"TblSapCalculationSet\" WHERE dbid = @p0", drilling));
+		Assert.Equal(costItem, Scalar("SELECT name FROM \"TblSapCalculationSet\" WHERE dbid = @p0", set));
+		info = await Call(Pivot + "GetSapCalculationSetInfo", new { });
+		Assert.Contains(info.GetProperty("SetItems").EnumerateArray(), f => f.GetProperty("dbid").GetGuid() == item && f.GetProperty("uidSet").GetGuid() == set);
+		for (var i = 0; i < 50 && Scalar("SELECT \"uidCalculationSet\" FROM \"CRS_sap_transaction\" WHERE dbid = @p0", transaction) is DBNull; i++)
+			await Task.Delay(100);
+		Assert.Equal(set, Scalar("SELECT \"uidCalculationSet\" FROM \"CRS_sap_transaction\" WHERE dbid = @p0", transaction));
+
+		// Та же статья в другой установке — перенос, не новая строка; затем удаление
+		await Call(Pivot + "UpdateSapCalculationSetInfo", Save(new object[0], new object[] { new { dbid = Guid.NewGuid(), uidSet = drilling, CostItem = costItem } }, new Guid[0], new Guid[0]));
+		Assert.Equal(drilling, Scalar("SELECT \"uidSet\" FROM \"TblSapCalculationSetItems\" WHERE dbid = @p0", item));
+		await Call(Pivot + "UpdateSapCalculationSetInfo", Save(new object[0], new object[0], new[] { set }, new[] { item }));
+		Assert.Null(Scalar("SELECT 1 FROM \"TblSapCalculationSetItems\" WHERE \"CostItem\" = @p0 UNION ALL SELECT 1 FROM \"TblSapCalculationSet\" WHERE dbid = @p1", costItem, set));
+	}
+
+	static ISheet Sheet(JsonElement result, bool xls = false)
+	{
+		var bytes = new MemoryStream(result.GetBytesFromBase64());
+		return (xls ? new HSSFWorkbook(bytes) : (IWorkbook)new XSSFWorkbook(bytes)).GetSheetAt(0);
+	}
+
+	[Fact]
+	public async Task Workbooks()
+	{
+		var table = new { ColumnNames = new[] { "Имя", "Дата", "Сумма" }, ColumnTypes = new[] { 18, 16, 14 }, Data = new[] { "а", "2024-03-01", "1.5", "б", "", "2" } };
+		var xls = Sheet(await Call(Pivot + "CreateXlsTable", new { dataTable = table, worksheetName = "Л" }), true);
+		Assert.Equal(("Л", "а", new DateTime(2024, 3, 1), 1.5), (xls.SheetName, xls.GetRow(1).GetCell(0).StringCellValue, xls.GetRow(1).GetCell(1).DateCellValue, xls.GetRow(1).GetCell(2).NumericCellValue));
+		foreach (var isXlsx in new[] { false, true })
+			Assert.Equal(2, Sheet(await Call(Pivot + "CreateXlsxTable", new { dataTable = table, worksheetName = "Л", isXlsx }), !isXlsx).GetRow(2).GetCell(2).NumericCellValue);
+		var chart = new { ColumnNames = new[] { "Месяц", "План", "Факт" }, ColumnTypes = new[] { 18, 14, 14 }, Data = new[] { "Янв", "1", "2", "Фев", "3", "4" } };
+		foreach (var chartType in Enumerable.Range(0, 9))
+		{
+			var sheet = (XSSFSheet)Sheet(await Call(Pivot + "CreateXlsxTable2", new { dataTable = chart, worksheetName = "Л", chartType }));
+			Assert.Equal(4, sheet.GetRow(1).GetCell(2).NumericCellValue);
+			Assert.Equal(chartType is >= 1 and <= 5 ? 1 : 0, sheet.GetRelations().OfType<XSSFDrawing>().Sum(d => d.GetCharts().Count));
+		}
+		var t3 = (XSSFSheet)Sheet(await Call(Pivot + "CreateXlsxTable3", new { dataTables = new[] { new { ChartTitle = "Т1", chart.ColumnNames, chart.ColumnTypes, chart.Data } }, worksheetName = "Л", chartType = 4 }));
+		Assert.Equal(("Т1", 7.0, 1), (t3.GetRow(0).GetCell(0).StringCellValue, t3.GetRow(2).GetCell(3).NumericCellValue, t3.GetRelations().OfType<XSSFDrawing>().Sum(d => d.GetCharts().Count)));
+		var t4 = Sheet(await Call(Pivot + "CreateXlsxTable4", new { dataTable = new { ColumnNames = new[] { "A", "B", "C", "D" }, Data = new[] { "true", "12", "1,5", "01.03.2024" } }, worksheetName = "Л" }), true);
+		Assert.Equal((true, 12.0, 1.5, new DateTime(2024, 3, 1)), (t4.GetRow(1).GetCell(0).BooleanCellValue, t4.GetRow(1).GetCell(1).NumericCellValue, t4.GetRow(1).GetCell(2).NumericCellValue, t4.GetRow(1).GetCell(3).DateCellValue));
+		var image = Convert.FromBase64String("/9j/4AAQSkZJRgABAQEAAQABAAD/2wBDAAMCAgICAgMCAgIDAwMDBAYEBAQEBAgGBgUGCQgKCgkICQkKDA8MCgsOCwkJDRENDg8QEBEQCgwSExIQEw8QEBD/2wBDAQMDAwQDBAgEBAgQCwkLEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBD/wAARCAAQABADASIAAhEBAxEB/8QAFgABAQEAAAAAAAAAAAAAAAAABwQF/8QAJBAAAQQBBAICAwAAAAAAAAAAAQIDBAYFBwgSExEiABQJMTL/xAAVAQEBAAAAAAAAAAAAAAAAAAAABv/EACMRAAECBQMFAAAAAAAAAAAAAAECEQMEBQYhABIxFRZhgeH/2gAMAwEAAhEDEQA/ABSm0mobc8HmExLUlRzzEWPkJWW+ulrsaUVAseUgslSlH9LKuPryIKuWPZdskzXmm3fX5m2nF4GlVxx/HOpx4ks51+MiU/Iaad7UcUo4tILoS4kqcWkezS0hO/HvuRp0rO6hWnWO1UisZVuFi4GFeyEpmGepa5S5SWVPuciFKRFLgSrwetnyPIB+Vb4N9mKhQMzo5po9XLdDs9d6ZVix2VEhiL9kuNPxw2gEKcDQ/rs8AuA8VAe0vdl7VOYn+27flGAUgmITjbhSmCg3BYlyeWDkMolvw4KOp1KM6iCNvngZHwetf//Z");
+		foreach (var isXls in new[] { false, true })
+		{
+			var sheet = Sheet(await Call(Pivot + "CreateXlsReportWithImage", new { imageData = image, sheetName = "Л", isXls }), isXls);
+			Assert.Equal(image, sheet.Workbook.GetAllPictures().Cast<IPictureData>().Single().Data);
+		}
+	}
 }

@@ -342,7 +342,7 @@ namespace WSReport.Web.Services
                     CrsDataHelper.LogEvent(new GenericIdentity(setInfo.IdentityName), BaseApiController.CeresModuleId, BaseApiController.CeresModuleName,
                         "Сохранение классификации затрат.");
                     CrsDataHelper.FlushDbLog();
-                    ctx.CommandTimeout *= 1000; //HACK для крутой обработки5+ минут
+                    ctx.CommandTimeout = Math.Max(ctx.CommandTimeout, 30) * 1000; //HACK (linq2db: -1 = таймаут по умолчанию, 30 с) для крутой обработки5+ минут
 
                     ctx.BeginTransaction();
 
