@@ -26,7 +26,7 @@ public class DomainServiceTests
 		return json;
 	}
 
-	static object Scalar(string sql, params object[] args) => Site.Sql("wellsite", sql, args);
+	static object Scalar(string sql, params object[] args) => Site.Sql("wellsite", sql.Replace('`', '"'), args);
 
 	/// <summary>Книга наряд-заказа: лист скважины, позиции по этапам и итоги (формат из README)</summary>
 	static byte[] Workbook()
@@ -79,10 +79,10 @@ public class DomainServiceTests
 
 		var nzWell = well.GetProperty("Id").GetGuid();
 		await Call(Pivot + "BindNzWell2SmbWell", new { uidNzWell = nzWell, uidSmbWells = new[] { w.WellId } });
-		Assert.Equal(nzWell, Scalar("SELECT \"uidNarZakazWell\" FROM \"CRS_smb_well\" WHERE \"uidSmbWell\" = @p0", w.WellId));
+		Assert.Equal(nzWell, Scalar("SELECT `uidNarZakazWell` FROM `CRS_smb_well` WHERE `uidSmbWell` = @p0", w.WellId));
 		await Call(Pivot + "DelNarZakaz", new { uidWell = w.WellId, identityName = Admin });
 		Assert.Equal(JsonValueKind.Null, (await Call(Pivot + "GetNarZakaz", new { uidWell = w.WellId })).ValueKind);
-		Assert.Equal(DBNull.Value, Scalar("SELECT \"uidNarZakazWell\" FROM \"CRS_smb_well\" WHERE \"uidSmbWell\" = @p0", w.WellId));
+		Assert.Equal(DBNull.Value, Scalar("SELECT `uidNarZakazWell` FROM `CRS_smb_well` WHERE `uidSmbWell` = @p0", w.WellId));
 	}
 
 	[Fact]
@@ -91,7 +91,7 @@ public class DomainServiceTests
 		Assert.Equal("Не прикреплен файл Наряд-Заказа" + Environment.NewLine + "Parameter name: docInfo",
 			(await TryCall(Pivot + "BeginInsertNarZakaz", new { uidWell = Guid.NewGuid(), docInfo = new { Name = "a.xlsx" } })).json.GetProperty("error").GetString());
 		var w = Data.AddWell(Data.Dzo1);
-		Scalar("DELETE FROM \"CRS_smb_well\" WHERE \"uidSmbWell\" = @p0", w.WellId);
+		Scalar("DELETE FROM `CRS_smb_well` WHERE `uidSmbWell` = @p0", w.WellId);
 		var key = (await Call(Pivot + "BeginInsertNarZakaz", new { uidWell = w.WellId, docInfo = new { Name = "a.xlsx", Bytes = Workbook() } })).GetString();
 		(bool ok, JsonElement json) r;
 		while ((r = await TryCall(Pivot + "TryCompleteInsertNarZakaz", new { hTask = key })).ok)
@@ -102,7 +102,7 @@ public class DomainServiceTests
 	static string[] Rows(string sql, params object[] args)
 	{
 		using var cn = Site.Db("wellsite");
-		using var cmd = new Npgsql.NpgsqlCommand(sql, cn);
+		using var cmd = new Npgsql.NpgsqlCommand(sql.Replace('`', '"'), cn);
 		for (var i = 0; i < args.Length; i++)
 			cmd.Parameters.AddWithValue("p" + i, args[i]);
 		using var r = cmd.ExecuteReader();
@@ -116,31 +116,31 @@ public class DomainServiceTests
 	static void Drilling(Data.Well w, DateTime time, double hours, string stage)
 	{
 		Data.AddDrilling(w, time, 1, hours * 3600);
-		Scalar("UPDATE \"wsr_drill_stage\" d SET name = @p1 FROM \"wsr_stage\" s, \"wsr_complex\" c WHERE d.\"uidStage\" = s.dbid AND s.\"uidComplex\" = c.dbid AND c.\"uidWellPhase\" = @p0 AND d.name IS NULL", w.Gtm, stage);
+		Scalar("UPDATE `wsr_drill_stage` d SET name = @p1 FROM `wsr_stage` s, `wsr_complex` c WHERE d.`uidStage` = s.dbid AND s.`uidComplex` = c.dbid AND c.`uidWellPhase` = @p0 AND d.name IS NULL", w.Gtm, stage);
 	}
 
 	/// <summary>Наряд-заказ скважины: позиции (имя, цена, этап плана, план) на этапах с именами</summary>
 	static (Guid nzWell, Dictionary<string, Guid> positions) Order(Data.Well w, params (string name, double price, string stage, double plan)[] positions)
 	{
 		var (nz, nzWell) = (Guid.NewGuid(), Guid.NewGuid());
-		Scalar("INSERT INTO \"TblNarZakaz\"(dbid, name, \"timeCreation\", \"timeEditing\") VALUES (@p0, 'nz', now(), now());" +
-			"INSERT INTO \"TblNarZakazWell\"(dbid, \"uidNarZakaz\", name, \"timeCreation\", \"timeEditing\") VALUES (@p1, @p0, 'w', now(), now());" +
-			"UPDATE \"CRS_smb_well\" SET \"uidNarZakazWell\" = @p1 WHERE \"uidSmbWell\" = @p2", nz, nzWell, w.WellId);
+		Scalar("INSERT INTO `TblNarZakaz`(dbid, name, `timeCreation`, `timeEditing`) VALUES (@p0, 'nz', now(), now());" +
+			"INSERT INTO `TblNarZakazWell`(dbid, `uidNarZakaz`, name, `timeCreation`, `timeEditing`) VALUES (@p1, @p0, 'w', now(), now());" +
+			"UPDATE `CRS_smb_well` SET `uidNarZakazWell` = @p1 WHERE `uidSmbWell` = @p2", nz, nzWell, w.WellId);
 		var ids = new Dictionary<string, Guid>();
 		var stages = new Dictionary<string, Guid>();
 		foreach (var (name, price, stage, plan) in positions)
 		{
 			ids[name] = Guid.NewGuid();
 			if (!stages.ContainsKey(stage))
-				Scalar("INSERT INTO \"TblNarZakazStage\"(dbid, \"uidNarZakazWell\", \"stageName\", \"timeCreation\", \"timeEditing\") VALUES (@p0, @p1, @p2, now(), now())", stages[stage] = Guid.NewGuid(), nzWell, stage);
-			Scalar("INSERT INTO \"TblNarZakazPosition\"(dbid, \"uidNarZakaz\", num, name, price, \"timeCreation\", \"timeEditing\") VALUES (@p0, @p1, @p2, @p3, @p4, now(), now());" +
-				"INSERT INTO \"TblNarZakazPosition2Stage\"(dbid, \"uidNarZakazPosition\", \"uidNarZakazWell\", \"uidNarZakazStage\", \"positionValue\", \"timeCreation\", \"timeEditing\") VALUES (@p5, @p0, @p6, @p7, @p8, now(), now())",
+				Scalar("INSERT INTO `TblNarZakazStage`(dbid, `uidNarZakazWell`, `stageName`, `timeCreation`, `timeEditing`) VALUES (@p0, @p1, @p2, now(), now())", stages[stage] = Guid.NewGuid(), nzWell, stage);
+			Scalar("INSERT INTO `TblNarZakazPosition`(dbid, `uidNarZakaz`, num, name, price, `timeCreation`, `timeEditing`) VALUES (@p0, @p1, @p2, @p3, @p4, now(), now());" +
+				"INSERT INTO `TblNarZakazPosition2Stage`(dbid, `uidNarZakazPosition`, `uidNarZakazWell`, `uidNarZakazStage`, `positionValue`, `timeCreation`, `timeEditing`) VALUES (@p5, @p0, @p6, @p7, @p8, now(), now())",
 				ids[name], nz, ids.Count, name, price, Guid.NewGuid(), nzWell, stages[stage], plan);
 		}
 		return (nzWell, ids);
 	}
 
-	static string[] Days(Data.Well w) => Rows("SELECT p.name, d.day, d.amount FROM \"TblNarZakazPositionDay\" d JOIN \"TblNarZakazPosition2Stage\" s ON s.dbid = d.\"uidNarZakazPosition2Stage\" JOIN \"TblNarZakazPosition\" p ON p.dbid = s.\"uidNarZakazPosition\" WHERE d.\"uidSmbWell\" = @p0", w.WellId);
+	static string[] Days(Data.Well w) => Rows("SELECT p.name, d.day, d.amount FROM `TblNarZakazPositionDay` d JOIN `TblNarZakazPosition2Stage` s ON s.dbid = d.`uidNarZakazPosition2Stage` JOIN `TblNarZakazPosition` p ON p.dbid = s.`uidNarZakazPosition` WHERE d.`uidSmbWell` = @p0", w.WellId);
 
 	[Fact]
 	public async Task DailyCostInfoAndCalcCostRules()
@@ -188,33 +188,33 @@ public class DomainServiceTests
 		var (stage, n2s, day) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
 		await Call(Daily + "InsertNarZakazStage", new { stage = new { dbid = stage, uidNarZakazWell = nzWell, stageName = "Новый" } });
 		await Call(Daily + "InsertNarZakazPosition2Stage", new { position2stage = new { dbid = n2s, uidNarZakazPosition = pos["Долото"], uidNarZakazWell = nzWell, uidNarZakazStage = stage, positionValue = 7 } });
-		Assert.Equal(Admin, Scalar("SELECT \"creatorName\" FROM \"TblNarZakazStage\" WHERE dbid = @p0", stage));
-		Assert.Equal(Admin + "|7", Rows("SELECT \"creatorName\", \"positionValue\" FROM \"TblNarZakazPosition2Stage\" WHERE dbid = @p0", n2s).Single());
+		Assert.Equal(Admin, Scalar("SELECT `creatorName` FROM `TblNarZakazStage` WHERE dbid = @p0", stage));
+		Assert.Equal(Admin + "|7", Rows("SELECT `creatorName`, `positionValue` FROM `TblNarZakazPosition2Stage` WHERE dbid = @p0", n2s).Single());
 		var editor = Data.User((Data.Admin, null));
 		foreach (var (user, amount) in new[] { (Admin, 10), (editor, 20) })
 			await Call(Daily + "InsertOrUpdateNarZakazPositionDay", new { position = new { dbid = day, uidNarZakazPosition2Stage = n2s, uidSmbWell = w.WellId, year = 2024, month = 3, day = 5, amount } }, user);
-		Assert.Equal($"{Admin}|{editor}|20", Rows("SELECT \"creatorName\", \"editorName\", amount FROM \"TblNarZakazPositionDay\" WHERE dbid = @p0", day).Single());
+		Assert.Equal($"{Admin}|{editor}|20", Rows("SELECT `creatorName`, `editorName`, amount FROM `TblNarZakazPositionDay` WHERE dbid = @p0", day).Single());
 	}
 
 	[Fact]
 	public async Task OutsideWellsAndSapContractor()
 	{
 		var ois = Site.Unique("ois");
-		Scalar("INSERT INTO \"CRS_ois_well\"(\"wellId\", \"localityName\", \"clusterName\", \"wellName\") VALUES (@p0, 'М', 'К', 'С')", ois);
+		Scalar("INSERT INTO `CRS_ois_well`(`wellId`, `localityName`, `clusterName`, `wellName`) VALUES (@p0, 'М', 'К', 'С')", ois);
 		Assert.Contains((await Call(Pivot + "GetOisWells", new { })).EnumerateArray(), f => f.GetProperty("Id").GetString() == ois && f.GetProperty("Name").GetString() == "м. М, к. К, скв. С");
 
 		var (company, be) = (Guid.NewGuid(), Site.Unique("BE"));
-		Scalar("INSERT INTO \"REF_company\"(dbid, name, \"sapBeCode\") VALUES (@p0, @p1, @p1)", company, be);
+		Scalar("INSERT INTO `REF_company`(dbid, name, `sapBeCode`) VALUES (@p0, @p1, @p1)", company, be);
 		var spp = Site.Unique("SPP");
-		Scalar("INSERT INTO \"CRS_sap_spp\"(\"uidSpp\", \"SppName\", \"DzoCode\") VALUES (@p0, @p0, @p1)", spp, be);
+		Scalar("INSERT INTO `CRS_sap_spp`(`uidSpp`, `SppName`, `DzoCode`) VALUES (@p0, @p0, @p1)", spp, be);
 		var sap = (await Call(Pivot + "GetSapWells", new { }, Data.User(("Профиль " + be, company)))).EnumerateArray().Single();
 		Assert.Equal(spp, sap.GetProperty("Id").GetString());
 		Assert.Equal(company, sap.GetProperty("SmbDzoId").GetGuid());
 
 		var vendor = Site.Unique("V");
-		Scalar("INSERT INTO \"CRS_SapVendor\"(code, \"VendorName\") VALUES (@p0, @p0)", vendor);
+		Scalar("INSERT INTO `CRS_SapVendor`(code, `VendorName`) VALUES (@p0, @p0)", vendor);
 		await Call(Pivot + "UpdateSmb2SapContractor", new { sapVendors = new[] { new { Code = vendor, UidSmbCompany = (Guid?)company } } });
-		Assert.Equal(company, Scalar("SELECT \"uidSmbCompany\" FROM \"CRS_SapVendor\" WHERE code = @p0", vendor));
+		Assert.Equal(company, Scalar("SELECT `uidSmbCompany` FROM `CRS_SapVendor` WHERE code = @p0", vendor));
 		Assert.NotNull(Site.Sql("udpsys", "SELECT 1 FROM \"udp_Log\" WHERE \"userName\" = @p0 AND \"msgText\" LIKE @p1", Admin, $"%САП ({vendor}) и СМБ ({be})%"));
 	}
 
@@ -226,26 +226,26 @@ public class DomainServiceTests
 		Assert.Contains(info.GetProperty("Sets").EnumerateArray(), f => f.GetProperty("dbid").GetGuid() == drilling && f.GetProperty("name").GetString() == "Бурение");
 		var (set, item, costItem) = (Guid.NewGuid(), Guid.NewGuid(), Site.Unique("ci"));
 		var transaction = Guid.NewGuid();
-		Scalar("INSERT INTO \"CRS_sap_transaction\"(dbid, \"WorkBreakdownStructure\", \"PostingDate\", \"CostItem\") VALUES (@p0, 'spp', '2024-03-01', @p1)", transaction, costItem);
+		Scalar("INSERT INTO `CRS_sap_transaction`(dbid, `WorkBreakdownStructure`, `PostingDate`, `CostItem`) VALUES (@p0, 'spp', '2024-03-01', @p1)", transaction, costItem);
 		object Save(object[] sets, object[] items, Guid[] deletedSets, Guid[] deletedItems) => new { setInfo = new { Sets = sets, SetItems = items, DeletedSets = deletedSets, DeletedSetsItems = deletedItems } };
 
 		// Установки по умолчанию не сохраняются, новая — да; статья привязывается, проводка получает её установку
 		await Call(Pivot + "UpdateSapCalculationSetInfo", Save(
 			new object[] { new { dbid = drilling, name = "Бурение" }, new { dbid = set, uidParent = drilling, name = costItem } },
 			new object[] { new { dbid = item, uidSet = set, CostItem = costItem } }, new Guid[0], new Guid[0]));
-		Assert.Null(Scalar("SELECT 1 FROM \"TblSapCalculationSet\" WHERE dbid = @p0", drilling));
-		Assert.Equal(costItem, Scalar("SELECT name FROM \"TblSapCalculationSet\" WHERE dbid = @p0", set));
+		Assert.Null(Scalar("SELECT 1 FROM `TblSapCalculationSet` WHERE dbid = @p0", drilling));
+		Assert.Equal(costItem, Scalar("SELECT name FROM `TblSapCalculationSet` WHERE dbid = @p0", set));
 		info = await Call(Pivot + "GetSapCalculationSetInfo", new { });
 		Assert.Contains(info.GetProperty("SetItems").EnumerateArray(), f => f.GetProperty("dbid").GetGuid() == item && f.GetProperty("uidSet").GetGuid() == set);
-		for (var i = 0; i < 50 && Scalar("SELECT \"uidCalculationSet\" FROM \"CRS_sap_transaction\" WHERE dbid = @p0", transaction) is DBNull; i++)
+		for (var i = 0; i < 50 && Scalar("SELECT `uidCalculationSet` FROM `CRS_sap_transaction` WHERE dbid = @p0", transaction) is DBNull; i++)
 			await Task.Delay(100);
-		Assert.Equal(set, Scalar("SELECT \"uidCalculationSet\" FROM \"CRS_sap_transaction\" WHERE dbid = @p0", transaction));
+		Assert.Equal(set, Scalar("SELECT `uidCalculationSet` FROM `CRS_sap_transaction` WHERE dbid = @p0", transaction));
 
 		// Та же статья в другой установке — перенос, не новая строка; затем удаление
 		await Call(Pivot + "UpdateSapCalculationSetInfo", Save(new object[0], new object[] { new { dbid = Guid.NewGuid(), uidSet = drilling, CostItem = costItem } }, new Guid[0], new Guid[0]));
-		Assert.Equal(drilling, Scalar("SELECT \"uidSet\" FROM \"TblSapCalculationSetItems\" WHERE dbid = @p0", item));
+		Assert.Equal(drilling, Scalar("SELECT `uidSet` FROM `TblSapCalculationSetItems` WHERE dbid = @p0", item));
 		await Call(Pivot + "UpdateSapCalculationSetInfo", Save(new object[0], new object[0], new[] { set }, new[] { item }));
-		Assert.Null(Scalar("SELECT 1 FROM \"TblSapCalculationSetItems\" WHERE \"CostItem\" = @p0 UNION ALL SELECT 1 FROM \"TblSapCalculationSet\" WHERE dbid = @p1", costItem, set));
+		Assert.Null(Scalar("SELECT 1 FROM `TblSapCalculationSetItems` WHERE `CostItem` = @p0 UNION ALL SELECT 1 FROM `TblSapCalculationSet` WHERE dbid = @p1", costItem, set));
 	}
 
 	static ISheet Sheet(JsonElement result, bool xls = false)
