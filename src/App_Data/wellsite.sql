@@ -534,5 +534,5 @@ CREATE TABLE "wsr_wellbore" (
 	"uidLiquidationReason" uuid,
 	PRIMARY KEY ("dbid")
 );
--- Ключ записи настроек по пользователю (WhatsNewDocumentController: InsertOrUpdate по userName, uidApp, key)
-CREATE UNIQUE INDEX "APP_settings_user_key" ON "APP_settings" ("userName", "uidApp", "key");
+-- Ключ записи настроек (InsertOrUpdate по userName, uidApp, key: WhatsNewDocumentController; общие настройки без userName — PivotDataService.SwitchOnIntegation)
+CREATE UNIQUE INDEX "APP_settings_user_key" ON "APP_settings" ("userName", "uidApp", "key") NULLS NOT DISTINCT;

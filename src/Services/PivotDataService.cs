@@ -265,7 +265,7 @@ namespace WSReport.Web.Services
                 ctx.APP_settings.InsertOrUpdate(
                     () => new APP_settings { uidApp = CeresModule.SvcId, key = key, contents = val, dbid = Guid.NewGuid() },
                     f => new APP_settings() { uidApp = CeresModule.SvcId, key = key, contents = val, dbid = Guid.NewGuid() },
-                    () => new APP_settings { uidApp = CeresModule.SvcId, key = key });
+                    () => new APP_settings { uidApp = CeresModule.SvcId, userName = null, key = key });
             }
         }
 

@@ -23,7 +23,7 @@ namespace crs.Helpers
 		/// <summary>Папка НМД (настройка NmdRoot, иначе App_Data/nmd)</summary>
 		public static string NmdRoot => GetFolderSetting("NmdRoot", "nmd");
 
-		private static string GetFolderSetting(string key, string defaultFolder)
+		internal static string GetFolderSetting(string key, string defaultFolder)
 		{
 			return ConfigurationManager.AppSettings[key] ?? Path.Combine(AppDomain.CurrentDomain.GetData("DataDirectory").ToString(), defaultFolder);
 		}

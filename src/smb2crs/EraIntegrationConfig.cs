@@ -1,6 +1,6 @@
 namespace smb2crs
 {
-	/// <summary>Подключение к API ЭРА (appSettings ApiUrlEra, User, Password)</summary>
+	/// <summary>Подключение к API ЭРА (appSettings ApiUrlEra, User, Password); относительный адрес — от папки сайта</summary>
 	public class EraIntegrationConfig
 	{
 		public string Url { get; set; }
