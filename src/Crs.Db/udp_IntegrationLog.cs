@@ -12,7 +12,7 @@ namespace Crs.Db
 		[Column, Nullable] public string serviceName { get; set; }
 		[Column, NotNull] public DateTime startDate { get; set; }
 		[Column, Nullable] public DateTime? endDate { get; set; }
-		/// <summary>1 — выполняется</summary>
+		/// <summary>1 — выполняется, 0 — завершён, 2 — ошибка</summary>
 		[Column, Nullable] public int? status { get; set; }
 		[Column, Nullable] public string logInfo { get; set; }
 		[Column, Nullable] public string changes { get; set; }
