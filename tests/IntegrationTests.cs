@@ -75,7 +75,7 @@ public class IntegrationTests
 			Put("nsi", "CRS_nsi_field_" + name, "Code;Name;uidUsoi", $"{code};Месторождение;U1"),
 			Put("nsi", "CRS_nsi_well_" + name, "Code;Name;FieldCode;ClusterCode", $"{code};Скв 1;{code};К1"),
 			Put("smb", "CRS_smb_well_" + name, "uidSmbGtm;uidSmbWell;uidSmbCompany;uidSmbLocality;uidSmbCluster;dzoName;localityName;clusterName;wellName;drillType;profileType",
-				$"{gtm};{Guid.NewGuid()};{Data.Dzo1};{Guid.NewGuid()};{Guid.NewGuid()};ДЗО-1;М;К;{name};1;2"),
+				$"{gtm};{Guid.NewGuid()};{Data.Dzo1};{Guid.NewGuid()};{Guid.NewGuid()};ДЗО-1;М-{name};К-{name};{name};1;2"),
 		};
 		try
 		{
