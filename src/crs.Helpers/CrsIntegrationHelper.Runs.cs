@@ -47,7 +47,7 @@ namespace crs.Helpers
 			});
 		}
 
-		/// <summary>Интеграция НСИ: загрузить новые элементы справочников; identity == null — от имени службы</summary>
+		/// <summary>Интеграция НСИ: новые элементы справочников из папки обмена добавляются, известные (по Code) обновляются; identity == null — от имени службы</summary>
 		public static void LoadNewNsiItems(IIdentity identity)
 		{
 			RunLogged(identity, CeresModule.NsiServiceAppId, "Справочники НСИ", log => LoadFiles(NsiDataFolder, log, null,
