@@ -259,6 +259,7 @@ namespace WSReport.Web.Services
             var u = ServiceContext.User.Identity;
             CrsDataHelper.LogEvent(u, CeresModule.WebId, CeresModule.WebName,
                 $"Пользователь [{u.Name}] запросил обновление данных {key}");
+            CrsDataHelper.FlushDbLog();
             using (var ctx = CrsDataHelper.CreateWellsiteContext())
             {
                 var val = "1";
