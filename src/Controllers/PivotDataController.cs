@@ -531,14 +531,14 @@ namespace WSReport.Web.Controllers
 
                 case TimeAnalyzeMode.Drilled:
                     // The Drilled and Builded branches select only wells from crsSmbWells. Rows
-                    // are dated by activity time.
+                    // are dated by the well's actual drilling (exploration) end, as in the penetration query.
                     return timeBalanceRaw
                         .InnerJoin(crs => crsSmbWells.Contains(crs.drill_base_work.drill_activity.drill_stage_fact.drill_stage.stage.complex.uidWellPhase))
                         .Select(b => new BalanceDataItem
                             {
                                 GtmId = b.drill_base_work.drill_activity.drill_stage_fact.drill_stage.stage.complex.uidWellPhase,
                                 Duration = (int)b.duration,
-                                Date = b.drill_base_work.drill_activity.activity.timeBegin,
+                                Date = db.CRS_smb_well.Where(w => w.uidSmbGtm == b.drill_base_work.drill_activity.drill_stage_fact.drill_stage.stage.complex.uidWellPhase).Select(w => w.drillEndActual).FirstOrDefault(),
                                 NpvDuration = b.drill_base_work.uidIncident != null ? (int)b.duration : 0,
                                 IncidentDuration = refIncidents.Contains(b.drill_base_work.losttime_incident.uidReason) ? (int)b.duration : 0
                             });
@@ -550,7 +550,7 @@ namespace WSReport.Web.Controllers
                             {
                                 GtmId = b.drill_base_work.drill_activity.drill_stage_fact.drill_stage.stage.complex.uidWellPhase,
                                 Duration = (int)b.duration,
-                                Date = b.drill_base_work.drill_activity.activity.timeBegin,
+                                Date = db.CRS_smb_well.Where(w => w.uidSmbGtm == b.drill_base_work.drill_activity.drill_stage_fact.drill_stage.stage.complex.uidWellPhase).Select(w => w.explorationEndActual).FirstOrDefault(),
                                 NpvDuration = b.drill_base_work.uidIncident != null ? (int)b.duration : 0,
                                 IncidentDuration = refIncidents.Contains(b.drill_base_work.losttime_incident.uidReason) ? (int)b.duration : 0
                             });
@@ -613,7 +613,7 @@ namespace WSReport.Web.Controllers
                             .Select(f => new IncidentDataItem
                             {
                                 GtmId = f.WellPhaseGtm,
-                                Date = f.TimeIncident
+                                Date = db.CRS_smb_well.Where(w => w.uidSmbGtm == f.WellPhaseGtm).Select(w => w.drillEndActual).FirstOrDefault()
                             });
 
                     case TimeAnalyzeMode.Builded:
@@ -622,7 +622,7 @@ namespace WSReport.Web.Controllers
                             .Select(f => new IncidentDataItem
                             {
                                 GtmId = f.WellPhaseGtm,
-                                Date = f.TimeIncident
+                                Date = db.CRS_smb_well.Where(w => w.uidSmbGtm == f.WellPhaseGtm).Select(w => w.explorationEndActual).FirstOrDefault()
                             });
 
                     default:
