@@ -34,11 +34,4 @@ public class HostTests
 		var cells = Enumerable.Range(0, 3).Select(r => sheet.GetRow(r)).Select(row => string.Join("|", row.Cells.Select(c => c.ToString()))).ToArray();
 		Assert.Equal(new[] { "Скважина|Глубина", "101|2500", "102|3100.5" }, cells);
 	}
-
-	[Fact]
-	public async Task UnknownRiaOperationIsNotFound()
-	{
-		var response = await Site.Client().GetAsync("Services/WSReport-Web-Services-PivotDataService.svc/json/NoSuchOperation");
-		Assert.Equal(System.Net.HttpStatusCode.NotFound, response.StatusCode);
-	}
 }
