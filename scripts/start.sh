@@ -18,14 +18,12 @@ for i in $(seq 30); do runuser -u postgres -- pg_isready -q -h 127.0.0.1 -p "$pg
 psql_su() { runuser -u postgres -- psql -p "$pgport" -v ON_ERROR_STOP=1 -q "$@"; }
 psql_su -tAc "SELECT 1 FROM pg_roles WHERE rolname='wsreport'" | grep -q 1 \
 	|| psql_su -c "CREATE ROLE wsreport LOGIN PASSWORD 'wsreport'"
-# Базу создаём заново, если её нет или её схема не та, что в src/App_Data (сумма в комментарии базы)
+# Базы создаются из src/App_Data, если их нет; WSREPORT_RESET_DB=1 (его ставит scripts/test.sh) создаёт их заново
 for db in wellsite udpsys; do
-	sum="$(md5sum "$root/src/App_Data/$db.sql" | cut -c1-32)"
-	if [ "$(psql_su -tAc "SELECT shobj_description(oid, 'pg_database') FROM pg_database WHERE datname='$db'")" != "$sum" ]; then
-		psql_su -c "DROP DATABASE IF EXISTS $db WITH (FORCE)"
+	[ -n "${WSREPORT_RESET_DB:-}" ] && psql_su -c "DROP DATABASE IF EXISTS $db WITH (FORCE)"
+	if ! psql_su -tAc "SELECT 1 FROM pg_database WHERE datname='$db'" | grep -q 1; then
 		psql_su -c "CREATE DATABASE $db OWNER wsreport"
 		PGPASSWORD=wsreport psql -v ON_ERROR_STOP=1 -q -h 127.0.0.1 -p "$pgport" -U wsreport -d "$db" -f "$root/src/App_Data/$db.sql"
-		psql_su -c "COMMENT ON DATABASE $db IS '$sum'"
 	fi
 done
 

@@ -36,7 +36,9 @@ public class StructureTests
 		var user = Data.User(("ДЗО-1", Data.Dzo1));
 		var admin = Data.User((Data.Admin, null));
 
-		var structure = (await Get(user, "api/ru/company_structure")).EnumerateArray().Select(f => f.GetProperty("dbid").GetString()).ToArray();
+		var nodes = (await Get(user, "api/ru/company_structure")).EnumerateArray().ToArray();
+		Assert.Equal("", nodes.Single(f => f.GetProperty("dbid").GetString() == Data.Root.ToString()).GetProperty("uidParent").GetString());
+		var structure = nodes.Select(f => f.GetProperty("dbid").GetString()).ToArray();
 		Assert.Contains(drilling1.WellId.ToString(), structure);
 		Assert.Contains(drilling1.Cluster.ToString(), structure);
 		Assert.Contains(Data.Dzo1.ToString(), structure);
@@ -57,7 +59,7 @@ public class StructureTests
 
 		var type8 = (await Get(user, "api/datatype_8")).EnumerateArray().ToArray();
 		Assert.Equal(8, Assert.Single(type8).GetProperty("data_type").GetInt32());
-		var wells8 = type8[0].GetProperty("json").GetProperty("localities").EnumerateArray()
+		var wells8 = type8[0].GetProperty("json").EnumerateArray().SelectMany(d => d.GetProperty("localities").EnumerateArray())
 			.SelectMany(l => l.GetProperty("clusters").EnumerateArray()).SelectMany(c => c.GetProperty("wells").EnumerateArray())
 			.Select(w => w.GetProperty("gtmUid").GetString()).ToArray();
 		Assert.Contains(Id(drilling1.Gtm), wells8);

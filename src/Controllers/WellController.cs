@@ -126,15 +126,21 @@ namespace WSReport.Web.Controllers
 
 		internal static int ActiveWellsCount(CrsContext ctx)
 		{
+			return ActiveWellWorkIds(ctx)
+				.Distinct()
+				.Count();
+		}
+
+		/// <summary>Работы на скважинах участвующих ДЗО, которые сейчас в бурении</summary>
+		private static IQueryable<Guid> ActiveWellWorkIds(CrsContext ctx)
+		{
 			return ctx.wsr_well_work
 				.Join(ctx.CRS_smb_well, uid => uid.dbid, f => f.uidSmbGtm, (ww, smbw) => new {ww, smbw})
 				.Where(h1 => h1.ww.@operator.company.uidParent == CrsDataHelper.RootCompany)
 				.Where(h1 => CrsDataHelper.IncludedSmbDzo.Contains(h1.ww.@operator.dbid))
 				.Where(h1 => h1.smbw.drillBeginActual < DateTime.Now)
 				.Where(h1 => h1.smbw.drillEndActual == null || h1.smbw.drillEndActual > DateTime.Now)
-				.Select(h => h.ww.dbid)
-				.Distinct()
-				.Count();
+				.Select(h => h.ww.dbid);
 		}
 
 		private const string StrВБурении = "В бурении";
@@ -259,12 +265,10 @@ namespace WSReport.Web.Controllers
 			// Скважины в бурении сейчас, по правилу ActiveWellsCount, в доступных пользователю ДЗО
 			var acl = DomainQueryHelper.GetUserAcl(ctx, identity);
 			var now = DateTime.Now;
+			var active = ActiveWellWorkIds(ctx);
 			var wells = DomainQueryHelper.FilterByAcl(ctx.wsr_well_work, acl)
+				.Where(ww => active.Contains(ww.dbid))
 				.Join(ctx.CRS_smb_well, uid => uid.dbid, f => f.uidSmbGtm, (ww, smbw) => new {ww, smbw})
-				.Where(h1 => h1.ww.@operator.company.uidParent == CrsDataHelper.RootCompany)
-				.Where(h1 => CrsDataHelper.IncludedSmbDzo.Contains(h1.ww.@operator.dbid))
-				.Where(h1 => h1.smbw.drillBeginActual < now)
-				.Where(h1 => h1.smbw.drillEndActual == null || h1.smbw.drillEndActual > now)
 				.OrderBy(h => h.ww.@operator.num)
 				.Select(h => new
 				{
@@ -281,27 +285,30 @@ namespace WSReport.Web.Controllers
 				.Select(dzo => new ApiResult
 				{
 					data_id = dzo.Key.dzoId.ToString().ToUpperInvariant(), data_type = 8,
-					json = new
+					json = new[]
 					{
-						objUID = dzo.Key.dzoId.ToString().ToUpperInvariant(),
-						dzoName = dzo.Key.dzoName,
-						dzoFullName = dzo.Key.dzoFullName,
-						localities = dzo.GroupBy(f => new {f.uidLocality, f.localityName}).Select(fld => new
+						new
 						{
-							objUID = fld.Key.uidLocality.ToString().ToUpperInvariant(),
-							localityName = fld.Key.localityName,
-							clusters = fld.GroupBy(f => new {f.uidCluster, f.clusterName}).Select(wc => new
+							objUID = dzo.Key.dzoId.ToString().ToUpperInvariant(),
+							dzoName = dzo.Key.dzoName,
+							dzoFullName = dzo.Key.dzoFullName,
+							localities = dzo.GroupBy(f => new {f.uidLocality, f.localityName}).Select(fld => new
 							{
-								objUID = wc.Key.uidCluster.ToString().ToUpperInvariant(),
-								clusterName = wc.Key.clusterName,
-								wells = wc.OrderByDescending(f => f.drillBeginActual).Select(iGtm => new
+								objUID = fld.Key.uidLocality.ToString().ToUpperInvariant(),
+								localityName = fld.Key.localityName,
+								clusters = fld.GroupBy(f => new {f.uidCluster, f.clusterName}).Select(wc => new
 								{
-									gtmUid = iGtm.gtmId.ToString().ToUpperInvariant(),
-									gtmName = iGtm.gtmName,
-									drillBeginActual = iGtm.drillBeginActual?.ToString("dd.MM.yyyy"),
+									objUID = wc.Key.uidCluster.ToString().ToUpperInvariant(),
+									clusterName = wc.Key.clusterName,
+									wells = wc.OrderByDescending(f => f.drillBeginActual).Select(iGtm => new
+									{
+										gtmUid = iGtm.gtmId.ToString().ToUpperInvariant(),
+										gtmName = iGtm.gtmName,
+										drillBeginActual = iGtm.drillBeginActual?.ToString("dd.MM.yyyy"),
+									}).ToArray()
 								}).ToArray()
 							}).ToArray()
-						}).ToArray()
+						}
 					},
 					changeTime = now, year = now.Year,
 				})

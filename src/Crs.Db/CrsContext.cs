@@ -18,18 +18,10 @@ namespace Crs.Db
 		{
 		}
 
-		public CrsContext(string connectionString)
-			: base(new DataOptions().UsePostgreSQL(connectionString))
-		{
-		}
-
 		/// <summary>Строка подключения из connectionStrings конфигурации</summary>
 		internal static string ReadConnectionString(string name)
 		{
-			var cs = ConfigurationManager.ConnectionStrings[name];
-			if (cs == null || string.IsNullOrWhiteSpace(cs.ConnectionString))
-				throw new ConfigurationErrorsException("Не задана строка подключения " + name);
-			return cs.ConnectionString;
+			return ConfigurationManager.ConnectionStrings[name].ConnectionString;
 		}
 
 		/// <summary>Таблица по типу; для файлов без using LinqToDB</summary>

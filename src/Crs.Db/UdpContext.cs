@@ -18,11 +18,6 @@ namespace Crs.Db
 		{
 		}
 
-		public UdpContext(string connectionString)
-			: base(new DataOptions().UsePostgreSQL(connectionString))
-		{
-		}
-
 		/// <summary>Таблица по типу; для файлов без using LinqToDB</summary>
 		public ITable<T> GetTable<T>() where T : class => DataExtensions.GetTable<T>(this);
 

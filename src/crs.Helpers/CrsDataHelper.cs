@@ -226,7 +226,9 @@ namespace crs.Helpers
 				.Select(f => new { f.uidSmbCompany, f.dzoName, f.uidSmbLocality, f.localityName, f.uidSmbCluster, f.clusterName, f.uidSmbWell, f.wellName })
 				.Distinct()
 				.ToArray();
-			return wells.Select(f => new CompanyStructureItem { dbid = f.uidSmbCompany, name = f.dzoName, uidParent = RootCompany, uidType = CompanyStructure.company })
+			var root = new CompanyStructureItem { dbid = RootCompany, name = ctx.REF_company.Where(f => f.dbid == RootCompany).Select(f => f.name).FirstOrDefault(), uidType = CompanyStructure.company };
+			return new[] { root }
+				.Concat(wells.Select(f => new CompanyStructureItem { dbid = f.uidSmbCompany, name = f.dzoName, uidParent = RootCompany, uidType = CompanyStructure.company }))
 				.Concat(wells.Select(f => new CompanyStructureItem { dbid = f.uidSmbLocality, name = f.localityName, uidParent = f.uidSmbCompany, uidType = CompanyStructure.Field }))
 				.Concat(wells.Select(f => new CompanyStructureItem { dbid = f.uidSmbCluster, name = f.clusterName, uidParent = f.uidSmbLocality, uidType = CompanyStructure.well_cluster }))
 				.Concat(wells.Select(f => new CompanyStructureItem { dbid = f.uidSmbWell, name = f.wellName, uidParent = f.uidSmbCluster, uidType = CompanyStructure.well }))
