@@ -112,9 +112,11 @@ public class AnalyticsTests
 		var drilled = await Get6("Закончено");
 		Assert.Equal(new[] { 0.0, 0, 120, 0, 0, 0 }, drilled["penetration ДЗО-1"]);
 		Assert.Equal(new[] { 0.0, 0, 1, 0, 0, 0 }, drilled["drilledCount ДЗО-1"]);
+		Assert.Equal(new[] { 0.0, 0, 0, 0, 1, 0 }, drilled["buildedCount ДЗО-1"]);
 		var built = await Get6("Построено");
 		Assert.Equal(new[] { 0.0, 0, 0, 0, 120, 0 }, built["penetration ДЗО-1"]);
 		Assert.Equal(new[] { 0.0, 0, 0, 0, 1, 0 }, built["buildedCount ДЗО-1"]);
+		Assert.Equal(new[] { 0.0, 0, 1, 0, 0, 0 }, built["drilledCount ДЗО-1"]);
 	}
 
 	[Fact]
@@ -154,14 +156,14 @@ public class AnalyticsTests
 			"INSERT INTO \"TblNarZakazPosition\"(dbid, \"uidNarZakaz\", price, \"timeCreation\", \"timeEditing\") VALUES (@p3, @p2, 10, now(), now());" +
 			"INSERT INTO \"TblNarZakazPosition2Stage\"(dbid, \"uidNarZakazPosition\", \"uidNarZakazWell\", \"uidNarZakazStage\", \"positionValue\", \"timeCreation\", \"timeEditing\") VALUES (@p4, @p3, @p2, @p2, 50, now(), now());" +
 			"INSERT INTO \"TblNarZakazPositionDay\"(dbid, \"uidNarZakazPosition2Stage\", \"uidSmbWell\", year, month, day, amount, \"timeCreation\", \"timeEditing\") " +
-			"VALUES (gen_random_uuid(), @p4, @p0, @p7, 1, 3, 200, now(), now()), (gen_random_uuid(), @p4, @p0, @p7, 2, 1, 300, now(), now())",
-			w.Gtm, spp, order, pos, p2s, new DateTime(y, 1, 15), new DateTime(y, 2, 15), y);
+			"VALUES (gen_random_uuid(), @p4, @p8, @p7, 1, 3, 200, now(), now()), (gen_random_uuid(), @p4, @p8, @p7, 2, 1, 300, now(), now()), (gen_random_uuid(), @p4, @p0, @p7, 2, 2, 4000, now(), now())",
+			w.Gtm, spp, order, pos, p2s, new DateTime(y, 1, 15), new DateTime(y, 2, 15), y, w.WellId);
 		var url = $"api/fin/ЭБ/Начато/{y}-01-01/{y}-02-28?parameter=sapTotalCost&parameter=dcFactCost&parameter=dcPlanCost&parameter=penetration";
 
 		var fin = Series(await Get(Reader(Data.FinReader, Data.Dzo1), url));
 		Assert.Equal(new[] { 1000.0, 500 }, fin["sapTotalCost ДЗО-1"]);
 		Assert.Equal(new[] { 200.0, 300 }, fin["dcFactCost ДЗО-1"]);
-		Assert.Equal(new[] { 500.0, 0 }, fin["dcPlanCost ДЗО-1"]);
+		Assert.Equal(new[] { 50.0, 0 }, fin["dcPlanCost ДЗО-1"]);
 		Assert.Equal(3, fin.Count);
 		Assert.Empty(Series(await Get(Reader(Data.PhysicReader, Data.Dzo1), url)));
 		Assert.Empty(Series(await Get(Reader(Data.FinReader, Data.Dzo2), url)));

@@ -151,12 +151,13 @@ public class DashboardTests
 		Data.AddDrilling(w2, new DateTime(y, 2, 28), 5, 0);
 		Data.AddDrilling(other, new DateTime(y, 3, 15), 70, 0);
 		var zbs = Guid.Parse("9F7FB794-7A94-47FA-BDBC-0DF73E72BBE6");
-		var (pen, time, drilled, penZbs, unknown) = (Param("penetration", Eb), Param("balanceDuration", Eb), Param("drilledCount", Eb), Param("penetration", zbs), Param("nosuch", Eb));
-		var reader = Data.User(("ДЗО " + Data.Dzo1, Data.Dzo1));
+		var (pen, time, drilled, penZbs, unknown, sap) = (Param("penetration", Eb), Param("balanceDuration", Eb), Param("drilledCount", Eb), Param("penetration", zbs), Param("nosuch", Eb), Param("sapTotalCost", Eb));
+		// без роли финансов финансовый показатель не считается
+		var reader = Data.User(("ДЗО " + Data.Dzo1, Data.Dzo1), (Data.PhysicReader, null));
 
 		var values = Ratings(await Json(await Site.Client(reader).GetAsync(
-			$"api/dzo_rating_calc_val/{Data.Dzo1}/{y}-03-01/{y}-03-31?pid={pen}&pid={time}&pid={drilled}&pid={penZbs}&pid={unknown}&pid={Guid.NewGuid()}")),
-			pen, time, drilled, penZbs, unknown);
+			$"api/dzo_rating_calc_val/{Data.Dzo1}/{y}-03-01/{y}-03-31?pid={pen}&pid={time}&pid={drilled}&pid={penZbs}&pid={unknown}&pid={sap}&pid={Guid.NewGuid()}")),
+			pen, time, drilled, penZbs, unknown, sap);
 		var at = $"{Data.Dzo1} {{0}} {y}-03-01";
 		Assert.Equal(new Dictionary<string, double?>
 		{

@@ -73,18 +73,18 @@ public static class Data
 			w.Gtm, id[1], id[2], id[3], id[4], id[5], id[6], id[7], id[8], id[9], time, (object)penetration ?? DBNull.Value, seconds, lostReason ?? Guid.Empty);
 	}
 
-	/// <summary>Затраты скважины: проводка SAP по её СПП-элементу, позиция наряд-заказа с планом plan (объём × цена 1) и суточные суммы факта.</summary>
+	/// <summary>Затраты скважины: проводка SAP по её СПП-элементу, позиция наряд-заказа (цена 3) с плановой стоимостью plan и суточные суммы факта скважины.</summary>
 	public static void AddCosts(Well w, DateTime sapDate, decimal sap, double plan, params (DateTime day, double amount)[] days)
 	{
 		var (spp, nzWell, pos, p2s) = (Site.Unique("spp"), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
 		Site.Sql("wellsite", "UPDATE \"CRS_smb_well\" SET \"uidNarZakazWell\" = @p1 WHERE \"uidSmbGtm\" = @p0;" +
 			"INSERT INTO \"CRS_sap_spp\"(\"uidSpp\", \"uidSmbGtm\") VALUES (@p2, @p0);" +
 			"INSERT INTO \"CRS_sap_transaction\"(dbid, \"WorkBreakdownStructure\", \"PostingDate\", \"Ammount\") VALUES (gen_random_uuid(), @p2, @p5, @p6);" +
-			"INSERT INTO \"TblNarZakazPosition\"(dbid, \"uidNarZakaz\", price, \"timeCreation\", \"timeEditing\") VALUES (@p3, @p1, 1, now(), now());" +
+			"INSERT INTO \"TblNarZakazPosition\"(dbid, \"uidNarZakaz\", price, \"timeCreation\", \"timeEditing\") VALUES (@p3, @p1, 3, now(), now());" +
 			"INSERT INTO \"TblNarZakazPosition2Stage\"(dbid, \"uidNarZakazPosition\", \"uidNarZakazWell\", \"uidNarZakazStage\", \"positionValue\", \"timeCreation\", \"timeEditing\") VALUES (@p4, @p3, @p1, @p1, @p7, now(), now())",
 			w.Gtm, nzWell, spp, pos, p2s, sapDate, sap, plan);
 		foreach (var (day, amount) in days)
 			Site.Sql("wellsite", "INSERT INTO \"TblNarZakazPositionDay\"(dbid, \"uidNarZakazPosition2Stage\", \"uidSmbWell\", year, month, day, amount, \"timeCreation\", \"timeEditing\") " +
-				"VALUES (gen_random_uuid(), @p0, @p1, @p2, @p3, @p4, @p5, now(), now())", p2s, w.Gtm, day.Year, day.Month, day.Day, amount);
+				"VALUES (gen_random_uuid(), @p0, @p1, @p2, @p3, @p4, @p5, now(), now())", p2s, w.WellId, day.Year, day.Month, day.Day, amount);
 	}
 }

@@ -75,16 +75,17 @@ public class PivotTests
 		Data.AddDrilling(Data.AddWell(Data.Dzo1, drillEnd: new DateTime(y + 1, 1, 1)), new DateTime(y, 1, 10), 7, 0);
 		var user = Reader(Data.PhysicReader, Data.FinReader);
 		var fields = new[] { "penetration", "balanceDuration", "incidentDuration", "incidentCount", "sapTotalCost", "dcPlanCost", "dcFactCost" };
+		var counts = new[] { "drilledCount", "buildedCount", "enteredCount" };
 
-		var (_, drilled) = await Pivot(user, $"ЭБ/Закончено/{y}-01-01/{y}-06-30");
-		Assert.Equal(new[] { $"{w.Name} {y}-02" }, drilled.Keys);
-		Assert.Equal(new[] { 160.0, 1.5, 0.5, 1, 1000, 500, 500 }, Ns(drilled.Values.Single(), fields));
-		Assert.Equal(1, N(drilled.Values.Single(), "drilledCount"));
-
-		var (_, built) = await Pivot(user, $"ЭБ/Построено/{y}-01-01/{y}-06-30");
-		Assert.Equal(new[] { $"{w.Name} {y}-05" }, built.Keys);
-		Assert.Equal(new[] { 160.0, 1.5, 0.5, 1, 1000, 500, 500 }, Ns(built.Values.Single(), fields));
-		Assert.Equal(1, N(built.Values.Single(), "buildedCount"));
+		// факты — в месяц конца скважины, счётчики скважин — в месяц своего события (бурение 02, ввод 03, строительство 05)
+		foreach (var (state, month) in new[] { ("Закончено", 2), ("Построено", 5) })
+		{
+			var (_, rows) = await Pivot(user, $"ЭБ/{state}/{y}-01-01/{y}-06-30");
+			Assert.Equal(new[] { 2, 3, 5 }.Select(m => $"{w.Name} {y}-0{m}"), rows.Keys.OrderBy(f => f));
+			Assert.Equal(new[] { 160.0, 1.5, 0.5, 1, 1000, 500, 500 }, Ns(rows[$"{w.Name} {y}-0{month}"], fields));
+			Assert.Equal(new[] { 1.0, 0, 0, 0, 0, 1, 0, 1, 0 }, new[] { 2, 3, 5 }.SelectMany(m => Ns(rows[$"{w.Name} {y}-0{m}"], counts)));
+		}
+		Assert.Equal(new[] { $"{w.Name} {y}-02" }, (await Pivot(user, $"ЭБ/Закончено/{y}-01-01/{y}-02-28")).rows.Keys);
 
 		Assert.Empty((await Pivot(user, $"ЭБ/Построено/{y}-01-01/{y}-05-09")).rows);
 	}

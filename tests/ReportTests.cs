@@ -47,9 +47,9 @@ public class ReportTests
 	[Fact]
 	public async Task NameHasKindWellsAndPeriod()
 	{
-		var (w1, w2) = (Data.AddWell(Data.Dzo1), Data.AddWell(Data.Dzo1));
+		var (w1, w2, other) = (Data.AddWell(Data.Dzo1), Data.AddWell(Data.Dzo1), Data.AddWell(Data.Dzo2));
 		var user = Reader(Data.PhysicReader);
-		var (status, text) = await Post(user, "api/reportname", Order("WellCard", w1, w2));
+		var (status, text) = await Post(user, "api/reportname", Order("WellCard", w1, other, w2));
 		Assert.Equal(HttpStatusCode.OK, status);
 		Assert.Equal($"Карточки скважин: М-{w1.Name}, куст К-{w1.Name}, скв. {w1.Name}; М-{w2.Name}, куст К-{w2.Name}, скв. {w2.Name} с 01.01.2024 по 31.03.2024", JsonSerializer.Deserialize<string>(text));
 		Assert.Equal(HttpStatusCode.BadRequest, (await Post(user, "api/reportname", new { ReportType = "WellCard" })).status);

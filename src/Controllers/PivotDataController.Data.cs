@@ -33,20 +33,16 @@ namespace WSReport.Web.Controllers
 				var gtms = wells.Keys.ToArray();
 
 				// счётчики скважин и затраты — общие показатели аналитики, каждый только своему читателю
-				var measures = new Dictionary<string, Action<DailyCostItemBase, double>>();
-				if (CrsDataHelper.IsPhysicReader(identity))
+				var measures = new Dictionary<string, Action<DailyCostItemBase, double>>
 				{
-					measures.Add("drilledCount", (item, value) => item.drilledCount += (int)value);
-					measures.Add("buildedCount", (item, value) => item.buildedCount += (int)value);
-					measures.Add("enteredCount", (item, value) => item.enteredCount += (int)value);
-				}
-				if (CrsDataHelper.IsFinReader(identity))
-				{
-					measures.Add("sapTotalCost", (item, value) => item.sapTotalCost += (decimal)value);
-					measures.Add("dcPlanCost", (item, value) => item.dcPlanCost = (item.dcPlanCost ?? 0) + (decimal)value);
-					measures.Add("dcFactCost", (item, value) => item.dcFactCost = (item.dcFactCost ?? 0) + (decimal)value);
-				}
-				foreach (var measure in measures)
+					{ "drilledCount", (item, value) => item.drilledCount += (int)value },
+					{ "buildedCount", (item, value) => item.buildedCount += (int)value },
+					{ "enteredCount", (item, value) => item.enteredCount += (int)value },
+					{ "sapTotalCost", (item, value) => item.sapTotalCost += (decimal)value },
+					{ "dcPlanCost", (item, value) => item.dcPlanCost = (item.dcPlanCost ?? 0) + (decimal)value },
+					{ "dcFactCost", (item, value) => item.dcFactCost = (item.dcFactCost ?? 0) + (decimal)value },
+				};
+				foreach (var measure in measures.Where(f => CrsAnaliticHelperEx.CanRead(identity, CrsAnaliticHelperEx.GetMeasure(f.Key))))
 				{
 					foreach (var row in CrsAnaliticHelperEx.GetMeasureRows(db, CrsAnaliticHelperEx.GetMeasure(measure.Key), mode, start, end, drillType, gtms))
 					{

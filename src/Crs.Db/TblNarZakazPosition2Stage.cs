@@ -3,7 +3,7 @@ using LinqToDB.Mapping;
 
 namespace Crs.Db
 {
-	/// <summary>Плановый объём позиции на этапе скважины</summary>
+	/// <summary>Плановая стоимость позиции на этапе скважины</summary>
 	[Table("TblNarZakazPosition2Stage")]
 	public class TblNarZakazPosition2Stage
 	{

@@ -26,6 +26,8 @@ namespace crs.Helpers
 			public string Caption;
 			public string Unit;
 			public bool Fin;
+			/// <summary>Счётчик скважин: строки на дату своего события в любом режиме</summary>
+			public bool OwnDate;
 			/// <summary>(контекст, режим, начало, конец (не включая), вид бурения, ГТМ режима) → строки</summary>
 			public Func<CrsContext, Mode, DateTime, DateTime, Guid, Guid[], IEnumerable<MeasureRow>> Rows;
 		}
@@ -45,11 +47,11 @@ namespace crs.Helpers
 			new Measure { Name = "incidentCount", Caption = "Кол-во аварий", Unit = "шт", Rows = (db, mode, start, end, dt, gtms) =>
 				PivotDataController.GetIncidentQuery(db, mode, start, end, dt, GetRefIncidents(db), gtms, gtms)
 					.Select(f => new MeasureRow { GtmId = f.GtmId, Date = f.Date, Value = 1 }).ToArray() },
-			new Measure { Name = "drilledCount", Caption = "Зак. бурением", Unit = "шт", Rows = (db, mode, start, end, dt, gtms) =>
+			new Measure { Name = "drilledCount", OwnDate = true, Caption = "Зак. бурением", Unit = "шт", Rows = (db, mode, start, end, dt, gtms) =>
 				GetWellEvents(db, gtms, f => f.drillEndActual) },
-			new Measure { Name = "buildedCount", Caption = "Зак. стр-вом", Unit = "шт", Rows = (db, mode, start, end, dt, gtms) =>
+			new Measure { Name = "buildedCount", OwnDate = true, Caption = "Зак. стр-вом", Unit = "шт", Rows = (db, mode, start, end, dt, gtms) =>
 				GetWellEvents(db, gtms, f => f.explorationEndActual) },
-			new Measure { Name = "enteredCount", Caption = "Введено", Unit = "шт", Rows = (db, mode, start, end, dt, gtms) =>
+			new Measure { Name = "enteredCount", OwnDate = true, Caption = "Введено", Unit = "шт", Rows = (db, mode, start, end, dt, gtms) =>
 				GetWellEvents(db, gtms, f => f.dataVvodaVOsnovnyeFondy) },
 			// Проводки SAP по СПП-элементам скважины
 			new Measure { Name = "sapTotalCost", Caption = "(SAP) Стоимость", Unit = "руб", Fin = true, Rows = (db, mode, start, end, dt, gtms) =>
@@ -57,30 +59,35 @@ namespace crs.Helpers
 					join s in db.CRS_sap_spp on t.WorkBreakdownStructure equals s.uidSpp
 					where gtms.Contains(s.uidSmbGtm.Value)
 					select new MeasureRow { GtmId = s.uidSmbGtm.Value, Date = t.PostingDate, Value = (double)t.Ammount }).ToArray() },
-			// Суточные суммы позиций наряд-заказа по скважине наряд-заказа
+			// Суточные суммы позиций наряд-заказа скважины по скважине наряд-заказа
 			new Measure { Name = "dcFactCost", Caption = "(Ст-Д) Стоимость (факт)", Unit = "руб", Fin = true, Rows = (db, mode, start, end, dt, gtms) =>
 				(from d in db.TblNarZakazPositionDay
 					join p in db.TblNarZakazPosition2Stage on d.uidNarZakazPosition2Stage equals p.dbid
 					join w in db.CRS_smb_well on p.uidNarZakazWell equals w.uidNarZakazWell
-					where gtms.Contains(w.uidSmbGtm)
+					where gtms.Contains(w.uidSmbGtm) && d.uidSmbWell == w.uidSmbWell
 					select new { w.uidSmbGtm, d.year, d.month, d.day, d.amount }).ToArray()
 					.Select(f => new MeasureRow { GtmId = f.uidSmbGtm, Date = new DateTime(f.year, f.month, f.day), Value = f.amount }) },
-			// Плановый объём позиции на этапе по её цене, на дату первой суточной записи позиции
+			// Плановая стоимость позиции на этапе, на дату первой суточной записи позиции
 			new Measure { Name = "dcPlanCost", Caption = "(Ст-Д) Стоимость (план)", Unit = "руб", Fin = true, Rows = (db, mode, start, end, dt, gtms) =>
 				(from p in db.TblNarZakazPosition2Stage
-					join n in db.TblNarZakazPosition on p.uidNarZakazPosition equals n.dbid
 					join w in db.CRS_smb_well on p.uidNarZakazWell equals w.uidNarZakazWell
 					where gtms.Contains(w.uidSmbGtm)
 					select new
 					{
 						w.uidSmbGtm,
-						Value = p.positionValue * (n.price ?? 0),
+						Value = p.positionValue,
 						First = db.TblNarZakazPositionDay.Where(d => d.uidNarZakazPosition2Stage == p.dbid)
 							.OrderBy(d => d.year).ThenBy(d => d.month).ThenBy(d => d.day)
 							.Select(d => new { d.year, d.month, d.day }).FirstOrDefault()
 					}).ToArray()
 					.Select(f => new MeasureRow { GtmId = f.uidSmbGtm, Date = f.First == null ? (DateTime?)null : new DateTime(f.First.year, f.First.month, f.First.day), Value = f.Value }) },
 		};
+
+		/// <summary>Может ли пользователь читать показатель: финансовый — читатель финансов, физический — читатель физики</summary>
+		internal static bool CanRead(IIdentity identity, Measure measure)
+		{
+			return measure.Fin ? CrsDataHelper.IsFinReader(identity) : CrsDataHelper.IsPhysicReader(identity);
+		}
 
 		/// <summary>Показатель по коду; null, если такого нет</summary>
 		internal static Measure GetMeasure(string name)
@@ -101,10 +108,12 @@ namespace crs.Helpers
 			return PivotDataController.GetIncidentHierarchyCte(db, f => f.dbid == ref_losttime_reason.Аварии).Select(f => f.dbid).ToArray();
 		}
 
-		/// <summary>Скважины с датой события (окончание бурения, строительства, ввод): по одной на дату события</summary>
+		/// <summary>Скважины (неудалённые, по одной на ГТМ) с датой события (окончание бурения, строительства, ввод): по одной на дату события</summary>
 		private static IEnumerable<MeasureRow> GetWellEvents(CrsContext db, Guid[] gtms, Func<CRS_smb_well, DateTime?> date)
 		{
-			return db.CRS_smb_well.Where(f => gtms.Contains(f.uidSmbGtm)).ToArray()
+			return db.CRS_smb_well.Where(f => !f.isDeleted && gtms.Contains(f.uidSmbGtm)).ToArray()
+				.GroupBy(f => f.uidSmbGtm)
+				.Select(f => f.First())
 				.Where(f => date(f) != null)
 				.Select(f => new MeasureRow { GtmId = f.uidSmbGtm, Date = date(f), Value = 1 });
 		}
@@ -132,6 +141,7 @@ namespace crs.Helpers
 		/// <summary>
 		/// Строки показателя по ГТМ gtms за [start, end): в режиме Calendar — на дату самой строки, в режимах
 		/// Drilled и Builded — скважины, законченные бурением (построенные) в периоде, все их строки на эту дату
+		/// (счётчики скважин — на дату своего события в периоде)
 		/// </summary>
 		internal static IEnumerable<MeasureRow> GetMeasureRows(CrsContext db, Measure measure, Mode mode, DateTime start, DateTime end, Guid drillType, Guid[] gtms)
 		{
@@ -140,51 +150,50 @@ namespace crs.Helpers
 				return measure.Rows(db, mode, start, end, drillType, gtms).Where(f => f.Date >= start && f.Date < end).ToArray();
 			}
 
-			var ends = db.CRS_smb_well.Where(f => gtms.Contains(f.uidSmbGtm))
-				.Select(f => new { f.uidSmbGtm, Date = mode == Mode.Drilled ? f.drillEndActual : f.explorationEndActual })
+			var ends = GetWellEvents(db, gtms, f => mode == Mode.Drilled ? f.drillEndActual : f.explorationEndActual)
 				.Where(f => f.Date >= start && f.Date < end)
-				.ToArray()
-				.GroupBy(f => f.uidSmbGtm)
-				.ToDictionary(f => f.Key, f => f.First().Date);
+				.ToDictionary(f => f.GtmId, f => f.Date);
 
-			return measure.Rows(db, mode, start, end, drillType, ends.Keys.ToArray())
-				.Select(f => new MeasureRow { GtmId = f.GtmId, Date = ends[f.GtmId], Value = f.Value })
+			var rows = measure.Rows(db, mode, start, end, drillType, ends.Keys.ToArray());
+			return (measure.OwnDate
+					? rows.Where(f => f.Date >= start && f.Date < end)
+					: rows.Select(f => new MeasureRow { GtmId = f.GtmId, Date = ends[f.GtmId], Value = f.Value }))
 				.ToArray();
 		}
 
 		/// <summary>Список физических показателей</summary>
 		public static ParameterInfo[] GetPhysParams()
 		{
-			return GetParameterInfos(false);
+			return GetParameterInfos(f => !f.Fin);
 		}
 
 		/// <summary>Список финансовых показателей (статей затрат), доступных пользователю</summary>
 		public static ParameterInfo[] GetCostParameters(IIdentity identity)
 		{
-			return CrsDataHelper.IsFinReader(identity) ? GetParameterInfos(true) : new ParameterInfo[0];
+			return GetParameterInfos(f => f.Fin && CanRead(identity, f));
 		}
 
-		private static ParameterInfo[] GetParameterInfos(bool fin)
+		private static ParameterInfo[] GetParameterInfos(Func<Measure, bool> where)
 		{
-			return Measures.Where(f => f.Fin == fin).Select(f => new ParameterInfo { Name = f.Name, Caption = f.Caption, Unit = f.Unit }).ToArray();
+			return Measures.Where(where).Select(f => new ParameterInfo { Name = f.Name, Caption = f.Caption, Unit = f.Unit }).ToArray();
 		}
 
 		/// <summary>Описания финансовых графиков, доступных пользователю</summary>
 		public static ChartInfo[] GetFinChartInfos(IIdentity identity)
 		{
-			return CrsDataHelper.IsFinReader(identity) ? GetChartInfos(true) : new ChartInfo[0];
+			return GetChartInfos(identity, true);
 		}
 
 		/// <summary>Описания физических графиков, доступных пользователю</summary>
 		public static ChartInfo[] GetPhysChartInfos(IIdentity identity)
 		{
-			return CrsDataHelper.IsPhysicReader(identity) ? GetChartInfos(false) : new ChartInfo[0];
+			return GetChartInfos(identity, false);
 		}
 
-		/// <summary>По графику на показатель</summary>
-		private static ChartInfo[] GetChartInfos(bool fin)
+		/// <summary>По графику на показатель, который пользователь может читать</summary>
+		private static ChartInfo[] GetChartInfos(IIdentity identity, bool fin)
 		{
-			return Measures.Where(f => f.Fin == fin)
+			return Measures.Where(f => f.Fin == fin && CanRead(identity, f))
 				.Select(f => new ChartInfo { Name = f.Name, Caption = f.Caption + ", " + f.Unit, Parameters = new[] { f.Name } }).ToArray();
 		}
 
@@ -194,9 +203,7 @@ namespace crs.Helpers
 			Guid? branchId, Guid? localityId, Guid? clusterId, Guid? wellId,
 			Dn7GsEnum? dn7Gs, Dn7NnsEnum? dn7Nns, WellCategoryEnum? categories = null, Dn7WellTypeEnum? profiles = null, bool? lastParValueOnly = false)
 		{
-			return CrsDataHelper.IsPhysicReader(identity)
-				? GetOuts(identity, false, drillType, wellState, start, end, parameters, periodBy, targetObject, branchId, localityId, clusterId, wellId, dn7Gs, dn7Nns, categories, profiles, lastParValueOnly)
-				: new ParameterOut[0];
+			return GetOuts(identity, false, drillType, wellState, start, end, parameters, periodBy, targetObject, branchId, localityId, clusterId, wellId, dn7Gs, dn7Nns, categories, profiles, lastParValueOnly);
 		}
 
 		/// <summary>Ряды финансовых показателей; фильтры dn7, категории и профиля идут до идентификаторов объектов</summary>
@@ -205,9 +212,7 @@ namespace crs.Helpers
 			Dn7GsEnum? dn7Gs, Dn7NnsEnum? dn7Nns, WellCategoryEnum? categories, Dn7WellTypeEnum? profiles,
 			Guid? branchId, Guid? localityId, Guid? clusterId, Guid? wellId, bool? lastParValueOnly = false)
 		{
-			return CrsDataHelper.IsFinReader(identity)
-				? GetOuts(identity, true, drillType, wellState, start, end, parameters, periodBy, targetObject, branchId, localityId, clusterId, wellId, dn7Gs, dn7Nns, categories, profiles, lastParValueOnly)
-				: new ParameterOut[0];
+			return GetOuts(identity, true, drillType, wellState, start, end, parameters, periodBy, targetObject, branchId, localityId, clusterId, wellId, dn7Gs, dn7Nns, categories, profiles, lastParValueOnly);
 		}
 
 		private static ParameterOut[] GetOuts(IIdentity identity, bool fin, DrillTypeEnum drillType, WellStateEnum wellState, DateTime start, DateTime end, string[] parameters,
@@ -215,7 +220,7 @@ namespace crs.Helpers
 			Guid? branchId, Guid? localityId, Guid? clusterId, Guid? wellId,
 			Dn7GsEnum? dn7Gs, Dn7NnsEnum? dn7Nns, WellCategoryEnum? categories, Dn7WellTypeEnum? profiles, bool? lastParValueOnly)
 		{
-			var measures = (parameters ?? new string[0]).Select(GetMeasure).Where(f => f != null && f.Fin == fin).ToArray();
+			var measures = (parameters ?? new string[0]).Select(GetMeasure).Where(f => f != null && f.Fin == fin && CanRead(identity, f)).ToArray();
 			if (measures.Length == 0)
 			{
 				return new ParameterOut[0];
@@ -257,8 +262,7 @@ namespace crs.Helpers
 				foreach (var measure in measures)
 				{
 					var rows = GetMeasureRows(db, measure, mode, start.Date, endExcl, drillTypeId, gtms)
-						.Select(f => new { Object = GetObject(wells[f.GtmId], targetObject), Period = GetPeriod(f.Date.Value, periodBy), f.Value })
-						.Where(f => periods.Contains(f.Period));
+						.Select(f => new { Object = GetObject(wells[f.GtmId], targetObject), Period = GetPeriod(f.Date.Value, periodBy), f.Value });
 
 					result.AddRange(rows.GroupBy(f => f.Object)
 						.OrderBy(f => f.Key.Item2)

@@ -46,7 +46,7 @@ namespace crs.Helpers
 			return Read(db, identity);
 		}
 
-		/// <summary>Расчётные значения показателей paramId по фактам скважин ДЗО за период [dateFrom, dateTo]</summary>
+		/// <summary>Расчётные значения показателей paramId, которые пользователь может читать, по фактам скважин ДЗО за период [dateFrom, dateTo]</summary>
 		public static DzoRatingDataItem[] Calculate(CrsContext db, IIdentity identity, Guid dzoId, DateTime dateFrom, DateTime dateTo, Guid[] paramId)
 		{
 			if (!DomainQueryHelper.GetUserAcl(db, identity).Allows(dzoId))
@@ -59,7 +59,7 @@ namespace crs.Helpers
 			var endExcl = dateTo.Date.AddDays(1);
 			return db.CRS_dzo_rating_param.Where(f => ids.Contains(f.dbid)).ToArray()
 				.Select(f => new { Param = f, Measure = CrsAnaliticHelperEx.GetMeasure(f.measure) })
-				.Where(f => f.Measure != null)
+				.Where(f => f.Measure != null && CrsAnaliticHelperEx.CanRead(identity, f.Measure))
 				.Select(f =>
 				{
 					var gtms = (from w in db.GetTableSmbWell(identity, w => w.uidSmbCompany == dzoId)

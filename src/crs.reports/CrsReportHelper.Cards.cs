@@ -21,8 +21,8 @@ namespace crs.reports
 			return new CardRow { Показатель = caption, Значение = value };
 		}
 
-		/// <summary>Карточка скважины в .xls: по строке на атрибут и показатель; null, если скважина недоступна</summary>
-		public static byte[] GetWellCardXls(GtmReportContext context)
+		/// <summary>Карточка скважины в .xls: по строке на атрибут и показатель (финансовые — при fin); null, если скважина недоступна</summary>
+		public static byte[] GetWellCardXls(GtmReportContext context, bool fin = true)
 		{
 			using (var db = CrsDataHelper.CreateWellsiteContext(context.Identity))
 			{
@@ -30,7 +30,8 @@ namespace crs.reports
 				if (card == null)
 					return null;
 				CrsAnaliticHelperEx.GetPhysPlanParameters(db, context.Identity, card, context.GtmId);
-				CrsAnaliticHelperEx.GetFinParameters(db, context.Identity, card, context.GtmId);
+				if (fin)
+					CrsAnaliticHelperEx.GetFinParameters(db, context.Identity, card, context.GtmId);
 
 				var rows = new[]
 				{

@@ -95,7 +95,6 @@ namespace crs.reports
 		/// <summary>Книга .xls карточек доступных скважин (GetWellCardXls), по листу на скважину; без fin — без финансовых строк</summary>
 		private static byte[] GetWellCardsXls(IIdentity identity, Guid[] wellIds, bool fin)
 		{
-			var finCaptions = CrsAnaliticHelperEx.Measures.Where(f => f.Fin).Select(f => f.Caption + ", " + f.Unit).ToArray();
 			var workbook = new HSSFWorkbook();
 			using (var db = CrsDataHelper.CreateWellsiteContext(identity))
 			{
@@ -108,18 +107,12 @@ namespace crs.reports
 					.ToArray();
 				for (var i = 0; i < wells.Length; i++)
 				{
-					var card = GetWellCardXls(new GtmReportContext { Identity = identity, GtmId = wells[i].uidSmbGtm });
+					var card = GetWellCardXls(new GtmReportContext { Identity = identity, GtmId = wells[i].uidSmbGtm }, fin);
 					if (card == null)
 						continue;
 
 					var name = WorkbookUtil.CreateSafeSheetName(i + 1 + ". " + wells[i].wellName);
 					((HSSFSheet)new HSSFWorkbook(new MemoryStream(card)).GetSheetAt(0)).CopyTo(workbook, name, true, false);
-					var sheet = workbook.GetSheet(name);
-					foreach (var row in Enumerable.Range(0, sheet.LastRowNum + 1).Select(sheet.GetRow)
-						.Where(f => !fin && f != null && finCaptions.Contains(f.GetCell(0)?.StringCellValue)).ToArray())
-					{
-						sheet.RemoveRow(row);
-					}
 				}
 			}
 
@@ -130,11 +123,12 @@ namespace crs.reports
 			}
 		}
 
-		/// <summary>Имя отчёта: вид отчёта, скважины и период</summary>
+		/// <summary>Имя отчёта: вид отчёта, доступные пользователю скважины и период</summary>
 		public static string CreateReportName(CrsContext db, IIdentity identity, ReportData report)
 		{
 			var kind = GetAllowedReports(identity).FirstOrDefault(f => f.ReportType == report.ReportType)?.Name ?? report.ReportType;
-			var name = kind + ": " + string.Join("; ", CrsDataHelper.GetWellPathName(db, report.Objects));
+			var visible = db.GetTableSmbWell(identity).Where(f => report.Objects.Contains(f.uidSmbWell)).Select(f => f.uidSmbWell).ToArray();
+			var name = kind + ": " + string.Join("; ", CrsDataHelper.GetWellPathName(db, report.Objects.Where(visible.Contains).ToArray()));
 			if (report.Start != null)
 				name += " с " + report.Start.Value.ToString("dd.MM.yyyy");
 			if (report.End != null)
