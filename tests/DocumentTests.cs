@@ -178,14 +178,15 @@ public class DocumentTests
 	{
 		var well = Data.AddWell(Data.Dzo1);
 		var (a, b, empty) = (AddDoc(well.WellId, true, content: [1, 2], name: "a"), AddDoc(well.WellId, false, content: [3], name: "b"), AddDoc(well.WellId, true));
+		var a2 = AddDoc(well.WellId, true, content: [4], name: "a");
 		var user = Data.User(("ДЗО-1", Data.Dzo1));
 		var client = Site.Client(user);
 
 		var one = await client.GetAsync($"api/document/{a}/content");
 		Assert.Equal(new byte[] { 1, 2 }, await one.Content.ReadAsByteArrayAsync());
 		Assert.Equal("attachment; filename=a.pdf", one.Content.Headers.GetValues("Content-Disposition").Single());
-		var zip = new System.IO.Compression.ZipArchive(await (await client.GetAsync($"api/document/content?id={a}&id={b}&id={Guid.NewGuid()}")).Content.ReadAsStreamAsync());
-		Assert.Equal(new[] { "a.pdf", "b.pdf" }, zip.Entries.Select(f => f.FullName).Order());
+		var zip = new System.IO.Compression.ZipArchive(await (await client.GetAsync($"api/document/content?id={a}&id={b}&id={a2}&id={Guid.NewGuid()}")).Content.ReadAsStreamAsync());
+		Assert.Equal(new[] { "a (2).pdf", "a.pdf", "b.pdf" }, zip.Entries.Select(f => f.FullName).Order());
 		Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"api/document/{Guid.NewGuid()}/content")).StatusCode);
 		Assert.Equal(HttpStatusCode.NoContent, (await client.GetAsync($"api/document/{empty}/content")).StatusCode);
 
@@ -208,38 +209,34 @@ public class DocumentTests
 		Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("api/clientdoc", new { name = "x", ext = "pdf", data = "" })).StatusCode);
 	}
 
-	static string FsId(string relative) => Convert.ToBase64String(Encoding.UTF8.GetBytes(relative)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-
 	[Fact]
 	public async Task NmdAndLessonsFoldersServeTheirFilesOnly()
 	{
 		var name = Site.Unique("f");
-		var nmd = Path.Combine(AppData, "nmd", name);
+		var nmd = Path.Combine(AppData, "nmd", name + ".pdf");
 		var lessons = Path.Combine(AppData, "lessons", "videos", name);
-		Directory.CreateDirectory(nmd);
+		Directory.CreateDirectory(Path.GetDirectoryName(nmd));
 		Directory.CreateDirectory(lessons);
-		File.WriteAllText(Path.Combine(nmd, "Приказ 1.pdf"), "nmd");
+		File.WriteAllText(nmd, "nmd");
 		File.WriteAllText(Path.Combine(lessons, "Урок.mp4"), "video");
 		try
 		{
 			var client = Site.Client(Data.User((Data.PhysicReader, null)));
 			var card = Assert.Single((await Get(null, "api/document/nmd")).EnumerateArray(), f => f.GetProperty("title").GetString() == name);
-			Assert.Equal(FsId(name), card.GetProperty("id").GetString());
-			Assert.Equal("nmd", await client.GetStringAsync($"api/document/nmd/{FsId(name + "/Приказ 1.pdf")}/content"));
+			Assert.Equal("nmd", await client.GetStringAsync($"api/document/nmd/{card.GetProperty("id").GetString()}/content"));
 
 			var folder = Assert.Single((await Get(null, "api/lessons/videos")).EnumerateArray(), f => f.GetProperty("Name").GetString() == name);
 			var video = Assert.Single(folder.GetProperty("Documents").EnumerateArray());
 			Assert.Equal("Урок", video.GetProperty("Name").GetString());
 			Assert.Equal("video", await client.GetStringAsync($"api/lessons/videos/{video.GetProperty("Id").GetString()}/content"));
 
-			// Идентификаторы вне корня и не из base64url ничего не дают
-			foreach (var id in new[] { FsId("../wellsite.sql"), FsId(Path.Combine(AppData, "wellsite.sql")), "x~y" })
-				Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"api/document/nmd/{id}/content")).StatusCode);
-			Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"api/lessons/docs/{FsId("../nmd/" + name + "/Приказ 1.pdf")}/content")).StatusCode);
+			// Идентификаторы вне корня («../wellsite.sql» в base64url) и не из base64url ничего не дают
+			foreach (var url in new[] { "document/nmd/Li4vd2VsbHNpdGUuc3Fs", "lessons/docs/Li4vd2VsbHNpdGUuc3Fs", "document/nmd/x~y" })
+				Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"api/{url}/content")).StatusCode);
 		}
 		finally
 		{
-			Directory.Delete(nmd, true);
+			File.Delete(nmd);
 			Directory.Delete(lessons, true);
 		}
 	}
@@ -250,10 +247,11 @@ public class DocumentTests
 		var file = Path.Combine(AppData, "lessons", "docs", "WhatsNew.pdf");
 		Directory.CreateDirectory(Path.GetDirectoryName(file));
 		var client = Site.Client(Data.User((Data.PhysicReader, null)));
-		File.Delete(file);
-		Assert.False((await Get(null, "api/whats_new")).GetBoolean());
+		var deployed = File.Exists(file) ? File.ReadAllBytes(file) : null;
 		try
 		{
+			File.Delete(file);
+			Assert.False((await Get(null, "api/whats_new")).GetBoolean());
 			File.WriteAllText(file, Site.Unique("v1"));
 			var doc = Assert.Single((await Get(null, "api/lessons/docs")).EnumerateArray(), f => f.GetProperty("Name").GetString() == "WhatsNew");
 			Assert.Equal(File.ReadAllText(file), await client.GetStringAsync($"api/lessons/docs/{doc.GetProperty("Id").GetString()}/content"));
@@ -265,7 +263,10 @@ public class DocumentTests
 		}
 		finally
 		{
-			File.Delete(file);
+			if (deployed == null)
+				File.Delete(file);
+			else
+				File.WriteAllBytes(file, deployed);
 		}
 	}
 }

@@ -37,7 +37,7 @@ public class DomainServiceTests
 		{
 			new object[] { "№", "Наименование", "Ед. изм.", "Цена", "Бурение", "ВМР" },
 			new object[] { 1, "Суточная ставка", "сут", 100, 500, 200 },
-			new object[] { 2, "Долото", "шт", 50, 300, "x" },
+			new object[] { 2, "Долото", "шт", 50, 300, "=\"x\"" },
 			new object[] { null, "Итого бурение", null, 900 },
 			new object[] { null, "Итого", null, 1000 },
 		};
@@ -45,7 +45,14 @@ public class DomainServiceTests
 		{
 			var row = sheet.CreateRow(r);
 			for (var c = 0; c < rows[r].Length; c++)
-				if (rows[r][c] is string s) row.CreateCell(c).SetCellValue(s);
+				if (rows[r][c] is string f && f.StartsWith("="))
+				{
+					// Формула с текстовым значением
+					var cell = row.CreateCell(c);
+					cell.SetCellFormula(f.Substring(1));
+					cell.SetCellValue("x");
+				}
+				else if (rows[r][c] is string s) row.CreateCell(c).SetCellValue(s);
 				else if (rows[r][c] is int n) row.CreateCell(c).SetCellValue(n);
 		}
 		using var ms = new MemoryStream();

@@ -38,14 +38,14 @@ public class IntegrationTests
 		var files = new[]
 		{
 			Put("sap", name, "uidSpp;SppName;DzoCode", $"{spp};Скв 1;BE1", $"{old};стало;BE1"),
-			Put("sap", name.Replace("spp", "transaction"), "WorkBreakdownStructure;PostingDate;Ammount;VendorCode", $"{spp};2026-03-01;1500.50;{vendor}", $"{spp};2026-03-02;100;{vendor}"),
+			Put("sap", name.Replace("spp", "transaction"), "WorkBreakdownStructure;PostingDate;Ammount;VendorCode", $"{spp};2026-03-01;1500,50;{vendor}", $"{spp};2026-03-02;100.25;{vendor}"),
 			Put("sap", name.Replace("sap_spp", "SapVendor"), "code;VendorName", $"{vendor};Подрядчик"),
 		};
 		try
 		{
 			Assert.Equal(HttpStatusCode.OK, (await Run(Sap)).StatusCode);
 			Assert.Equal(2L, Count("\"CRS_sap_transaction\" WHERE \"WorkBreakdownStructure\" = @p0 AND \"VendorCode\" = @p1", spp, vendor));
-			Assert.Equal(1600.50m, Site.Sql("wellsite", "SELECT sum(\"Ammount\") FROM \"CRS_sap_transaction\" WHERE \"WorkBreakdownStructure\" = @p0", spp));
+			Assert.Equal(1600.75m, Site.Sql("wellsite", "SELECT sum(\"Ammount\") FROM \"CRS_sap_transaction\" WHERE \"WorkBreakdownStructure\" = @p0", spp));
 			Assert.Equal("Подрядчик", Site.Sql("wellsite", "SELECT \"VendorName\" FROM \"CRS_SapVendor\" WHERE code = @p0", vendor));
 			// Известный СПП-элемент: обновлены столбцы файла, ручное сопоставление осталось
 			Assert.Equal("стало|ручное", Site.Sql("wellsite", "SELECT \"SppName\" || '|' || \"ManualWellName\" FROM \"CRS_sap_spp\" WHERE \"uidSpp\" = @p0", old));
@@ -60,9 +60,12 @@ public class IntegrationTests
 		}
 		finally
 		{
-			// Загруженные файлы перенесены в sap/loaded
+			// Загруженные файлы перенесены в sap/loaded; после неудачного запуска — остались в sap
 			foreach (var file in files)
+			{
+				File.Delete(file);
 				File.Delete(Path.Combine(AppData, "sap", "loaded", Path.GetFileName(file)));
+			}
 		}
 	}
 
@@ -77,6 +80,9 @@ public class IntegrationTests
 			Put("smb", "CRS_smb_well_" + name, "uidSmbGtm;uidSmbWell;uidSmbCompany;uidSmbLocality;uidSmbCluster;dzoName;localityName;clusterName;wellName;drillType;profileType",
 				$"{gtm};{Guid.NewGuid()};{Data.Dzo1};{Guid.NewGuid()};{Guid.NewGuid()};ДЗО-1;М-{name};К-{name};{name};1;2"),
 		};
+		// Повторяющийся ГТМ в таблице не мешает загрузке
+		Site.Sql("wellsite", "INSERT INTO \"CRS_smb_well\"(dbid, \"uidSmbGtm\", \"uidSmbWell\", \"uidSmbCompany\", \"uidSmbLocality\", \"uidSmbCluster\", \"localityName\", \"isDeleted\") " +
+			"VALUES (@p0, @p2, @p2, @p2, @p2, @p2, @p3, true), (@p1, @p2, @p2, @p2, @p2, @p2, @p3, true)", Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Site.Unique("М-"));
 		try
 		{
 			Assert.Equal(HttpStatusCode.OK, (await Run(Nsi)).StatusCode);
@@ -103,14 +109,15 @@ public class IntegrationTests
 
 		Assert.Equal(HttpStatusCode.OK, (await Run(Era)).StatusCode);
 		Assert.Equal(plan.GetProperty("name").GetString(), Site.Sql("wellsite", "SELECT name FROM \"CRS_v_drill_plan\" WHERE dbid = @p0", id));
-		Assert.Equal(2L, Count("\"CRS_v_drill_plan_well\" WHERE \"uidPlan\" = @p0", id));
+		Assert.Equal(3L, Count("\"CRS_v_drill_plan_well\" WHERE \"uidPlan\" = @p0", id));
 
 		// Повторная загрузка: согласование плана остаётся, скважины берутся из ЭРА
 		Site.Sql("wellsite", "UPDATE \"CRS_v_drill_plan\" SET \"reviewStatus\" = 2 WHERE dbid = @p0; DELETE FROM \"CRS_v_drill_plan_well\" WHERE dbid = @p1", id, plan.GetProperty("wells")[0].GetProperty("dbid").GetGuid());
 		Assert.Equal(HttpStatusCode.OK, (await Run(Era)).StatusCode);
 		Assert.Equal(2, Site.Sql("wellsite", "SELECT \"reviewStatus\" FROM \"CRS_v_drill_plan\" WHERE dbid = @p0", id));
-		Assert.Equal(2L, Count("\"CRS_v_drill_plan_well\" WHERE \"uidPlan\" = @p0", id));
-		Assert.Equal("планов 1, скважин 2", LastRun(Era, "changes"));
+		Assert.Equal(3L, Count("\"CRS_v_drill_plan_well\" WHERE \"uidPlan\" = @p0", id));
+		// План без скважин и скважины без dbid загружаются
+		Assert.Equal("планов 2, скважин 3", LastRun(Era, "changes"));
 	}
 
 	[Fact]

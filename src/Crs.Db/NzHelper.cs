@@ -51,9 +51,11 @@ namespace Crs.Db
 				var warnings = new List<string>();
 				Func<ICell, double?> number = c =>
 				{
-					if (c == null || c.CellType == CellType.Blank || (c.CellType == CellType.String && string.IsNullOrWhiteSpace(c.StringCellValue)))
+					// Формула — по типу её вычисленного значения
+					var type = c?.CellType == CellType.Formula ? c.CachedFormulaResultType : c?.CellType;
+					if (c == null || type == CellType.Blank || (type == CellType.String && string.IsNullOrWhiteSpace(c.StringCellValue)))
 						return null;
-					if (c.CellType == CellType.Numeric || c.CellType == CellType.Formula)
+					if (type == CellType.Numeric)
 						return c.NumericCellValue;
 					warnings.Add($"Строка {c.RowIndex + 1}, столбец {c.ColumnIndex + 1}: не число «{c}»");
 					return null;

@@ -11,8 +11,10 @@ namespace WSReport.Web.Services
 		/// <summary>Наряд-заказ, привязанный к кусту скважины, с её скважинами и этапами; null, если его нет</summary>
 		private static NarZakaz GetNarZakaz(CrsContext db, IIdentity identity, Guid uidWell)
 		{
+			// Куст — REF_well.uidCluster, как при загрузке и удалении
 			var nz = (from w in db.GetTableSmbWell(identity, f => f.uidSmbWell == uidWell)
-					  join b in db.TblNarZakaz2Object on w.uidSmbCluster equals b.uidObject
+					  join r in db.REF_well on w.uidSmbWell equals r.dbid
+					  join b in db.TblNarZakaz2Object on r.uidCluster equals b.uidObject
 					  join n in db.TblNarZakaz on b.uidNarZakaz equals n.dbid
 					  select new NarZakaz { Id = n.dbid, ClusterId = b.uidObject, Name = n.name, UserCreator = n.creatorName, CreationTime = n.timeCreation })
 				.FirstOrDefault();

@@ -73,7 +73,7 @@ namespace WSReport.Web.Services
                 {
                     var nzUidWell = taskDb.GetTable<wsr_well_work>()
                         .Where(f => f.uidWell == uidWell && f.well.uidCluster != null).Select(f => f.well.uidCluster)
-                        .Single();
+                        .Distinct().Single();
                     var smbDzoId = taskDb.GetTable<CRS_smb_well>().Where(f => f.uidSmbWell == uidWell).Select(f => f.uidSmbCompany).FirstOrDefault();
                     if (smbDzoId == Guid.Empty)
                         throw new ArgumentOutOfRangeException("uidWell", "Не найдена скважина");

@@ -336,7 +336,7 @@ namespace crs.Helpers
 				ClusterName = w.clusterName,
 				WellName = w.wellName,
 				// коды CRS_smb_well.drillType: Well, Embankment, DrillCluster
-				DrillType = new[] { strings.DrillType_Eb, strings.DrillType_Zbs, strings.DrillType_Prb }.ElementAtOrDefault(w.drillType),
+				DrillType = CrsDataHelper.GetDrillTypeName(w.drillType),
 				Profile = ((Dn7WellTypeEnum)w.profileType).GetEnumDisplayName(false),
 				DrillBegin = w.drillBeginActual,
 				DrillEnd = w.drillEndActual,

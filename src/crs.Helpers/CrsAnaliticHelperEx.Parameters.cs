@@ -54,7 +54,7 @@ namespace crs.Helpers
 			// Проводки SAP по СПП-элементам скважины
 			new Measure { Name = "sapTotalCost", Caption = "(SAP) Стоимость", Unit = "руб", Fin = true, Rows = (db, mode, start, end, dt, gtms) =>
 				(from t in db.CRS_sap_transaction
-					join s in db.CRS_sap_spp on t.WorkBreakdownStructure equals s.uidSpp
+					join s in db.GetWellSpp(db.CRS_smb_well) on t.WorkBreakdownStructure equals s.uidSpp
 					where gtms.Contains(s.uidSmbGtm.Value)
 					select new MeasureRow { GtmId = s.uidSmbGtm.Value, Date = t.PostingDate, Value = (double)t.Ammount }).ToArray() },
 			// Суточные суммы позиций наряд-заказа по скважине наряд-заказа

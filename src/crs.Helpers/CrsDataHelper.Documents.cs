@@ -109,14 +109,7 @@ namespace crs.Helpers
 		{
 			var wells = ctx.GetTableSmbWell(identity).Where(f => key == null || f.uidSmbWell == key);
 
-			// СПП привязаны к ГТМ скважины или (api/welldoc) к самой скважине
-			var spp = (from s in ctx.CRS_sap_spp
-					   from w in wells
-					   where s.uidSmbGtm == w.uidSmbWell || s.uidSmbGtm == w.uidSmbGtm
-					   select new { w.uidSmbWell, s.uidSpp })
-				.Distinct()
-				.ToArray()
-				.ToLookup(f => f.uidSmbWell, f => f.uidSpp);
+			var spp = ctx.GetWellSpp(wells).ToArray().ToLookup(f => f.uidSmbWell, f => f.uidSpp);
 
 			var rdTypes = new Guid?[] { RefDocObject.АктГорногоНадзора, RefDocObject.Кс11, RefDocObject.Кс14, RefDocObject.Кс23 };
 			var docs = (from l in ctx.CRS_document2object

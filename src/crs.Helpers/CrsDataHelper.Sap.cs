@@ -33,35 +33,51 @@ namespace crs.Helpers
 			return codes == null ? ctx.CRS_sap_transaction : ctx.CRS_sap_transaction.Where(f => codes.Contains(f.DzoCode));
 		}
 
+		/// <summary>СПП-элемент скважины СМБ (строки CRS_smb_well)</summary>
+		public class WellSpp
+		{
+			public Guid? uidSmbGtm { get; set; }
+
+			public Guid uidSmbWell { get; set; }
+
+			public string uidSpp { get; set; }
+		}
+
+		/// <summary>СПП-элементы скважин wells: CRS_sap_spp.uidSmbGtm — ГТМ скважины (SppController) или сама скважина (api/welldoc)</summary>
+		public static IQueryable<WellSpp> GetWellSpp(this CrsContext ctx, IQueryable<CRS_smb_well> wells)
+		{
+			return (from s in ctx.CRS_sap_spp
+					join w in wells on s.uidSmbGtm equals (Guid?)w.uidSmbGtm
+					select new WellSpp { uidSmbGtm = w.uidSmbGtm, uidSmbWell = w.uidSmbWell, uidSpp = s.uidSpp })
+				.Union(from s in ctx.CRS_sap_spp
+					join w in wells on s.uidSmbGtm equals (Guid?)w.uidSmbWell
+					select new WellSpp { uidSmbGtm = w.uidSmbGtm, uidSmbWell = w.uidSmbWell, uidSpp = s.uidSpp });
+		}
+
+		/// <summary>Имя вида бурения по коду CRS_smb_well.drillType — обратное тому, как WellController его пишет</summary>
+		public static string GetDrillTypeName(int drillType)
+		{
+			return drillType == (int)DrillTypeEnum.DrillCluster
+				? strings.DrillType_Prb
+				: drillType == (int)DrillTypeEnum.Embankment ? strings.DrillType_Zbs : strings.DrillType_Eb;
+		}
+
 		/// <summary>
-		/// Карточки скважин СМБ, доступных пользователю и прошедших фильтры; companyIds и wellIds (REF_well.dbid),
-		/// если заданы, ограничивают ДЗО и скважины; withComplexes и withSap добавляют комплексы и СПП-элементы
+		/// Карточки не удалённых скважин СМБ, доступных пользователю и прошедших фильтры; остальные параметры —
+		/// под вызов SppController (false, false, …, null, true, null): комплексы и СПП-элементы не заполняются
 		/// </summary>
 		public static WellInfo[] GetWellInfos(CrsContext ctx, IIdentity identity, bool withDeleted, bool withComplexes,
 			Expression<Func<CRS_smb_well, bool>>[] filters, Guid[] companyIds, bool withSap, Guid[] wellIds)
 		{
-			var query = ctx.CRS_smb_well.FilterByAcl(DomainQueryHelper.GetUserAcl(ctx, identity));
-			if (!withDeleted)
-				query = query.Where(f => !f.isDeleted);
+			var query = ctx.GetTableSmbWell(identity);
 			foreach (var filter in filters)
 				query = query.Where(filter);
-			if (companyIds != null)
-				query = query.Where(f => companyIds.Contains(f.uidSmbCompany));
-			if (wellIds != null)
-				query = query.Where(f => wellIds.Contains(f.uidSmbWell));
 
 			var wells = (from w in query
 					from n in ctx.CRS_nsi_well.Where(n => n.Code == w.uidNsi).DefaultIfEmpty()
 					from nf in ctx.CRS_nsi_field.Where(nf => nf.Code == n.FieldCode).DefaultIfEmpty()
 					select new { w, n.FieldCode, n.ClusterCode, nf.uidUsoi })
 				.ToArray();
-			var gtms = wells.Select(f => f.w.uidSmbGtm).Distinct().ToArray();
-			var sapIds = withSap
-				? ctx.CRS_sap_spp.Where(f => gtms.Contains(f.uidSmbGtm.Value)).Select(f => new { f.uidSmbGtm, f.uidSpp }).ToLookup(f => f.uidSmbGtm.Value, f => f.uidSpp)
-				: null;
-			var complexes = withComplexes
-				? ctx.wsr_complex.Where(f => gtms.Contains(f.uidWellPhase)).ToLookup(f => f.uidWellPhase)
-				: null;
 
 			return wells.Select(f =>
 			{
@@ -82,13 +98,8 @@ namespace crs.Helpers
 					LocalityName = w.localityName,
 					CompanyName = w.dzoName,
 					ActiveComplex = w.activeComplex,
-					// Обратное тому, как WellController пишет вид бурения
-					DrillTarget = w.drillType == (int)DrillTypeEnum.DrillCluster
-						? strings.DrillType_Prb
-						: w.drillType == (int)DrillTypeEnum.Embankment ? strings.DrillType_Zbs : strings.DrillType_Eb,
+					DrillTarget = GetDrillTypeName(w.drillType),
 					GrpCount = w.grpCount,
-					Complexis = complexes?[w.uidSmbGtm].Select(c => new ComplexInfo { UidComplex = c.dbid, UidWell = c.uidWellPhase, RefComplex = c.uidType, TimeBegin = c.timeBegin, TimeEnd = c.timeEnd }).ToArray(),
-					SapIds = sapIds?[w.uidSmbGtm].ToArray(),
 					NsiWell = w.uidNsi,
 					NsiCluster = f.ClusterCode,
 					NsiLocality = f.FieldCode,

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -28,9 +29,15 @@ namespace crs.Helpers
 			{
 				using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
 				{
+					// Повторное имя получает номер: «имя (2)»
+					var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 					foreach (var doc in docs.Where(f => f.frontPage != null))
 					{
-						using (var entry = zip.CreateEntry((doc.name ?? doc.title ?? doc.dbid.ToString()) + doc.fileType).Open())
+						var name = doc.name ?? doc.title ?? doc.dbid.ToString();
+						var entryName = name + doc.fileType;
+						for (var i = 2; !names.Add(entryName); i++)
+							entryName = $"{name} ({i}){doc.fileType}";
+						using (var entry = zip.CreateEntry(entryName).Open())
 						{
 							entry.Write(doc.frontPage, 0, doc.frontPage.Length);
 						}

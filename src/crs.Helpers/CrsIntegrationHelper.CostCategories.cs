@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Security.Principal;
 using Crs.Db;
 using LinqToDB;
@@ -24,6 +25,18 @@ namespace crs.Helpers
 			};
 		}
 
+		/// <summary>Проводка относится к статье классификации: совпадают статья затрат, услуга ЕКУБРД и категория (переводится linq2db в запрос)</summary>
+		[ExpressionMethod(nameof(IsOfItemExpression))]
+		public static bool IsOfItem(this CRS_sap_transaction t, TblSapCalculationSetItems i)
+		{
+			return IsOfItemExpression().Compile()(t, i);
+		}
+
+		private static Expression<Func<CRS_sap_transaction, TblSapCalculationSetItems, bool>> IsOfItemExpression()
+		{
+			return (t, i) => i.CostItem == t.CostItem && i.EkubrdService == t.EkubrdService && i.CostCategoryItem == t.CostCategoryItem;
+		}
+
 		/// <summary>Пересчитать категории затрат по сохранённой классификации (фоновая задача): проводке — установка её статьи</summary>
 		public static void UpdateCostCategories()
 		{
@@ -32,7 +45,7 @@ namespace crs.Helpers
 				db.CommandTimeout = 0;
 				db.CRS_sap_transaction
 					.Set(t => t.uidCalculationSet, t => db.TblSapCalculationSetItems
-						.Where(i => i.CostItem == t.CostItem && i.EkubrdService == t.EkubrdService && i.CostCategoryItem == t.CostCategoryItem)
+						.Where(i => t.IsOfItem(i))
 						.Select(i => (Guid?)i.uidSet).FirstOrDefault())
 					.Update();
 			}

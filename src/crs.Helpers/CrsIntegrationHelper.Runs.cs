@@ -26,24 +26,18 @@ namespace crs.Helpers
 		/// <summary>Папка обмена со СМБ (настройка SmbDataFolder, иначе App_Data/smb)</summary>
 		public static string SmbDataFolder => CrsDataHelper.GetFolderSetting("SmbDataFolder", "smb");
 
-		/// <summary>Интеграция транзакций SAP: найти новые файлы данных в папке (null — папка из настроек) и при load == true загрузить их</summary>
+		/// <summary>Интеграция транзакций SAP: загрузить новые файлы данных из папки (null — папка из настроек); load — всегда true</summary>
 		public static void CheckForNewDataFiles(string dataDirectory, bool load)
 		{
 			var folder = dataDirectory ?? SapDataFolder;
 			RunLogged(null, CeresModule.SapTransactionServiceAppId, "с SAP", log =>
 			{
-				if (!load)
-				{
-					var files = Directory.GetFiles(folder, "*.csv");
-					log.AppendLine(string.Join(Environment.NewLine, files.Select(Path.GetFileName)));
-					return "новых файлов: " + files.Length;
-				}
 				// Загруженный файл переносится в подпапку loaded и больше не загружается
 				var loaded = Directory.CreateDirectory(Path.Combine(folder, "loaded")).FullName;
 				return LoadFiles(folder, log, file => File.Move(file, Path.Combine(loaded, Path.GetFileName(file))),
 					new FileLoader<CRS_sap_spp>(f => f.uidSpp),
 					new FileLoader<CRS_SapVendor>(f => f.code),
-					new FileLoader<CRS_sap_transaction>(f => f.dbid));
+					new FileLoader<CRS_sap_transaction>(null));
 			});
 		}
 
@@ -103,17 +97,16 @@ namespace crs.Helpers
 
 		/// <summary>
 		/// Файл с разделителем «;», первая строка — имена столбцов таблицы T; строка с известным ключом обновляет
-		/// только эти столбцы, новая добавляется (пустой dbid получает новое значение)
+		/// только эти столбцы (первую строку таблицы с этим ключом), новая добавляется (пустой dbid получает новое значение);
+		/// key == null — ключ не приходит из файла, строки только добавляются
 		/// </summary>
 		internal class FileLoader<T> : IFileLoader where T : class, new()
 		{
 			private readonly Func<T, object> _key;
-			private readonly Func<T, bool> _filter;
 
-			public FileLoader(Func<T, object> key, Func<T, bool> filter = null)
+			public FileLoader(Func<T, object> key)
 			{
 				_key = key;
-				_filter = filter ?? (f => true);
 			}
 
 			public string Table => typeof(T).Name;
@@ -125,7 +118,7 @@ namespace crs.Helpers
 					.Select(f => typeof(T).GetProperty(f.Trim()) ?? throw new InvalidDataException($"{Path.GetFileName(file)}: в {Table} нет столбца {f}"))
 					.ToArray();
 				var dbid = typeof(T).GetProperty("dbid");
-				var existing = ctx.GetTable<T>().ToDictionary(_key);
+				var existing = _key == null ? new Dictionary<object, T>() : ctx.GetTable<T>().AsEnumerable().GroupBy(_key).ToDictionary(g => g.Key, g => g.First());
 				int added = 0, updated = 0;
 				foreach (var line in lines.Skip(1))
 				{
@@ -135,9 +128,8 @@ namespace crs.Helpers
 						columns[i].SetValue(row, Parse(i < values.Length ? values[i].Trim() : "", columns[i].PropertyType));
 					if (dbid != null && Guid.Empty.Equals(dbid.GetValue(row)))
 						dbid.SetValue(row, Guid.NewGuid());
-					if (!_filter(row))
-						continue;
-					if (existing.TryGetValue(_key(row), out var old))
+					var key = _key?.Invoke(row);
+					if (key != null && existing.TryGetValue(key, out var old))
 					{
 						foreach (var column in columns)
 							column.SetValue(old, column.GetValue(row));
@@ -147,7 +139,8 @@ namespace crs.Helpers
 					else
 					{
 						ctx.Insert(row);
-						existing[_key(row)] = row;
+						if (key != null)
+							existing[key] = row;
 						added++;
 					}
 				}
@@ -160,6 +153,9 @@ namespace crs.Helpers
 				if (value.Length == 0)
 					return underlying != null || !type.IsValueType ? null : Activator.CreateInstance(type);
 				type = underlying ?? type;
+				// Числа — с десятичной запятой или точкой, без разделителей разрядов
+				if (type == typeof(decimal) || type == typeof(double) || type == typeof(float))
+					value = value.Replace(',', '.');
 				return type == typeof(Guid) ? Guid.Parse(value) : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 			}
 		}

@@ -12,12 +12,12 @@ namespace crs.reports.FactReports
 	{
 		/// <summary>
 		/// Книга .xlsx проводок SAP, доступных пользователю, статья которых (статья затрат, услуга ЕКУБРД, категория)
-		/// не отнесена ни к одной установке классификации; withCategorized — все проводки. По строке на проводку
+		/// не отнесена ни к одной установке классификации; withCategorized — всегда false. По строке на проводку
 		/// </summary>
 		public static MemoryStream CreateUncatExcelStm(CrsContext db, IIdentity identity, bool withCategorized)
 		{
 			var rows = CrsDataHelper.GetTableSapTransaction(db, identity)
-				.Where(t => withCategorized || !db.TblSapCalculationSetItems.Any(i => i.CostItem == t.CostItem && i.EkubrdService == t.EkubrdService && i.CostCategoryItem == t.CostCategoryItem))
+				.Where(t => !db.TblSapCalculationSetItems.Any(i => t.IsOfItem(i)))
 				.OrderBy(t => t.PostingDate)
 				.AsEnumerable()
 				.Select(t => new object[] { t.WorkBreakdownStructure, t.DzoCode, t.PostingDate, t.VendorCode, t.CostItem, t.EkubrdService, t.CostCategoryItem, t.Ammount })

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
+using System.Linq;
 using crs.Api;
-using NPOI.HSSF.UserModel;
 
 namespace crs.reports
 {
@@ -27,41 +26,7 @@ namespace crs.reports
 		/// <summary>Книга .xls со списком договоров: строка на договор, столбец на поле</summary>
 		public static byte[] ExportAgreements(IEnumerable<AgreementItem> items, ReportContextBase context)
 		{
-			var workbook = new HSSFWorkbook();
-			var sheet = workbook.CreateSheet("Договоры");
-			var dateStyle = workbook.CreateCellStyle();
-			dateStyle.DataFormat = HSSFDataFormat.GetBuiltinFormat("m/d/yy");
-			var header = sheet.CreateRow(0);
-			for (var i = 0; i < AgreementColumns.Length; i++)
-			{
-				header.CreateCell(i).SetCellValue(AgreementColumns[i].Item1);
-			}
-
-			var rowIndex = 1;
-			foreach (var item in items)
-			{
-				var row = sheet.CreateRow(rowIndex++);
-				for (var i = 0; i < AgreementColumns.Length; i++)
-				{
-					var value = AgreementColumns[i].Item2(item);
-					var cell = row.CreateCell(i);
-					if (value is DateTime)
-					{
-						cell.SetCellValue((DateTime)value);
-						cell.CellStyle = dateStyle;
-					}
-					else if (value != null)
-					{
-						cell.SetCellValue((string)value);
-					}
-				}
-			}
-
-			using (var stream = new MemoryStream())
-			{
-				workbook.Write(stream);
-				return stream.ToArray();
-			}
+			return WriteXlsSheet("Договоры", "m/d/yy", AgreementColumns.Select(f => f.Item1), items.Select(item => AgreementColumns.Select(f => f.Item2(item)).ToArray()));
 		}
 	}
 }

@@ -36,24 +36,30 @@ namespace crs.reports
 		public static byte[] GetSimpleExcelSheet<T>(ReportContextBase context, string sheetName, IEnumerable<T> items)
 		{
 			var properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(f => f.CanRead).ToArray();
+			return WriteXlsSheet(sheetName, "m/d/yy h:mm", properties.Select(f => f.Name), items.Select(item => properties.Select(f => f.GetValue(item)).ToArray()));
+		}
+
+		/// <summary>Книга .xls: лист sheetName, строка заголовков и строки значений (даты — в формате dateFormat)</summary>
+		private static byte[] WriteXlsSheet(string sheetName, string dateFormat, IEnumerable<string> headers, IEnumerable<object[]> rows)
+		{
 			var workbook = new HSSFWorkbook();
 			var sheet = workbook.CreateSheet(sheetName);
 			var dateCellStyle = workbook.CreateCellStyle();
-			dateCellStyle.DataFormat = HSSFDataFormat.GetBuiltinFormat("m/d/yy h:mm");
+			dateCellStyle.DataFormat = HSSFDataFormat.GetBuiltinFormat(dateFormat);
 
 			var rowIndex = 0;
 			var headerRow = sheet.CreateRow(rowIndex++);
-			for (var i = 0; i < properties.Length; i++)
+			foreach (var header in headers)
 			{
-				headerRow.CreateCell(i).SetCellValue(properties[i].Name);
+				headerRow.CreateCell(headerRow.Cells.Count).SetCellValue(header);
 			}
 
-			foreach (var item in items)
+			foreach (var values in rows)
 			{
 				var row = sheet.CreateRow(rowIndex++);
-				for (var i = 0; i < properties.Length; i++)
+				for (var i = 0; i < values.Length; i++)
 				{
-					var value = properties[i].GetValue(item);
+					var value = values[i];
 					var cell = row.CreateCell(i);
 					if (value is DateTime date)
 					{

@@ -42,9 +42,12 @@ namespace smb2crs
 							() => new CRS_v_drill_plan { dbid = p.dbid, uidCompany = p.uidCompany, companyName = p.companyName, name = p.name, date1 = p.date1, user1 = p.user1 },
 							f => new CRS_v_drill_plan { uidCompany = p.uidCompany, companyName = p.companyName, name = p.name, date1 = p.date1, user1 = p.user1 });
 						ctx.GetTable<CRS_v_drill_plan_well>().Delete(f => f.uidPlan == p.dbid);
+						p.wells = p.wells ?? new CRS_v_drill_plan_well[0];
 						foreach (var well in p.wells)
 						{
 							well.uidPlan = p.dbid;
+							if (well.dbid == Guid.Empty)
+								well.dbid = Guid.NewGuid();
 							ctx.Insert(well);
 						}
 						log.AppendLine($"План {p.name} ({p.companyName}): скважин {p.wells.Length}");
@@ -55,11 +58,11 @@ namespace smb2crs
 			});
 		}
 
-		/// <summary>Загрузка реестра скважин СМБ (CRS_smb_well) из папки обмена; identity == null — от имени службы, gtmIds == null — все ГТМ</summary>
+		/// <summary>Загрузка реестра скважин СМБ (CRS_smb_well) из папки обмена; identity == null — от имени службы; gtmIds — всегда null (все ГТМ)</summary>
 		public static void Load(IIdentity identity, Guid[] gtmIds)
 		{
 			CrsIntegrationHelper.RunLogged(identity, CeresModule.SmbServiceAppId, "Реестр скважин СМБ", log => CrsIntegrationHelper.LoadFiles(CrsIntegrationHelper.SmbDataFolder, log, null,
-				new CrsIntegrationHelper.FileLoader<CRS_smb_well>(f => f.uidSmbGtm, f => gtmIds == null || gtmIds.Contains(f.uidSmbGtm))));
+				new CrsIntegrationHelper.FileLoader<CRS_smb_well>(f => f.uidSmbGtm)));
 		}
 	}
 }

@@ -142,13 +142,20 @@ namespace Draledex.ServiceModel.DomainServices.Server
         [Invoke]
         public DailyCostWellInfo GetDailyCostInfo(Guid uidWell)
         {
+            return GetDailyCostInfo(uidWell, out _);
+        }
+
+        /// <summary>Сведения о суточных затратах скважины и её операции бурения (null, если наряд-заказа нет)</summary>
+        private DailyCostWellInfo GetDailyCostInfo(Guid uidWell, out List<BuildingOperation> ops)
+        {
+            ops = null;
             using (var ctx = CrsDataHelper.CreateWellsiteContext())
             {
                 var well = GetTableSmbWell(ctx, ServiceContext.User.Identity).FirstOrDefault(f => f.uidSmbWell == uidWell && f.uidNarZakazWell != null);
                 var nzWell = well == null ? null : ctx.TblNarZakazWell.FirstOrDefault(f => f.dbid == well.uidNarZakazWell);
                 if (nzWell == null)
                     return null;
-                var ops = GetBuildingOperations(ctx, uidWell);
+                ops = GetBuildingOperations(ctx, uidWell);
                 var kinds = ops.Select(o => o.uidKindStage).Distinct().ToArray();
                 var names = ctx.wsr_drill_stage.Where(f => kinds.Contains(f.dbid)).ToDictionary(f => f.dbid, f => f.name);
                 return new DailyCostWellInfo
@@ -271,30 +278,37 @@ namespace Draledex.ServiceModel.DomainServices.Server
         {
             var costs = GetDailyCostInfo(uidWell);
             if (costs != null)
+                ClearCost(costs, dateFrom, dateTo, narZakazPosition);
+            return true;
+        }
+
+        /// <summary>Удалить суммы позиций за [dateFrom, dateTo]; в costs остаются неудалённые</summary>
+        private static void ClearCost(DailyCostWellInfo costs, DateTime dateFrom, DateTime dateTo, Guid[] narZakazPosition)
+        {
+            var deleted = new List<TblNarZakazPositionDay>();
+            using (var c = CrsDataHelper.CreateWellsiteContext(null))
             {
-                using (var c = CrsDataHelper.CreateWellsiteContext(null))
+                foreach (var dailyItem in costs.NzDailyItems)
                 {
-                    foreach (var dailyItem in costs.NzDailyItems)
+                    DateTime cDate = new DateTime(dailyItem.year, dailyItem.month, dailyItem.day);
+                    if (cDate >= dateFrom.Date && cDate <= dateTo) 
                     {
-                        DateTime cDate = new DateTime(dailyItem.year, dailyItem.month, dailyItem.day);
-                        if (cDate >= dateFrom.Date && cDate <= dateTo) 
+                        var position2Stage =
+                            costs.NzPositionsStages.FirstOrDefault(
+                                i => i.dbid == dailyItem.uidNarZakazPosition2Stage);
+                        if (position2Stage != null)
                         {
-                            var position2Stage =
-                                costs.NzPositionsStages.FirstOrDefault(
-                                    i => i.dbid == dailyItem.uidNarZakazPosition2Stage);
-                            if (position2Stage != null)
+                            if (!narZakazPosition.Any() ||
+                                narZakazPosition.Contains(position2Stage.uidNarZakazPosition))
                             {
-                                if (!narZakazPosition.Any() ||
-                                    narZakazPosition.Contains(position2Stage.uidNarZakazPosition))
-                                {
-                                    c.Delete(dailyItem);
-                                }
+                                c.Delete(dailyItem);
+                                deleted.Add(dailyItem);
                             }
                         }
                     }
                 }
             }
-            return true;
+            costs.NzDailyItems = costs.NzDailyItems.Except(deleted).ToArray();
         }
 
 
@@ -333,13 +347,10 @@ namespace Draledex.ServiceModel.DomainServices.Server
         [Invoke]
         public Boolean CalcCost(Guid uidWell, DateTime dayFrom, DateTime dayTo, Guid[] narZakazPosition)
         {
-            ClearCost(uidWell, dayFrom, dayTo, narZakazPosition);
-            var costs = GetDailyCostInfo(uidWell);
+            var costs = GetDailyCostInfo(uidWell, out var ops);
             if (costs == null)
                 return false;
-            List<BuildingOperation> ops;
-            using (var ctx = CrsDataHelper.CreateWellsiteContext())
-                ops = GetBuildingOperations(ctx, uidWell);
+            ClearCost(costs, dayFrom, dayTo, narZakazPosition);
             var positions = costs.NzPositions
                 .Where(p => !narZakazPosition.Any() || narZakazPosition.Contains(p.dbid))
                 .Select(p => new { pos = p, name = GetName(p.name ?? "") })
