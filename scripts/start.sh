@@ -8,14 +8,12 @@ fcgi_port="${WSREPORT_FCGI_PORT:-9001}"
 run="$root/.run"
 mkdir -p "$run"
 
-# PostgreSQL: кластер main на 5432 или, если задан WSREPORT_PGPORT, свой кластер на этом порту
+# PostgreSQL: кластер main на 5432
 ver="$(ls /usr/lib/postgresql | sort -n | tail -1)"
-pgport="${WSREPORT_PGPORT:-5432}"
-cluster=main; [ "$pgport" = 5432 ] || cluster="wsr$pgport"
-[ -d "/etc/postgresql/$ver/$cluster" ] || pg_createcluster "$ver" "$cluster" --port "$pgport" >/dev/null
-pg_ctlcluster "$ver" "$cluster" start 2>/dev/null || true
-for i in $(seq 30); do runuser -u postgres -- pg_isready -q -h 127.0.0.1 -p "$pgport" && break; sleep 1; done
-psql_su() { runuser -u postgres -- psql -p "$pgport" -v ON_ERROR_STOP=1 -q "$@"; }
+[ -d "/etc/postgresql/$ver/main" ] || pg_createcluster "$ver" main >/dev/null
+pg_ctlcluster "$ver" main start 2>/dev/null || true
+for i in $(seq 30); do runuser -u postgres -- pg_isready -q -h 127.0.0.1 && break; sleep 1; done
+psql_su() { runuser -u postgres -- psql -v ON_ERROR_STOP=1 -q "$@"; }
 psql_su -tAc "SELECT 1 FROM pg_roles WHERE rolname='wsreport'" | grep -q 1 \
 	|| psql_su -c "CREATE ROLE wsreport LOGIN PASSWORD 'wsreport'"
 # Базы создаются из src/App_Data, если их нет; WSREPORT_RESET_DB=1 (его ставит scripts/test.sh) создаёт их заново
@@ -23,7 +21,7 @@ for db in wellsite udpsys; do
 	[ -n "${WSREPORT_RESET_DB:-}" ] && psql_su -c "DROP DATABASE IF EXISTS $db WITH (FORCE)"
 	if ! psql_su -tAc "SELECT 1 FROM pg_database WHERE datname='$db'" | grep -q 1; then
 		psql_su -c "CREATE DATABASE $db OWNER wsreport"
-		PGPASSWORD=wsreport psql -v ON_ERROR_STOP=1 -q -h 127.0.0.1 -p "$pgport" -U wsreport -d "$db" -f "$root/src/App_Data/$db.sql"
+		PGPASSWORD=wsreport psql -v ON_ERROR_STOP=1 -q -h 127.0.0.1 -U wsreport -d "$db" -f "$root/src/App_Data/$db.sql"
 	fi
 done
 

@@ -11,13 +11,6 @@ public class AgreementTests
 	const string Reader = "Договоры: чтение";
 	static readonly string Poster = Data.User((Data.PhysicReader, null));
 
-	static async Task<JsonElement> Json(HttpResponseMessage response)
-	{
-		var text = await response.Content.ReadAsStringAsync();
-		Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode}: {text}");
-		return JsonDocument.Parse(text).RootElement;
-	}
-
 	static Task<HttpResponseMessage> Post(object body) =>
 		Site.Client(Poster).PostAsync("odata/Agreements", new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json"));
 
@@ -33,7 +26,7 @@ public class AgreementTests
 
 	static async Task<string[]> Ids(string user, string query)
 	{
-		var json = await Json(await Site.Client(user).GetAsync("odata/Agreements?" + query));
+		var json = await Site.Json(await Site.Client(user).GetAsync("odata/Agreements?" + query));
 		return json.GetProperty("value").EnumerateArray().Select(f => f.GetProperty("DocId").GetString()).ToArray();
 	}
 
@@ -74,10 +67,10 @@ public class AgreementTests
 	[Fact]
 	public async Task CountGivesEveryStoredAgreement()
 	{
-		var before = (await Json(await Site.Client(Poster).GetAsync("api/agreement/count"))).GetInt32();
+		var before = (await Site.Json(await Site.Client(Poster).GetAsync("api/agreement/count"))).GetInt32();
 		await Add("ДЗО-1", "x");
 		await Add("Неизвестный филиал", "x");
-		Assert.Equal(before + 2, (await Json(await Site.Client(Poster).GetAsync("api/agreement/count"))).GetInt32());
+		Assert.Equal(before + 2, (await Site.Json(await Site.Client(Poster).GetAsync("api/agreement/count"))).GetInt32());
 	}
 
 	[Fact]
@@ -88,7 +81,7 @@ public class AgreementTests
 		await Add("ДЗО-1", "x", code: " " + code1 + " ", service: name + "б ");
 		await Add("ДЗО-1", "x", code: code1, service: name + "б");
 		await Add("ДЗО-2", "x", code: code2, service: name + "а");
-		var items = (await Json(await Site.Client(Poster).GetAsync("api/agreement/services"))).EnumerateArray()
+		var items = (await Site.Json(await Site.Client(Poster).GetAsync("api/agreement/services"))).EnumerateArray()
 			.Select(f => (f.GetProperty("serviceCode").GetString(), f.GetProperty("serviceName").GetString()))
 			.Where(f => f.Item1 == code1 || f.Item1 == code2);
 		Assert.Equal(new[] { (code2, name + "а"), (code1, name + "б") }, items);
@@ -98,7 +91,7 @@ public class AgreementTests
 	public async Task YearsGiveStartAndEndYearsOfAgreements()
 	{
 		await Add("ДЗО-1", "x", start: "1911-02-01", end: "1913-03-01");
-		var years = (await Json(await Site.Client(Poster).GetAsync("api/agreement/years"))).EnumerateArray().Select(f => f.GetInt32()).ToArray();
+		var years = (await Site.Json(await Site.Client(Poster).GetAsync("api/agreement/years"))).EnumerateArray().Select(f => f.GetInt32()).ToArray();
 		Assert.Contains(1911, years);
 		Assert.Contains(1913, years);
 		Assert.DoesNotContain(1912, years);

@@ -9,13 +9,7 @@ public class AnalyticsTests
 {
 	static readonly Guid Accidents = Guid.Parse("44534E6A-4F38-4153-B1BD-94A81A4F9E72");
 
-	static async Task<JsonElement> Get(string user, string url)
-	{
-		var response = await Site.Client(user).GetAsync(url);
-		var text = await response.Content.ReadAsStringAsync();
-		Assert.True(response.IsSuccessStatusCode, $"{url} {(int)response.StatusCode}: {text}");
-		return JsonDocument.Parse(text).RootElement;
-	}
+	static async Task<JsonElement> Get(string user, string url) => await Site.Json(await Site.Client(user).GetAsync(url));
 
 	static async Task<HttpStatusCode> Status(string user, string url) => (await Site.Client(user).GetAsync(url)).StatusCode;
 

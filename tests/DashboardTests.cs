@@ -9,13 +9,6 @@ public class DashboardTests
 {
 	static readonly string Admin = Data.User((Data.Admin, null));
 
-	static async Task<JsonElement> Json(HttpResponseMessage response)
-	{
-		var text = await response.Content.ReadAsStringAsync();
-		Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode}: {text}");
-		return JsonDocument.Parse(text).RootElement;
-	}
-
 	static Task<HttpResponseMessage> Post(string user, string url, object body) =>
 		Site.Client(user).PostAsync(url, new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json"));
 
@@ -32,7 +25,7 @@ public class DashboardTests
 		var (company, role) = (Site.Unique("ДЗО "), Site.Unique("Роль "));
 		var (u1, u2) = (Data.User((company, Data.Dzo1), (role, null)), Data.User((company, Data.Dzo1)));
 
-		var profiles = (await Json(await Site.Client(Admin).GetAsync("api/dashboard/profiles"))).EnumerateArray().ToArray();
+		var profiles = (await Site.Json(await Site.Client(Admin).GetAsync("api/dashboard/profiles"))).EnumerateArray().ToArray();
 		var profile = profiles.Single(f => f.GetProperty("Id").GetInt32() == ProfileId(company));
 		Assert.Equal(company, profile.GetProperty("Name").GetString());
 		Assert.Equal(new[] { UserId(u1), UserId(u2) }, profile.GetProperty("Users").EnumerateArray().Select(f => f.GetProperty("Id").GetInt32()).Order());
@@ -51,10 +44,10 @@ public class DashboardTests
 			Assert.Equal("", await empty.Content.ReadAsStringAsync());
 
 			(await Post(Admin, url, new[] { Item(0, "08:00;17:30", 1), Item(1, ""), Item(2, null) })).EnsureSuccessStatusCode();
-			Assert.Equal("[{\"Report\":0,\"Times\":\"08:00;17:30\",\"Frequency\":1}]", (await Json(await Site.Client(Admin).GetAsync(url))).GetRawText());
+			Assert.Equal("[{\"Report\":0,\"Times\":\"08:00;17:30\",\"Frequency\":1}]", (await Site.Json(await Site.Client(Admin).GetAsync(url))).GetRawText());
 
 			(await Post(Admin, url, new[] { Item(0, ""), Item(2, "09:15", 3) })).EnsureSuccessStatusCode();
-			Assert.Equal("[{\"Report\":2,\"Times\":\"09:15\",\"Frequency\":3}]", (await Json(await Site.Client(Admin).GetAsync(url))).GetRawText());
+			Assert.Equal("[{\"Report\":2,\"Times\":\"09:15\",\"Frequency\":3}]", (await Site.Json(await Site.Client(Admin).GetAsync(url))).GetRawText());
 
 			(await Post(Admin, url, new[] { Item(2, "") })).EnsureSuccessStatusCode();
 			Assert.Equal("", await (await Site.Client(Admin).GetAsync(url)).Content.ReadAsStringAsync());
@@ -75,7 +68,7 @@ public class DashboardTests
 		(await Post(Admin, $"api/dashboard/settings/Profile/{p}", new[] { Item(2, "23:00;" + At(1), 3) })).EnsureSuccessStatusCode();
 		(await Post(Admin, $"api/dashboard/settings/User/{u2}", new[] { Item(1, At(2)) })).EnsureSuccessStatusCode();
 
-		var items = (await Json(await Site.Client(Admin).GetAsync($"api/dashboard/mailing?startTime={At(0)}&endTime={At(2)}"))).EnumerateArray()
+		var items = (await Site.Json(await Site.Client(Admin).GetAsync($"api/dashboard/mailing?startTime={At(0)}&endTime={At(2)}"))).EnumerateArray()
 			.Where(f => f.GetProperty("UserId").ToString() == u1.ToString() || f.GetProperty("UserId").ToString() == u2.ToString() || f.GetProperty("RoleId").ToString() == p.ToString())
 			.Select(f => f.GetRawText()).Order();
 		Assert.Equal(new[]
@@ -108,7 +101,7 @@ public class DashboardTests
 	{
 		var (p1, p2) = (Guid.NewGuid(), Guid.NewGuid());
 		(await Post(Admin, "api/dzo_rating", new[] { Rating(Data.Dzo1, p1, "2030-03-01", 1), Rating(Data.Dzo1, p1, "2030-04-01", 2) })).EnsureSuccessStatusCode();
-		var merged = await Json(await Post(Admin, "api/dzo_rating", new[] { Rating(Data.Dzo1, p1, "2030-03-01", 5), Rating(Data.Dzo1, p2, "2030-03-01", null), Rating(Data.Dzo2, p1, "2030-03-01", 7) }));
+		var merged = await Site.Json(await Post(Admin, "api/dzo_rating", new[] { Rating(Data.Dzo1, p1, "2030-03-01", 5), Rating(Data.Dzo1, p2, "2030-03-01", null), Rating(Data.Dzo2, p1, "2030-03-01", 7) }));
 
 		var expected = new Dictionary<string, double?>
 		{
@@ -118,7 +111,7 @@ public class DashboardTests
 			[$"{Data.Dzo2} {p1} 2030-03-01"] = 7,
 		};
 		Assert.Equal(expected, Ratings(merged, p1, p2));
-		Assert.Equal(expected, Ratings(await Json(await Site.Client(Admin).GetAsync("api/dzo_rating")), p1, p2));
+		Assert.Equal(expected, Ratings(await Site.Json(await Site.Client(Admin).GetAsync("api/dzo_rating")), p1, p2));
 		Assert.Equal(4L, Site.Sql("wellsite", "SELECT count(*) FROM \"CRS_dzo_rating\" WHERE \"uidParam\" IN (@p0, @p1)", p1, p2));
 	}
 
@@ -129,13 +122,13 @@ public class DashboardTests
 		var dzo2 = Data.User(("ДЗО " + Data.Dzo2, Data.Dzo2));
 		(await Post(Admin, "api/dzo_rating", new[] { Rating(Data.Dzo1, p, "2030-03-01", 1) })).EnsureSuccessStatusCode();
 
-		var merged = await Json(await Post(dzo2, "api/dzo_rating", new[] { Rating(Data.Dzo1, p, "2030-03-01", 9), Rating(Data.Dzo2, p, "2030-03-01", 3) }));
+		var merged = await Site.Json(await Post(dzo2, "api/dzo_rating", new[] { Rating(Data.Dzo1, p, "2030-03-01", 9), Rating(Data.Dzo2, p, "2030-03-01", 3) }));
 		Assert.Equal(new Dictionary<string, double?> { [$"{Data.Dzo2} {p} 2030-03-01"] = 3 }, Ratings(merged, p));
-		Assert.Equal(new Dictionary<string, double?> { [$"{Data.Dzo2} {p} 2030-03-01"] = 3 }, Ratings(await Json(await Site.Client(dzo2).GetAsync("api/dzo_rating")), p));
+		Assert.Equal(new Dictionary<string, double?> { [$"{Data.Dzo2} {p} 2030-03-01"] = 3 }, Ratings(await Site.Json(await Site.Client(dzo2).GetAsync("api/dzo_rating")), p));
 		Assert.Equal(1.0, Site.Sql("wellsite", "SELECT value FROM \"CRS_dzo_rating\" WHERE \"uidParam\" = @p0 AND \"uidDzo\" = @p1", p, Data.Dzo1));
 
 		var calc = $"api/dzo_rating_calc_val/{Data.Dzo1}/2030-03-01/2030-03-31?pid={Param("penetration", Eb)}";
-		Assert.Equal(0, (await Json(await Site.Client(dzo2).GetAsync(calc))).GetArrayLength());
+		Assert.Equal(0, (await Site.Json(await Site.Client(dzo2).GetAsync(calc))).GetArrayLength());
 		foreach (var response in new[] { Site.Client().GetAsync("api/dzo_rating"), Post(null, "api/dzo_rating", new object[0]), Site.Client().GetAsync(calc) })
 			Assert.Equal(HttpStatusCode.Unauthorized, (await response).StatusCode);
 	}
@@ -155,7 +148,7 @@ public class DashboardTests
 		// без роли финансов финансовый показатель не считается
 		var reader = Data.User(("ДЗО " + Data.Dzo1, Data.Dzo1), (Data.PhysicReader, null));
 
-		var values = Ratings(await Json(await Site.Client(reader).GetAsync(
+		var values = Ratings(await Site.Json(await Site.Client(reader).GetAsync(
 			$"api/dzo_rating_calc_val/{Data.Dzo1}/{y}-03-01/{y}-03-31?pid={pen}&pid={time}&pid={drilled}&pid={penZbs}&pid={unknown}&pid={sap}&pid={Guid.NewGuid()}")),
 			pen, time, drilled, penZbs, unknown, sap);
 		var at = $"{Data.Dzo1} {{0}} {y}-03-01";

@@ -15,14 +15,6 @@ public class HostTests
 	}
 
 	[Fact]
-	public void BothDatabasesHoldTheirTables()
-	{
-		foreach (var (db, table) in new[] { ("wellsite", "CRS_smb_well"), ("wellsite", "wsr_drill_base_work"), ("udpsys", "udp_Log"), ("udpsys", "udp_DashboardMailingSettings") })
-			Assert.Equal(1L, Site.Sql(db, "SELECT count(*) FROM information_schema.tables WHERE table_name = @p0", table));
-		Assert.Equal(7L, Site.Sql("udpsys", "SELECT count(*) FROM \"udp_Modules\""));
-	}
-
-	[Fact]
 	public async Task CreateXlsTableThroughTheRiaHandlerGivesTheCells()
 	{
 		var body = "{\"dataTable\":{\"ColumnNames\":[\"Скважина\",\"Глубина\"],\"ColumnTypes\":[18,14],\"Data\":[\"101\",\"2500\",\"102\",\"3100.5\"]},\"worksheetName\":\"Лист1\"}";

@@ -7,18 +7,12 @@ namespace WSReport.Tests;
 /// <summary>Кто вызывает, его роли, доступ к компаниям и журнал аудита.</summary>
 public class IdentityTests
 {
-	static async Task<JsonElement> Json(HttpResponseMessage response)
-	{
-		var text = await response.Content.ReadAsStringAsync();
-		Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode}: {text}");
-		return JsonDocument.Parse(text).RootElement;
-	}
 
 	[Fact]
 	public async Task UserInfoGivesRolesAndAnonymousGets401()
 	{
 		var user = Data.User((Data.PhysicReader, null), ("ДЗО-1", Data.Dzo1));
-		var info = await Json(await Site.Client(user).GetAsync("api/user"));
+		var info = await Site.Json(await Site.Client(user).GetAsync("api/user"));
 		Assert.Equal(user, info.GetProperty("name").GetString());
 		Assert.Equal("Имя " + user, info.GetProperty("displayName").GetString());
 		Assert.Equal(new[] { Data.PhysicReader, "ДЗО-1" }.OrderBy(f => f), info.GetProperty("roles").EnumerateArray().Select(f => f.GetString()).OrderBy(f => f));
@@ -72,7 +66,7 @@ public class IdentityTests
 		foreach (var user in new[] { expired, none, Site.Unique("nobody") })
 		{
 			Assert.Equal(HttpStatusCode.Unauthorized, (await Site.Client(user).GetAsync("api/ru/company")).StatusCode);
-			Assert.Empty((await Json(await Site.Client(user).GetAsync("api/user"))).GetProperty("roles").EnumerateArray());
+			Assert.Empty((await Site.Json(await Site.Client(user).GetAsync("api/user"))).GetProperty("roles").EnumerateArray());
 		}
 	}
 
@@ -81,12 +75,12 @@ public class IdentityTests
 	{
 		const string url = "Services/WSReport-Web-Services-AuthenticationService.svc/json/GetUser";
 		var user = Data.User((Data.FinReader, null));
-		var known = await Json(await Site.Client(user).GetAsync(url));
+		var known = await Site.Json(await Site.Client(user).GetAsync(url));
 		Assert.Equal(user, known.GetProperty("Name").GetString());
 		Assert.Equal(Data.FinReader, Assert.Single(known.GetProperty("Roles").EnumerateArray()).GetString());
 		Assert.Equal($"Пользователь [{user}] вошел в систему.", Assert.Single(await LogRows(user)).msg);
 
-		var unknown = await Json(await Site.Client(Site.Unique("nobody")).GetAsync(url));
+		var unknown = await Site.Json(await Site.Client(Site.Unique("nobody")).GetAsync(url));
 		Assert.Equal("", unknown.GetProperty("Name").GetString());
 		Assert.Empty(unknown.GetProperty("Roles").EnumerateArray());
 	}

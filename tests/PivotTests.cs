@@ -16,10 +16,7 @@ public class PivotTests
 	/// <summary>Ответ сводной: поля (dataField) и строки по скважине и месяцу ("имя yyyy-MM").</summary>
 	static async Task<(string[] fields, Dictionary<string, JsonElement> rows)> Pivot(string user, string url)
 	{
-		var response = await Site.Client(user).GetAsync("api/dailycost/pivot/" + url);
-		var text = await response.Content.ReadAsStringAsync();
-		Assert.True(response.IsSuccessStatusCode, $"{url} {(int)response.StatusCode}: {text}");
-		var root = JsonDocument.Parse(text).RootElement;
+		var root = await Site.Json(await Site.Client(user).GetAsync("api/dailycost/pivot/" + url));
 		return (root.GetProperty("fields").EnumerateArray().Select(f => f.GetProperty("dataField").GetString()).ToArray(),
 			root.GetProperty("store").EnumerateArray().ToDictionary(f => f.GetProperty("wellName").GetString() + " " + f.GetProperty("date").GetDateTime().ToString("yyyy-MM")));
 	}

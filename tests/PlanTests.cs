@@ -12,13 +12,6 @@ public class PlanTests
 	const string DoUser = "Пользователь ДО";
 	const string HeadOffice = "Головной офис";
 
-	static async Task<JsonElement> Json(HttpResponseMessage response)
-	{
-		var text = await response.Content.ReadAsStringAsync();
-		Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode}: {text}");
-		return JsonDocument.Parse(text).RootElement;
-	}
-
 	/// <summary>План ДЗО (статус reviewStatus, опубликовал publisher) и его скважины (id, имя).</summary>
 	static Guid AddPlan(Guid dzo, string publisher = null, int? status = null, params (Guid id, string name)[] wells)
 	{
@@ -43,11 +36,11 @@ public class PlanTests
 		var plan1 = AddPlan(Data.Dzo1, publisher);
 		var plan2 = AddPlan(Data.Dzo2, "нет-такого");
 
-		var all = (await Json(await Site.Client(Data.User((HeadOffice, null))).GetAsync("api/ru/plan"))).EnumerateArray().ToDictionary(f => f.GetProperty("Id").GetGuid());
+		var all = (await Site.Json(await Site.Client(Data.User((HeadOffice, null))).GetAsync("api/ru/plan"))).EnumerateArray().ToDictionary(f => f.GetProperty("Id").GetGuid());
 		Assert.Equal("Имя " + publisher, all[plan1].GetProperty("DzoPublisherName").GetString());
 		Assert.Equal("нет-такого", all[plan2].GetProperty("DzoPublisherName").GetString());
 
-		var dzo1 = (await Json(await Site.Client(Data.User(("ДЗО-1", Data.Dzo1))).GetAsync("api/ru/plan"))).EnumerateArray().Select(f => f.GetProperty("Id").GetGuid()).ToArray();
+		var dzo1 = (await Site.Json(await Site.Client(Data.User(("ДЗО-1", Data.Dzo1))).GetAsync("api/ru/plan"))).EnumerateArray().Select(f => f.GetProperty("Id").GetGuid()).ToArray();
 		Assert.Contains(plan1, dzo1);
 		Assert.DoesNotContain(plan2, dzo1);
 	}
@@ -57,7 +50,7 @@ public class PlanTests
 	{
 		var well = Guid.NewGuid();
 		var plan = AddPlan(Data.Dzo2, null, 1, (well, "101"));
-		var item = await Json(await Site.Client(Data.User((Data.Admin, null))).GetAsync($"api/ru/plan/{plan}"));
+		var item = await Site.Json(await Site.Client(Data.User((Data.Admin, null))).GetAsync($"api/ru/plan/{plan}"));
 		Assert.Equal(1, item.GetProperty("PlanStatus").GetInt32());
 		Assert.Equal(Data.Dzo2, item.GetProperty("DzoId").GetGuid());
 		var w = Assert.Single(item.GetProperty("Wells").EnumerateArray());
@@ -138,7 +131,7 @@ public class PlanTests
 		AddPlan(Data.Dzo2, null, 1, (shared, "201"));
 		AddPlan(Data.Dzo2, null, 2, (shared, "201"));
 		AddPlan(Data.Dzo2, null, null, (draft, "202"));
-		var wells = (await Json(await Site.Client(Data.User((HeadOffice, null))).GetAsync("api/ru/drillplan/well"))).EnumerateArray().ToArray();
+		var wells = (await Site.Json(await Site.Client(Data.User((HeadOffice, null))).GetAsync("api/ru/drillplan/well"))).EnumerateArray().ToArray();
 		var row = Assert.Single(wells, f => f.GetProperty("PlannedWellId").GetGuid() == shared);
 		Assert.Equal("Wellsight", row.GetProperty("Dn7WellType").GetString());
 		Assert.Equal(Data.Dzo2, row.GetProperty("PlanDzoId").GetGuid());

@@ -13,13 +13,6 @@ public class SapTests
 
 	static StringContent Body(object value) => new(JsonSerializer.Serialize(value), Encoding.UTF8, "application/json");
 
-	static async Task<JsonElement> Json(HttpResponseMessage response)
-	{
-		var text = await response.Content.ReadAsStringAsync();
-		Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode}: {text}");
-		return JsonDocument.Parse(text).RootElement;
-	}
-
 	/// <summary>Компания с кодом БЕ SAP и пользователь с её профилем.</summary>
 	static (Guid id, string be, string user) Company()
 	{
@@ -109,7 +102,7 @@ public class SapTests
 		var unknown = Spp(Site.Unique("NOBE"));
 		Transaction(spp, be, 1234.5678m);
 		Transaction(spp, be, 1m);
-		var rows = (await Json(await Site.Client(Data.User((Data.Admin, null))).GetAsync("api/ru/spp"))).EnumerateArray().ToArray();
+		var rows = (await Site.Json(await Site.Client(Data.User((Data.Admin, null))).GetAsync("api/ru/spp"))).EnumerateArray().ToArray();
 
 		var item = rows.Single(f => f.GetProperty("SppId").GetString() == spp);
 		Assert.Equal(spp + " имя", item.GetProperty("SppName").GetString());
@@ -135,17 +128,17 @@ public class SapTests
 		var (sppA, sppB) = (Spp(a.be), Spp(b.be));
 		Transaction(sppA, a.be, 10m);
 		Transaction(sppA, b.be, 5m);
-		var rows = (await Json(await Site.Client(a.user).GetAsync("api/ru/spp"))).EnumerateArray().ToArray();
+		var rows = (await Site.Json(await Site.Client(a.user).GetAsync("api/ru/spp"))).EnumerateArray().ToArray();
 		var item = Assert.Single(rows);
 		Assert.Equal(sppA, item.GetProperty("SppId").GetString());
 		Assert.Equal(10, item.GetProperty("TotalAmmount").GetDouble());
-		Assert.Contains((await Json(await Site.Client(b.user).GetAsync("api/ru/spp"))).EnumerateArray(), f => f.GetProperty("SppId").GetString() == sppB);
+		Assert.Contains((await Site.Json(await Site.Client(b.user).GetAsync("api/ru/spp"))).EnumerateArray(), f => f.GetProperty("SppId").GetString() == sppB);
 	}
 
 	[Fact]
 	public async Task Dn7ListsTheSubtypeNames()
 	{
-		var names = (await Json(await Site.Client(Data.User((Data.FinReader, null))).GetAsync("api/spp/dn7"))).EnumerateArray().Select(f => f.GetString());
+		var names = (await Site.Json(await Site.Client(Data.User((Data.FinReader, null))).GetAsync("api/spp/dn7"))).EnumerateArray().Select(f => f.GetString());
 		Assert.Equal(new[] { "ННС", "ННС с пилотным стволом", "ГС", "ГС с пилотным стволом", "МЗС" }, names);
 	}
 
@@ -242,12 +235,12 @@ public class SapTests
 		Site.Sql("wellsite", "INSERT INTO \"CRS_SapVendor\"(code, \"VendorName\") VALUES (@p0, @p3), (@p1, @p3 || ' нет'), (@p2, @p3)", v1, v2, v3, name);
 
 		var user = Data.User(("ДЗО-1", Data.Dzo1));
-		var matched = await Json(await Site.Client(user).PostAsync($"api/contractor/{v1}", null));
+		var matched = await Site.Json(await Site.Client(user).PostAsync($"api/contractor/{v1}", null));
 		Assert.Equal(c1, matched.GetProperty(v1).GetGuid());
-		Assert.Equal(JsonValueKind.Null, (await Json(await Site.Client(user).PostAsync($"api/contractor/{v2}", null))).GetProperty(v2).ValueKind);
+		Assert.Equal(JsonValueKind.Null, (await Site.Json(await Site.Client(user).PostAsync($"api/contractor/{v2}", null))).GetProperty(v2).ValueKind);
 		Assert.Equal(DBNull.Value, Site.Sql("wellsite", "SELECT \"uidSmbCompany\" FROM \"CRS_SapVendor\" WHERE code = @p0", v2));
 
-		var list = (await Json(await Site.Client(user).GetAsync("api/contractors"))).EnumerateArray().ToArray();
+		var list = (await Site.Json(await Site.Client(user).GetAsync("api/contractors"))).EnumerateArray().ToArray();
 		var item = Assert.Single(list, f => f.GetProperty("Id").GetGuid() == c1);
 		Assert.Equal(name + " ООО", item.GetProperty("FullName").GetString());
 		Assert.Equal(new[] { line }, item.GetProperty("Lines").EnumerateArray().Select(f => f.GetGuid()));

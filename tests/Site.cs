@@ -1,6 +1,7 @@
 global using Xunit;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Text.Json;
 using Npgsql;
 
 // Тесты кладут строки в общие базы и считают их: по одному
@@ -24,8 +25,7 @@ public static class Site
 
 	public static NpgsqlConnection Db(string name)
 	{
-		var port = Environment.GetEnvironmentVariable("WSREPORT_PGPORT") ?? "5432";
-		var cn = new NpgsqlConnection($"Host=127.0.0.1;Port={port};Database={name};Username=wsreport;Password=wsreport");
+		var cn = new NpgsqlConnection($"Host=127.0.0.1;Port=5432;Database={name};Username=wsreport;Password=wsreport");
 		cn.Open();
 		return cn;
 	}
@@ -38,6 +38,14 @@ public static class Site
 		for (var i = 0; i < args.Length; i++)
 			cmd.Parameters.AddWithValue("p" + i, args[i] ?? DBNull.Value);
 		return cmd.ExecuteScalar();
+	}
+
+	/// <summary>Тело успешного ответа как JSON (иначе тест падает с адресом, кодом и текстом ответа).</summary>
+	public static async Task<JsonElement> Json(HttpResponseMessage response)
+	{
+		var text = await response.Content.ReadAsStringAsync();
+		Assert.True(response.IsSuccessStatusCode, $"{response.RequestMessage?.RequestUri} {(int)response.StatusCode}: {text}");
+		return JsonDocument.Parse(text).RootElement;
 	}
 
 	/// <summary>Уникальное имя для строк одного теста.</summary>

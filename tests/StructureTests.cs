@@ -6,13 +6,7 @@ namespace WSReport.Tests;
 /// <summary>Компании, структура ДЗО и справочники, ограниченные компаниями профилей пользователя.</summary>
 public class StructureTests
 {
-	static async Task<JsonElement> Get(string user, string url)
-	{
-		var response = await Site.Client(user).GetAsync(url);
-		var text = await response.Content.ReadAsStringAsync();
-		Assert.True(response.IsSuccessStatusCode, $"{url} {(int)response.StatusCode}: {text}");
-		return JsonDocument.Parse(text).RootElement;
-	}
+	static async Task<JsonElement> Get(string user, string url) => await Site.Json(await Site.Client(user).GetAsync(url));
 
 	static string Id(Guid id) => id.ToString().ToUpperInvariant();
 

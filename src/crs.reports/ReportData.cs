@@ -11,7 +11,7 @@ namespace crs.reports
 		/// <summary>Вид отчёта (из списка GetAllowedReports)</summary>
 		public string ReportType { get; set; }
 
-		/// <summary>Объекты отчёта (филиалы, месторождения, кусты, скважины)</summary>
+		/// <summary>Объекты отчёта: скважины</summary>
 		public Guid[] Objects { get; set; }
 
 		public DateTime? Start { get; set; }

@@ -11,15 +11,6 @@ namespace CodeJam.Collections
 		/// </summary>
 		public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector)
 		{
-			if (source == null)
-				throw new ArgumentNullException("source");
-			if (keySelector == null)
-				throw new ArgumentNullException("keySelector");
-			return DistinctByIterator(source, keySelector);
-		}
-
-		static IEnumerable<T> DistinctByIterator<T, TKey>(IEnumerable<T> source, Func<T, TKey> keySelector)
-		{
 			var seen = new HashSet<TKey>();
 			foreach (var item in source)
 			{
@@ -33,8 +24,6 @@ namespace CodeJam.Collections
 		/// </summary>
 		public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
 		{
-			if (dictionary == null)
-				throw new ArgumentNullException("dictionary");
 			TValue value;
 			return dictionary.TryGetValue(key, out value) ? value : default(TValue);
 		}

@@ -1,6 +1,5 @@
 // Stand-in for WCF RIA Services (System.ServiceModel.DomainServices.*), which no registry serves: only the members this project calls, plus the host part IIS and the RIA runtime would play.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Globalization;
@@ -29,8 +28,6 @@ namespace System.ServiceModel.DomainServices.Hosting
 	{
 		static readonly Regex PathPattern = new Regex(@"^~/Services/(?<service>[^/]+)\.svc/json/(?<operation>[^/]+)/?$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
-		static readonly ConcurrentDictionary<string, Type> ServiceTypes = new ConcurrentDictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
-
 		static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
 		{
 			ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
@@ -44,12 +41,6 @@ namespace System.ServiceModel.DomainServices.Hosting
 		public void ProcessRequest(HttpContext context)
 		{
 			var request = context.Request;
-			if (request.HttpMethod != "GET" && request.HttpMethod != "POST")
-			{
-				WriteError(context, 405, "Only GET and POST are accepted.");
-				return;
-			}
-
 			var match = PathPattern.Match(VirtualPathUtility.ToAppRelative(request.Path));
 			var serviceType = match.Success ? FindServiceType(match.Groups["service"].Value.Replace('-', '.')) : null;
 			if (serviceType == null)
@@ -61,12 +52,6 @@ namespace System.ServiceModel.DomainServices.Hosting
 			if (method == null)
 			{
 				WriteError(context, 404, "No such operation.");
-				return;
-			}
-			var access = (EnableClientAccessAttribute)Attribute.GetCustomAttribute(serviceType, typeof(EnableClientAccessAttribute), true);
-			if (access.RequiresSecureEndpoint && !request.IsSecureConnection)
-			{
-				WriteError(context, 403, "The domain service is served over HTTPS only.");
 				return;
 			}
 
@@ -115,10 +100,6 @@ namespace System.ServiceModel.DomainServices.Hosting
 		/// </summary>
 		static Type FindServiceType(string fullName)
 		{
-			Type found;
-			if (ServiceTypes.TryGetValue(fullName, out found))
-				return found;
-
 			IEnumerable<Assembly> assemblies = AppDomain.CurrentDomain.GetAssemblies();
 			if (HostingEnvironment.IsHosted)
 				assemblies = assemblies.Concat(BuildManager.GetReferencedAssemblies().Cast<Assembly>()).Distinct();
@@ -135,11 +116,7 @@ namespace System.ServiceModel.DomainServices.Hosting
 				}
 				if (type != null && typeof(DomainService).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters
 					&& Attribute.IsDefined(type, typeof(EnableClientAccessAttribute), true))
-				{
-					// Only found types are cached, so probing unknown names does not grow the cache.
-					ServiceTypes[fullName] = type;
 					return type;
-				}
 			}
 			return null;
 		}
@@ -149,13 +126,10 @@ namespace System.ServiceModel.DomainServices.Hosting
 		/// </summary>
 		static MethodInfo FindOperation(Type serviceType, string name)
 		{
-			var candidates = serviceType.GetMethods(BindingFlags.Public | BindingFlags.Instance)
-				.Where(m => Attribute.IsDefined(m, typeof(InvokeAttribute), true) && !m.ContainsGenericParameters)
-				.ToArray();
-			var found = candidates.Where(m => m.Name == name).ToArray();
-			if (found.Length == 0)
-				found = candidates.Where(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase)).ToArray();
-			return found.OrderByDescending(m => m.GetParameters().Length).FirstOrDefault();
+			return serviceType.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+				.Where(m => m.Name == name && Attribute.IsDefined(m, typeof(InvokeAttribute), true) && !m.ContainsGenericParameters)
+				.OrderByDescending(m => m.GetParameters().Length)
+				.FirstOrDefault();
 		}
 
 		/// <summary>
