@@ -12,9 +12,7 @@ public class CardTests
 	static async Task<(HttpResponseMessage response, JsonElement json)> Get(string user, string url)
 	{
 		var response = await Site.Client(user).GetAsync(url);
-		var text = await response.Content.ReadAsStringAsync();
-		Assert.True(response.IsSuccessStatusCode, $"{url} {(int)response.StatusCode}: {text}");
-		return (response, JsonDocument.Parse(text).RootElement);
+		return (response, await Site.Json(response));
 	}
 
 	static async Task<HttpStatusCode> Status(string user, string url) => (await Site.Client(user).GetAsync(url)).StatusCode;
@@ -47,10 +45,11 @@ public class CardTests
 		Data.AddDrilling(w, new DateTime(2030, 1, 1), 100, 86400);
 		Data.AddDrilling(w, new DateTime(2030, 1, 3), 50, 43200);
 		Contractor((w, Drilling));
-		var plan = Guid.NewGuid();
-		Site.Sql("wellsite", "INSERT INTO \"CRS_v_drill_plan\"(dbid, \"uidCompany\", name) VALUES (@p0, @p1, 'П');" +
-			"INSERT INTO \"CRS_v_drill_plan_well\"(dbid, \"uidPlan\", \"uidWell\", \"depthPlan\", \"durationPlan\") VALUES (@p2, @p0, @p3, 2500, 20)",
-			plan, Data.Dzo1, Guid.NewGuid(), w.WellId);
+		// последний план — последний по дате; план без даты не берётся
+		foreach (var (date, depth, duration) in new (DateTime?, int, int)[] { (new DateTime(2029, 6, 1), 2500, 20), (null, 999, 9) })
+			Site.Sql("wellsite", "INSERT INTO \"CRS_v_drill_plan\"(dbid, \"uidCompany\", name, date1) VALUES (@p0, @p1, 'П', @p4);" +
+				"INSERT INTO \"CRS_v_drill_plan_well\"(dbid, \"uidPlan\", \"uidWell\", \"depthPlan\", \"durationPlan\") VALUES (@p2, @p0, @p3, @p5, @p6)",
+				Guid.NewGuid(), Data.Dzo1, Guid.NewGuid(), w.WellId, date, depth, duration);
 
 		var (response, card) = await Get(Reader(Data.Dzo1), $"api/well/{w.Gtm}/card");
 		Assert.Matches("id;dur=\\d+, card;dur=\\d+, phys;dur=\\d+, fin;dur=\\d+", string.Join("", response.Headers.GetValues("Server-Timing")));

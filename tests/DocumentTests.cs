@@ -33,13 +33,7 @@ public class DocumentTests
 
 	static long Count(string table, string column, Guid id) => (long)Site.Sql("wellsite", $"SELECT count(*) FROM \"{table}\" WHERE \"{column}\" = @p0", id);
 
-	static async Task<JsonElement> Get(string user, string url)
-	{
-		var response = await Site.Client(user).GetAsync(url);
-		var text = await response.Content.ReadAsStringAsync();
-		Assert.True(response.IsSuccessStatusCode, $"{url} {(int)response.StatusCode}: {text}");
-		return JsonDocument.Parse(text).RootElement;
-	}
+	static async Task<JsonElement> Get(string user, string url) => await Site.Json(await Site.Client(user).GetAsync(url));
 
 	static Guid[] Ids(JsonElement odata, string key) => odata.GetProperty("value").EnumerateArray().Select(f => f.GetProperty(key).GetGuid()).ToArray();
 
@@ -189,8 +183,13 @@ public class DocumentTests
 		Assert.Equal(new[] { "a (2).pdf", "a.pdf", "b.pdf" }, zip.Entries.Select(f => f.FullName).Order());
 		Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"api/document/{Guid.NewGuid()}/content")).StatusCode);
 		Assert.Equal(HttpStatusCode.NoContent, (await client.GetAsync($"api/document/{empty}/content")).StatusCode);
+		// Документы чужой скважины не выдаются ни по одному, ни архивом; администратору — выдаются
+		var other = Site.Client(Data.User(("ДЗО-2", Data.Dzo2)));
+		Assert.Equal(HttpStatusCode.NotFound, (await other.GetAsync($"api/document/{a}/content")).StatusCode);
+		Assert.Equal(HttpStatusCode.NotFound, (await other.GetAsync($"api/document/content?id={a}&id={b}")).StatusCode);
+		Assert.Equal(new byte[] { 1, 2 }, await Site.Client(Data.User((Data.Admin, null))).GetByteArrayAsync($"api/document/{a}/content"));
 
-		Assert.Equal(HttpStatusCode.Unauthorized, (await Site.Client(Data.User(("ДЗО-2", Data.Dzo2))).DeleteAsync($"api/document/{b}")).StatusCode);
+		Assert.Equal(HttpStatusCode.Unauthorized, (await other.DeleteAsync($"api/document/{b}")).StatusCode);
 		Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"api/document/{b}")).StatusCode);
 		Assert.Equal(0, Count("CRS_document2object", "uidDocument", b) + Count("CRS_doc_project", "dbid", b) + Count("CRS_doc_object", "dbid", b));
 		Assert.Equal(1L, Site.Sql("udpsys", "SELECT count(*) FROM \"udp_Log\" WHERE \"userName\" = @p0 AND \"msgText\" LIKE @p1", user, $"Удаление документа%{b}%{well.Name}%"));

@@ -126,7 +126,7 @@ public class DomainServiceTests
 		Scalar("UPDATE `wsr_drill_stage` d SET name = @p1 FROM `wsr_stage` s, `wsr_complex` c WHERE d.`uidStage` = s.dbid AND s.`uidComplex` = c.dbid AND c.`uidWellPhase` = @p0 AND d.name IS NULL", w.Gtm, stage);
 	}
 
-	/// <summary>Наряд-заказ скважины: позиции (имя, цена, этап плана, план) на этапах с именами</summary>
+	/// <summary>Наряд-заказ скважины: позиции (имя, цена, этап плана, план) на этапах с именами; позиция с тем же именем — план на другом этапе</summary>
 	static (Guid nzWell, Dictionary<string, Guid> positions) Order(Data.Well w, params (string name, double price, string stage, double plan)[] positions)
 	{
 		var (nz, nzWell) = (Guid.NewGuid(), Guid.NewGuid());
@@ -137,10 +137,12 @@ public class DomainServiceTests
 		var stages = new Dictionary<string, Guid>();
 		foreach (var (name, price, stage, plan) in positions)
 		{
-			ids[name] = Guid.NewGuid();
+			var isNew = !ids.ContainsKey(name);
+			if (isNew)
+				ids[name] = Guid.NewGuid();
 			if (!stages.ContainsKey(stage))
 				Scalar("INSERT INTO `TblNarZakazStage`(dbid, `uidNarZakazWell`, `stageName`, `timeCreation`, `timeEditing`) VALUES (@p0, @p1, @p2, now(), now())", stages[stage] = Guid.NewGuid(), nzWell, stage);
-			Scalar("INSERT INTO `TblNarZakazPosition`(dbid, `uidNarZakaz`, num, name, price, `timeCreation`, `timeEditing`) VALUES (@p0, @p1, @p2, @p3, @p4, now(), now());" +
+			Scalar((isNew ? "INSERT INTO `TblNarZakazPosition`(dbid, `uidNarZakaz`, num, name, price, `timeCreation`, `timeEditing`) VALUES (@p0, @p1, @p2, @p3, @p4, now(), now());" : "") +
 				"INSERT INTO `TblNarZakazPosition2Stage`(dbid, `uidNarZakazPosition`, `uidNarZakazWell`, `uidNarZakazStage`, `positionValue`, `timeCreation`, `timeEditing`) VALUES (@p5, @p0, @p6, @p7, @p8, now(), now())",
 				ids[name], nz, ids.Count, name, price, Guid.NewGuid(), nzWell, stages[stage], plan);
 		}
@@ -160,6 +162,7 @@ public class DomainServiceTests
 			("Обсадные трубы диаметром 245 мм", 0, "Бурение", 5000),
 			("Обсадные трубы диаметром 178 мм", 0, "Бурение", 9000),
 			("Стоимость оснастки", 0, "Направление 324 мм", 700),
+			("Стоимость оснастки", 0, "Кондуктор 245 мм", 70),
 			("Госэкспертиза", 0, "Бурение", 300));
 
 		var info = await Call(Daily + "GetDailyCostInfo", new { uidWell = w.WellId });
@@ -169,18 +172,21 @@ public class DomainServiceTests
 		var stages = info.GetProperty("StageDay").EnumerateArray().Select(s => s.GetProperty("StageName").GetString() + "|" + s.GetProperty("DateBegin").GetString() + "|" + s.GetProperty("DateFinish").GetString());
 		Assert.Equal(new[] { "Направление 324 мм|2024-03-01T10:00:00|2024-03-01T16:00:00", "Кондуктор 245 мм|2024-03-02T00:00:00|2024-03-02T12:00:00" }, stages);
 
-		// Суточная ставка — по доле часов дня, трубы — в конец этапа своего диаметра, оснастка — в конец этапа плана, госэкспертиза — в конец последней операции
-		Assert.True((await Call(Daily + "CalcCost", new { uidWell = w.WellId, dayFrom = "2024-03-01", dayTo = "2024-03-02", narZakazPosition = new Guid[0] })).GetBoolean());
-		var all = new[] { "Госэкспертиза|2|300", "Обсадные трубы диаметром 245 мм|2|5000", "Стоимость оснастки|1|700", "Суточная ставка работы буровой бригады|1|600", "Суточная ставка работы буровой бригады|2|1200" };
-		Assert.Equal(all, Days(w));
+		// Суточная ставка — по доле часов дня, трубы — в конец этапа своего диаметра, оснастка — план каждого этапа в его конец, госэкспертиза — в конец последней операции; повторный расчёт даёт те же строки
+		var all = new[] { "Госэкспертиза|2|300", "Обсадные трубы диаметром 245 мм|2|5000", "Стоимость оснастки|1|700", "Стоимость оснастки|2|70", "Суточная ставка работы буровой бригады|1|600", "Суточная ставка работы буровой бригады|2|1200" };
+		for (var i = 0; i < 2; i++)
+		{
+			Assert.True((await Call(Daily + "CalcCost", new { uidWell = w.WellId, dayFrom = "2024-03-01", dayTo = "2024-03-02", narZakazPosition = new Guid[0] })).GetBoolean());
+			Assert.Equal(all, Days(w));
+		}
 
 		// Очистка: только позиции из списка, все — при пустом списке; только дни периода
 		await Call(Daily + "ClearCost", new { uidWell = w.WellId, dateFrom = "2024-03-02", dateTo = "2024-03-02", narZakazPosition = new[] { pos["Суточная ставка работы буровой бригады"] } });
-		Assert.Equal(all.Except(new[] { all[4] }), Days(w));
+		Assert.Equal(all.Except(new[] { all[5] }), Days(w));
 		await Call(Daily + "ClearCost", new { uidWell = w.WellId, dateFrom = "2024-03-01", dateTo = "2024-03-01", narZakazPosition = new Guid[0] });
-		Assert.Equal(new[] { all[0], all[1] }, Days(w));
+		Assert.Equal(new[] { all[0], all[1], all[3] }, Days(w));
 		await Call(Daily + "CalcCost", new { uidWell = w.WellId, dayFrom = "2024-03-01", dayTo = "2024-03-02", narZakazPosition = new[] { pos["Суточная ставка работы буровой бригады"] } });
-		Assert.Equal(new[] { all[0], all[1], all[3], all[4] }, Days(w));
+		Assert.Equal(new[] { all[0], all[1], all[3], all[4], all[5] }, Days(w));
 
 		var none = Data.AddWell(Data.Dzo1);
 		Assert.Equal(JsonValueKind.Null, (await Call(Daily + "GetDailyCostInfo", new { uidWell = none.WellId })).ValueKind);

@@ -147,6 +147,31 @@ public class IntegrationTests
 		Assert.Equal("Интеграция НСИ.txt", Uri.UnescapeDataString(response.Content.Headers.ContentDisposition.FileName));
 		Assert.Equal(LastRun(Nsi, "logInfo"), await response.Content.ReadAsStringAsync());
 		Assert.Equal(HttpStatusCode.NotFound, (await Admin.GetAsync($"api/integration/logs/{Guid.NewGuid()}")).StatusCode);
+
+		// Идущий запуск (загрузка ждёт блокировки таблицы): журнал пока пуст
+		var file = Put("nsi", Site.Unique("CRS_nsi_field_"), "Code;Name", $"{Site.Unique("F")};М");
+		var before = LastRun(Nsi, "id");
+		try
+		{
+			Task<HttpResponseMessage> run;
+			using (var cn = Site.Db("wellsite"))
+			using (var tx = cn.BeginTransaction())
+			{
+				new Npgsql.NpgsqlCommand("LOCK TABLE \"CRS_nsi_field\" IN ACCESS EXCLUSIVE MODE", cn, tx).ExecuteNonQuery();
+				run = Run(Nsi);
+				for (var i = 0; i < 100 && LastRun(Nsi, "id").Equals(before); i++)
+					await Task.Delay(100);
+				Assert.Equal(1, LastRun(Nsi, "status"));
+				response = await Admin.GetAsync($"api/integration/logs/{LastRun(Nsi, "id")}");
+				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+				Assert.Equal("", await response.Content.ReadAsStringAsync());
+			}
+			Assert.Equal(HttpStatusCode.OK, (await run).StatusCode);
+		}
+		finally
+		{
+			File.Delete(file);
+		}
 	}
 
 	[Fact]

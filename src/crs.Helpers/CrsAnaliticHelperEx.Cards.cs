@@ -354,7 +354,7 @@ namespace crs.Helpers
 			return (from w in db.GetTable<CRS_v_drill_plan_well>()
 					join p in db.CRS_v_drill_plan.FilterByAcl(DomainQueryHelper.GetUserAcl(db, identity), f => f.uidCompany) on w.uidPlan equals p.dbid
 					where w.uidWell == wellId && (w.depthPlan != null || w.durationPlan != null)
-					orderby p.date1 descending
+					orderby p.date1 == null, p.date1 descending
 					select w)
 				.FirstOrDefault();
 		}

@@ -11,10 +11,15 @@ namespace crs.Helpers
 	/// <summary>Чтение документов из БД</summary>
 	public static class CrsDocHelper
 	{
-		/// <summary>Документ по идентификатору; по нескольким — zip найденных; null, если ничего не найдено</summary>
+		/// <summary>
+		/// Документ по идентификатору; по нескольким — zip найденных; только документы, привязанные к доступным скважинам;
+		/// null, если ничего не найдено
+		/// </summary>
 		public static CRS_doc_object GetDocumnetsFromDb(CrsContext db, IIdentity identity, Guid[] ids)
 		{
-			var docs = db.CRS_doc_object.Where(f => ids.Contains(f.dbid)).ToArray();
+			var wells = db.GetTableSmbWell(identity);
+			var docs = db.CRS_doc_object.Where(f => ids.Contains(f.dbid)
+				&& db.CRS_document2object.Any(l => l.uidDocument == f.dbid && wells.Any(w => w.uidSmbWell == l.uidObject))).ToArray();
 			if (docs.Length == 0)
 			{
 				return null;

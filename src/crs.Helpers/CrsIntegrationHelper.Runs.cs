@@ -55,7 +55,7 @@ namespace crs.Helpers
 		/// </summary>
 		internal static void RunLogged(IIdentity identity, Guid serviceId, string title, Func<StringBuilder, string> work)
 		{
-			var run = new udp_IntegrationLog { id = Guid.NewGuid(), serviceId = serviceId, startDate = DateTime.Now, status = RunningStatus };
+			var run = new udp_IntegrationLog { id = Guid.NewGuid(), serviceId = serviceId, startDate = DateTime.Now, status = RunningStatus, logInfo = "" };
 			using (var udp = CrsDataHelper.CreateUdpsysContext())
 			{
 				run.serviceName = udp.udp_Modules.Where(f => f.idf == serviceId).Select(f => f.name).FirstOrDefault();

@@ -278,37 +278,30 @@ namespace Draledex.ServiceModel.DomainServices.Server
         {
             var costs = GetDailyCostInfo(uidWell);
             if (costs != null)
-                ClearCost(costs, dateFrom, dateTo, narZakazPosition);
-            return true;
-        }
-
-        /// <summary>Удалить суммы позиций за [dateFrom, dateTo]; в costs остаются неудалённые</summary>
-        private static void ClearCost(DailyCostWellInfo costs, DateTime dateFrom, DateTime dateTo, Guid[] narZakazPosition)
-        {
-            var deleted = new List<TblNarZakazPositionDay>();
-            using (var c = CrsDataHelper.CreateWellsiteContext(null))
             {
-                foreach (var dailyItem in costs.NzDailyItems)
+                using (var c = CrsDataHelper.CreateWellsiteContext(null))
                 {
-                    DateTime cDate = new DateTime(dailyItem.year, dailyItem.month, dailyItem.day);
-                    if (cDate >= dateFrom.Date && cDate <= dateTo) 
+                    foreach (var dailyItem in costs.NzDailyItems)
                     {
-                        var position2Stage =
-                            costs.NzPositionsStages.FirstOrDefault(
-                                i => i.dbid == dailyItem.uidNarZakazPosition2Stage);
-                        if (position2Stage != null)
+                        DateTime cDate = new DateTime(dailyItem.year, dailyItem.month, dailyItem.day);
+                        if (cDate >= dateFrom.Date && cDate <= dateTo) 
                         {
-                            if (!narZakazPosition.Any() ||
-                                narZakazPosition.Contains(position2Stage.uidNarZakazPosition))
+                            var position2Stage =
+                                costs.NzPositionsStages.FirstOrDefault(
+                                    i => i.dbid == dailyItem.uidNarZakazPosition2Stage);
+                            if (position2Stage != null)
                             {
-                                c.Delete(dailyItem);
-                                deleted.Add(dailyItem);
+                                if (!narZakazPosition.Any() ||
+                                    narZakazPosition.Contains(position2Stage.uidNarZakazPosition))
+                                {
+                                    c.Delete(dailyItem);
+                                }
                             }
                         }
                     }
                 }
             }
-            costs.NzDailyItems = costs.NzDailyItems.Except(deleted).ToArray();
+            return true;
         }
 
 
@@ -341,16 +334,16 @@ namespace Draledex.ServiceModel.DomainServices.Server
 
         /// <summary>
         /// Расчёт суточных затрат за [dayFrom, dayTo] по операциям бурения: суточные ставки — в дни операций этапа
-        /// по доле отработанных часов, позиции этапов и оборудования — в день окончания этапа (по диаметру, если он в названии),
+        /// по доле отработанных часов, позиции этапов и оборудования — в день окончания этапа планом этого этапа (по диаметру, если он в названии),
         /// позиции завершения — в день окончания последней операции
         /// </summary>
         [Invoke]
         public Boolean CalcCost(Guid uidWell, DateTime dayFrom, DateTime dayTo, Guid[] narZakazPosition)
         {
+            ClearCost(uidWell, dayFrom, dayTo, narZakazPosition);
             var costs = GetDailyCostInfo(uidWell, out var ops);
             if (costs == null)
                 return false;
-            ClearCost(costs, dayFrom, dayTo, narZakazPosition);
             var positions = costs.NzPositions
                 .Where(p => !narZakazPosition.Any() || narZakazPosition.Contains(p.dbid))
                 .Select(p => new { pos = p, name = GetName(p.name ?? "") })
@@ -371,12 +364,14 @@ namespace Draledex.ServiceModel.DomainServices.Server
                     foreach (var p in positions.Where(p => EqualName(p.name, Position_Plan_Этап) || EqualName(p.name, Position_Оборудование) || EqualName(p.name, Position_Оборудование_Класс)))
                     {
                         var diameter = GetDiameter(p.name);
+                        var planned = GetPlanPositions(costs, p.pos)
+                            .Where(n2s => costs.NzStages.Any(s => s.dbid == n2s.uidNarZakazStage && (s.uidStageKind == stage.uidStageKind || GetName(s.stageName ?? "") == GetName(stage.StageName ?? ""))))
+                            .ToList();
                         var match = diameter != null
                             ? stageDiameter != null && Math.Abs(diameter.Value - stageDiameter.Value) < 1e-6
-                            : costs.NzPositionsStages.Any(n2s => n2s.uidNarZakazPosition == p.pos.dbid && n2s.positionValue > 0
-                                && costs.NzStages.Any(s => s.dbid == n2s.uidNarZakazStage && (s.uidStageKind == stage.uidStageKind || GetName(s.stageName ?? "") == GetName(stage.StageName ?? ""))));
+                            : planned.Any();
                         if (match)
-                            SetPositionValue(date.Year, date.Month, date.Day, GetPlanValue(costs, p.pos), costs, p.pos, stage.uidStageKind, stage.StageName);
+                            SetPositionValue(date.Year, date.Month, date.Day, planned.Any() ? planned.Sum(n2s => n2s.positionValue) : GetPlanValue(costs, p.pos), costs, p.pos, stage.uidStageKind, stage.StageName);
                     }
                 }
                 if (last != null && last.timeEnd.Value.Date == date)
