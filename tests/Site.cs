@@ -25,7 +25,7 @@ public static class Site
 
 	public static NpgsqlConnection Db(string name)
 	{
-		var cn = new NpgsqlConnection($"Host=127.0.0.1;Port=5432;Database={name};Username=wsreport;Password=wsreport");
+		var cn = new NpgsqlConnection($"Host=127.0.0.1;Database={name};Username=wsreport;Password=wsreport");
 		cn.Open();
 		return cn;
 	}
