@@ -27,7 +27,7 @@ namespace WSReport.Web
 			constraintResolver.ConstraintMap.Add("profiletypeenum", typeof(ProfileTypeEnumContraint));
 			constraintResolver.ConstraintMap.Add("dn7gsenum", typeof(Dn7GsEnumContraint));
 			constraintResolver.ConstraintMap.Add("dn7nnsenum", typeof(Dn7NnsEnumContraint));
-			constraintResolver.ConstraintMap.Add("periodtypeenum", typeof(PeriodTypeEnum));
+			constraintResolver.ConstraintMap.Add("periodtypeenum", typeof(PeriodTypeEnumContraint));
 
 			config.MapHttpAttributeRoutes(constraintResolver);
 
@@ -78,5 +78,7 @@ namespace WSReport.Web
 		private class Dn7GsEnumContraint : EnumConstraint<Dn7GsEnum> { }
 
 		private class Dn7NnsEnumContraint : EnumConstraint<Dn7NnsEnum> { }
+
+		private class PeriodTypeEnumContraint : EnumConstraint<PeriodTypeEnum> { }
 	}
 }

@@ -9,10 +9,10 @@ namespace WSReport.Tests;
 public class AgreementTests
 {
 	const string Reader = "Договоры: чтение";
-	static readonly string Poster = Data.User((Data.PhysicReader, null));
+	static readonly string Poster = Data.User((Reader, null));
 
-	static Task<HttpResponseMessage> Post(object body) =>
-		Site.Client(Poster).PostAsync("odata/Agreements", new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json"));
+	static Task<HttpResponseMessage> Post(object body, string user = null) =>
+		Site.Client(user ?? Poster).PostAsync("odata/Agreements", new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json"));
 
 	/// <summary>Договор через POST odata/Agreements; даты — yyyy-MM-dd.</summary>
 	static async Task<string> Add(string branch, string contractor, string sign = null, string code = "K1", string service = "Услуга", string start = null, string end = null)
@@ -44,6 +44,8 @@ public class AgreementTests
 		var bad = Site.Unique("doc");
 		Assert.Equal(HttpStatusCode.BadRequest, (await Post(new { DocId = bad, signatureDate = "не дата" })).StatusCode);
 		Assert.Equal(HttpStatusCode.BadRequest, (await Post(new { branchName = "ДЗО-1" })).StatusCode);
+		// Без роли чтения договоров записи нет
+		Assert.Equal(HttpStatusCode.Unauthorized, (await Post(new { DocId = bad, branchName = "ДЗО-1" }, Data.User((Data.PhysicReader, null)))).StatusCode);
 		Assert.Equal(0L, Site.Sql("wellsite", "SELECT count(*) FROM \"CRS_agreement\" WHERE \"DocumentId\" = @p0", bad));
 	}
 
@@ -106,10 +108,14 @@ public class AgreementTests
 		var b = await Add("ДЗО-1", who, "2022-05-01");
 		var c = await Add("ДЗО-1", who, "2024-05-01");
 		await Add("ДЗО-1", Site.Unique("c"), "2024-05-01");
-		var response = await Site.Client(Data.User((Reader, null), (Data.Admin, null)))
-			.GetAsync($"api/agreement/report?$filter=contractorName eq '{who}'&$orderby=signatureDate");
-		Assert.Equal("application/vnd.ms-excel", response.Content.Headers.ContentType?.MediaType);
-		var sheet = new HSSFWorkbook(await response.Content.ReadAsStreamAsync()).GetSheetAt(0);
+		async Task<NPOI.SS.UserModel.ISheet> Report(string user)
+		{
+			var response = await Site.Client(user).GetAsync($"api/agreement/report?$filter=contractorName eq '{who}'");
+			Assert.Equal("application/vnd.ms-excel", response.Content.Headers.ContentType?.MediaType);
+			return new HSSFWorkbook(await response.Content.ReadAsStreamAsync()).GetSheetAt(0);
+		}
+		Assert.Equal(0, (await Report(Data.User((Data.Admin, null)))).LastRowNum);
+		var sheet = await Report(Data.User((Reader, null), (Data.Admin, null)));
 		var header = sheet.GetRow(0).Cells.Select(f => f.StringCellValue).ToList();
 		Assert.Contains("Подрядчик", header);
 		var docColumn = header.IndexOf("Документ");

@@ -78,6 +78,8 @@ public class DocumentTests
 		var folder = Path.Combine(AppData, "psd", doc1.ToString("B"));
 		Directory.CreateDirectory(folder);
 		File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
+		Assert.Equal(HttpStatusCode.Unauthorized, (await Site.Client(Data.User(("ДЗО-2", Data.Dzo2))).DeleteAsync($"odata/Rd({doc1})")).StatusCode);
+		Assert.Equal(1, Count("CRS_doc_object", "dbid", doc1));
 		var response = await Site.Client(Data.User((Data.Admin, null))).DeleteAsync($"odata/Rd({doc1})");
 		Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
 		Assert.Equal(0, Count("CRS_document2object", "uidDocument", doc1) + Count("CRS_doc_sanction", "dbid", doc1) + Count("CRS_doc_object", "dbid", doc1));
@@ -101,6 +103,8 @@ public class DocumentTests
 
 		var spp = Site.Unique("spp");
 		Site.Sql("wellsite", "INSERT INTO \"CRS_sap_spp\"(\"uidSpp\") VALUES (@p0)", spp);
+		var other = await PostForm(Data.User(("ДЗО-2", Data.Dzo2)), "api/welldoc", ("wellName", well.WellId.ToString()), ("projectNumber", "чужой"));
+		Assert.Equal(HttpStatusCode.Unauthorized, other.StatusCode);
 		var post = await PostForm(user, "api/welldoc", ("wellName", well.WellId.ToString()), ("projectNumber", "П-7"), ("dataVvodaVOsnovnyeFondy", "2024-02-03"), ("spp", spp));
 		Assert.True(post.IsSuccessStatusCode, await post.Content.ReadAsStringAsync());
 		card = await Get(user, $"odata/WellDoc({well.WellId})");

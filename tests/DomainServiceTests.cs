@@ -226,9 +226,11 @@ public class DomainServiceTests
 
 		var vendor = Site.Unique("V");
 		Scalar("INSERT INTO `CRS_SapVendor`(code, `VendorName`) VALUES (@p0, @p0)", vendor);
-		await Call(Pivot + "UpdateSmb2SapContractor", new { sapVendors = new[] { new { Code = vendor, UidSmbCompany = (Guid?)company } } });
+		await Call(Pivot + "UpdateSmb2SapContractor", new { sapVendors = new[] { new { Code = Site.Unique("V"), UidSmbCompany = (Guid?)company }, new { Code = vendor, UidSmbCompany = (Guid?)company } } });
 		Assert.Equal(company, Scalar("SELECT `uidSmbCompany` FROM `CRS_SapVendor` WHERE code = @p0", vendor));
 		Assert.NotNull(Site.Sql("udpsys", "SELECT 1 FROM \"udp_Log\" WHERE \"userName\" = @p0 AND \"msgText\" LIKE @p1", Admin, $"%САП ({vendor}) и СМБ ({be})%"));
+		// Сбой (нет списка) — ошибка, не успех
+		Assert.False((await TryCall(Pivot + "UpdateSmb2SapContractor", new { })).ok);
 	}
 
 	[Fact]
@@ -237,6 +239,9 @@ public class DomainServiceTests
 		var info = await Call(Pivot + "GetSapCalculationSetInfo", new { });
 		var drilling = Guid.Parse("5A24B873-6D8D-465D-887A-BD96BE2EE379");
 		Assert.Contains(info.GetProperty("Sets").EnumerateArray(), f => f.GetProperty("dbid").GetGuid() == drilling && f.GetProperty("name").GetString() == "Бурение");
+		string Names(string id) => string.Join("|", info.GetProperty("Sets").EnumerateArray().Where(f => f.GetProperty("dbid").GetGuid() == Guid.Parse(id)).Select(f => f.GetProperty("name").GetString()));
+		Assert.Equal("МТО: Обсадная труба и оснастка", Names("8AA239C8-7BD9-45A9-86C7-5663FD2ADD57"));
+		Assert.Equal("Проектная документация", Names("5F44C753-363A-47F1-9C4B-142242BD9385"));
 		var (set, item, costItem) = (Guid.NewGuid(), Guid.NewGuid(), Site.Unique("ci"));
 		var transaction = Guid.NewGuid();
 		Scalar("INSERT INTO `CRS_sap_transaction`(dbid, `WorkBreakdownStructure`, `PostingDate`, `CostItem`) VALUES (@p0, 'spp', '2024-03-01', @p1)", transaction, costItem);
@@ -258,6 +263,7 @@ public class DomainServiceTests
 		await Call(Pivot + "UpdateSapCalculationSetInfo", Save(new object[0], new object[] { new { dbid = Guid.NewGuid(), uidSet = drilling, CostItem = costItem } }, new Guid[0], new Guid[0]));
 		Assert.Equal(drilling, Scalar("SELECT `uidSet` FROM `TblSapCalculationSetItems` WHERE dbid = @p0", item));
 		await Call(Pivot + "UpdateSapCalculationSetInfo", Save(new object[0], new object[0], new[] { set }, new[] { item }));
+		Assert.False((await TryCall(Pivot + "UpdateSapCalculationSetInfo", Save(null, new object[0], new Guid[0], new Guid[0]))).ok);
 		Assert.Null(Scalar("SELECT 1 FROM `TblSapCalculationSetItems` WHERE `CostItem` = @p0 UNION ALL SELECT 1 FROM `TblSapCalculationSet` WHERE dbid = @p1", costItem, set));
 	}
 
@@ -284,8 +290,9 @@ public class DomainServiceTests
 		}
 		var t3 = (XSSFSheet)Sheet(await Call(Pivot + "CreateXlsxTable3", new { dataTables = new[] { new { ChartTitle = "Т1", chart.ColumnNames, chart.ColumnTypes, chart.Data } }, worksheetName = "Л", chartType = 4 }));
 		Assert.Equal(("Т1", 7.0, 1), (t3.GetRow(0).GetCell(0).StringCellValue, t3.GetRow(2).GetCell(3).NumericCellValue, t3.GetRelations().OfType<XSSFDrawing>().Sum(d => d.GetCharts().Count)));
-		var t4 = Sheet(await Call(Pivot + "CreateXlsxTable4", new { dataTable = new { ColumnNames = new[] { "A", "B", "C", "D" }, Data = new[] { "true", "12", "1,5", "01.03.2024" } }, worksheetName = "Л" }), true);
-		Assert.Equal((true, 12.0, 1.5, new DateTime(2024, 3, 1)), (t4.GetRow(1).GetCell(0).BooleanCellValue, t4.GetRow(1).GetCell(1).NumericCellValue, t4.GetRow(1).GetCell(2).NumericCellValue, t4.GetRow(1).GetCell(3).DateCellValue));
+		// Даты во множестве строк: один стиль на все (в .xls не больше 4000 стилей)
+		var t4 = Sheet(await Call(Pivot + "CreateXlsxTable4", new { dataTable = new { ColumnNames = new[] { "A", "B", "C", "D" }, Data = Enumerable.Repeat(new[] { "true", "12", "1,5", "01.03.2024" }, 4100).SelectMany(f => f).ToArray() }, worksheetName = "Л" }), true);
+		Assert.Equal((true, 12.0, 1.5, new DateTime(2024, 3, 1)), (t4.GetRow(1).GetCell(0).BooleanCellValue, t4.GetRow(1).GetCell(1).NumericCellValue, t4.GetRow(1).GetCell(2).NumericCellValue, t4.GetRow(4100).GetCell(3).DateCellValue));
 		var image = Convert.FromBase64String("/9j/4AAQSkZJRgABAQEAAQABAAD/2wBDAAMCAgICAgMCAgIDAwMDBAYEBAQEBAgGBgUGCQgKCgkICQkKDA8MCgsOCwkJDRENDg8QEBEQCgwSExIQEw8QEBD/2wBDAQMDAwQDBAgEBAgQCwkLEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBD/wAARCAAQABADASIAAhEBAxEB/8QAFgABAQEAAAAAAAAAAAAAAAAABwQF/8QAJBAAAQQBBAICAwAAAAAAAAAAAQIDBAYFBwgSExEiABQJMTL/xAAVAQEBAAAAAAAAAAAAAAAAAAAABv/EACMRAAECBQMFAAAAAAAAAAAAAAECEQMEBQYhABIxFRZhgeH/2gAMAwEAAhEDEQA/ABSm0mobc8HmExLUlRzzEWPkJWW+ulrsaUVAseUgslSlH9LKuPryIKuWPZdskzXmm3fX5m2nF4GlVxx/HOpx4ks51+MiU/Iaad7UcUo4tILoS4kqcWkezS0hO/HvuRp0rO6hWnWO1UisZVuFi4GFeyEpmGepa5S5SWVPuciFKRFLgSrwetnyPIB+Vb4N9mKhQMzo5po9XLdDs9d6ZVix2VEhiL9kuNPxw2gEKcDQ/rs8AuA8VAe0vdl7VOYn+27flGAUgmITjbhSmCg3BYlyeWDkMolvw4KOp1KM6iCNvngZHwetf//Z");
 		foreach (var isXls in new[] { false, true })
 		{

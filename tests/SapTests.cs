@@ -74,6 +74,15 @@ public class SapTests
 		Assert.Equal(HttpStatusCode.Created, (await Site.Client(admin).PostAsync("api/ru/well", Body(body))).StatusCode);
 		Assert.Equal(1, Site.Sql("wellsite", "SELECT \"drillType\" FROM \"CRS_smb_well\" WHERE \"uidSmbGtm\" = @p0", w.Gtm));
 		Assert.Equal(new DateTime(2024, 2, 1), Site.Sql("wellsite", "SELECT \"timeEnd\" FROM wsr_complex WHERE dbid = @p0", complex));
+
+		// Пользователь другого ДЗО не меняет ни скважину, ни её вид бурения, комплекс и скважину НСИ
+		var other = Site.Unique("nsi");
+		Site.Sql("wellsite", "INSERT INTO \"CRS_nsi_well\"(\"Code\") VALUES (@p0)", other);
+		await Site.Client(Data.User(("ДЗО-2", Data.Dzo2))).PostAsync("api/ru/well", Body(WellInfo(w, "ЭБ",
+			new object[] { new { UidComplex = complex, UidWell = w.Gtm, RefComplex = Guid.NewGuid(), TimeBegin = "2024-01-01T00:00:00", TimeEnd = "2024-03-01T00:00:00" } }, other)));
+		Assert.Equal(1, Site.Sql("wellsite", "SELECT \"drillType\" FROM \"CRS_smb_well\" WHERE \"uidSmbGtm\" = @p0", w.Gtm));
+		Assert.Equal(new DateTime(2024, 2, 1), Site.Sql("wellsite", "SELECT \"timeEnd\" FROM wsr_complex WHERE dbid = @p0", complex));
+		Assert.Equal(DBNull.Value, Site.Sql("wellsite", "SELECT \"uidSmbObject\" FROM \"CRS_nsi_well\" WHERE \"Code\" = @p0", other));
 	}
 
 	[Fact]
@@ -158,6 +167,11 @@ public class SapTests
 		Assert.Equal(HttpStatusCode.Unauthorized, (await Site.Client(Data.User((Data.Admin, null))).PostAsync("api/ru/spp", Body(elements))).StatusCode);
 		Assert.Equal(DBNull.Value, Site.Sql("wellsite", "SELECT \"editorName\" FROM \"CRS_sap_spp\" WHERE \"uidSpp\" = @p0", byName));
 
+		// Два месторождения с одним именем и строка без имени не мешают сохранению
+		var shared = Site.Unique("М");
+		foreach (var name in new[] { shared, shared, null })
+			Site.Sql("wellsite", "INSERT INTO \"CRS_smb_well\"(dbid, \"uidSmbGtm\", \"uidSmbWell\", \"uidSmbCompany\", \"uidSmbLocality\", \"uidSmbCluster\", \"localityName\", \"isDeleted\") " +
+				"VALUES (gen_random_uuid(), gen_random_uuid(), gen_random_uuid(), gen_random_uuid(), gen_random_uuid(), gen_random_uuid(), @p0, true)", name);
 		var writer = Data.User((FinWriter, null));
 		Assert.Equal(HttpStatusCode.Created, (await Site.Client(writer).PostAsync("api/ru/spp", Body(elements))).StatusCode);
 		const string row = "SELECT concat_ws('|', \"DepositName\", \"uidSmbLocality\", \"dn7Type\", \"dn7SubType\", \"ManualWellName\", \"notCostSpp\", \"editorName\") FROM \"CRS_sap_spp\" WHERE \"uidSpp\" = @p0";
@@ -210,7 +224,8 @@ public class SapTests
 			Site.Sql("wellsite", "INSERT INTO \"CRS_SapVendor\"(code, \"VendorName\") VALUES (@p0, @p1)", v, "САП " + v);
 		}
 		var user = Data.User((Data.Admin, null));
-		var vendors = new[] { new { Code = v1, UidSmbCompany = (Guid?)c1 }, new { Code = v2, UidSmbCompany = (Guid?)c2 } };
+		// Код без строки подрядчика SAP пропускается
+		var vendors = new[] { new { Code = Site.Unique("V"), UidSmbCompany = (Guid?)c1 }, new { Code = v1, UidSmbCompany = (Guid?)c1 }, new { Code = v2, UidSmbCompany = (Guid?)c2 } };
 		Assert.Equal(HttpStatusCode.OK, (await Site.Client(user).PostAsync("api/smb2sap", Body(vendors))).StatusCode);
 		Assert.Equal(c2, Site.Sql("wellsite", "SELECT \"uidSmbCompany\" FROM \"CRS_SapVendor\" WHERE code = @p0", v2));
 		var log = Assert.Single(LogMessages(user, "Произведено сопоставление%"));

@@ -31,6 +31,9 @@ namespace WSReport.Web.Attributes
 
 		public override void OnActionExecuted(HttpActionExecutedContext actionExecutedContext)
 		{
+			// An action that threw has no response: its exception goes on unmasked.
+			if (actionExecutedContext.Exception != null)
+				return;
 			// The action must have put a value under this header name in Request.Properties, or
 			// the indexer throws.
 			var value = actionExecutedContext.Request.Properties[_customHeaderName];

@@ -70,7 +70,9 @@ namespace WSReport.Web.Controllers
             [FromUri(Name = "$skip")] string skip = null)
         {
             var queryString = CreateOdataQueryString(filter, orderby, top, skip);
-            var items = AgreementsController.GetAgreementItems(GetIdentity()).ApplyODataQueryString(queryString);
+            // As with the agreement list, a user without the agreement reader role exports no rows.
+            var identity = GetIdentity();
+            var items = (CrsDataHelper.IsAgreementReader(identity) ? AgreementsController.GetAgreementItems(identity) : new AgreementItem[0]).ApplyODataQueryString(queryString);
             // The request URL is taken from the current HTTP context, which is only set while a
             // request is being served.
             var url = HttpContext.Current.Request.Url;
@@ -78,9 +80,9 @@ namespace WSReport.Web.Controllers
             {
                 UriBuilder = new UriBuilder(url)
             };
-            // Default sorting is applied after the OData query, so it runs on the already filtered
-            // and paged set.
-            var sortedItems = CrsAnaliticHelperEx.DefaultSort(items);
+            // Default sorting is applied after the OData query, on the already filtered and paged
+            // set, and only when the caller gave no $orderby of its own.
+            var sortedItems = string.IsNullOrEmpty(orderby) ? CrsAnaliticHelperEx.DefaultSort(items) : items;
             var stream = CrsReportHelper.ExportAgreements(sortedItems, context);
             var file = new CRS_doc_object
             {

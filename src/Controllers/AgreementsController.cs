@@ -66,6 +66,11 @@ namespace WSReport.Web.Controllers
 
         public IHttpActionResult Post(AgreementItem item)
         {
+            if (!CrsDataHelper.IsAgreementReader(this.GetIdentity()))
+            {
+                return Unauthorized();
+            }
+
             if (!ModelState.IsValid)
             {
                 return BadRequest(ModelState);

@@ -238,6 +238,12 @@ namespace WSReport.Web.Controllers
 					using (CrsContext context = CrsDataHelper.CreateWellsiteContext())
 					{
 						var wellId = Guid.Parse(wellIdStr);
+						// Карточку меняет только тот, кому видна скважина
+						if (!DomainQueryHelper.GetTableSmbWell(context, identity).Any(f => f.uidSmbWell == wellId))
+						{
+							sb.AppendLine("!CanEditWell");
+							return Unauthorized();
+						}
 						var wellPathName = CrsDataHelper.GetWellPathName(context, new[] { wellId }).First();
 						sb.AppendLine(wellPathName);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Net;
 using System.Linq;
 using System.Web;
 using System.Web.Http;
@@ -8,6 +9,7 @@ using System.Web.SessionState;
 using crs.Api;
 using crs.Helpers;
 using Crs.Db;
+using WSReport.Web.Helpers;
 using Microsoft.VisualBasic.FileIO;
 
 using static LinqToDB.LinqExtensions;
@@ -55,6 +57,11 @@ namespace WSReport.Web.Controllers
         {
             using (CrsContext db = CrsDataHelper.CreateWellsiteContext())
             {
+                if (!DocumentHelper.CanEditOrDeleteDocument(db, GetIdentity(), key))
+                {
+                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                }
+
                 db.BeginTransaction();
                 db.GetTable<CRS_document2object>().Delete(f => f.uidDocument == key);
                 if (!db.GetTable<CRS_document2object>().Any(f => f.uidDocument == key))

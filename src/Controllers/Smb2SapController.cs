@@ -38,12 +38,11 @@ namespace WSReport.Web.Controllers
 					ctx.BeginTransaction();
 					foreach (var sv in sapVendors)
 					{
-						// No match for sv.Code is not handled here; the next line reads
-						// crsSapVendor as a non-null object.
+						// A code with no vendor row is skipped: there is no row to update.
 						var crsSapVendor = sapVendorMap.CrsGetValueOrDefault(sv.Code);
 						// Only changed links are written, so a resent unchanged list makes no
 						// updates and no audit text.
-						if (crsSapVendor.uidSmbCompany != sv.UidSmbCompany)
+						if (crsSapVendor != null && crsSapVendor.uidSmbCompany != sv.UidSmbCompany)
 						{
 							var updatedCount = ctx.GetTable<CRS_SapVendor>()
 								.Where(f => f.code == sv.Code)

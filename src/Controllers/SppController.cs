@@ -160,9 +160,12 @@ namespace WSReport.Web.Controllers
 				var well2Locality = db.CRS_smb_well.Select(f => new { f.uidSmbGtm, f.uidSmbLocality })
 					.Distinct()
 					.ToDictionary(f => f.uidSmbGtm, f => f.uidSmbLocality);
-				var locality2Name = db.CRS_smb_well.Select(t => new { t.uidSmbLocality, t.localityName })
+				// A name shared by several localities picks the first; a locality without a name has no key.
+				var localities = db.CRS_smb_well.Where(t => t.localityName != null).Select(t => new { t.uidSmbLocality, t.localityName })
 					.Distinct()
-					.ToDictionary(t => t.localityName, x =>x.uidSmbLocality);
+					.ToArray();
+				var locality2Name = localities.GroupBy(t => t.localityName)
+					.ToDictionary(t => t.Key, x =>x.First().uidSmbLocality);
 
 				// All row updates and the audit log entry are committed together; an exception
 				// before CommitTransaction leaves none of them applied.
@@ -185,7 +188,7 @@ namespace WSReport.Web.Controllers
 					var depositName = string.IsNullOrEmpty(spp.DepositName)
 									? locId == null
 											? String.Empty
-											: locality2Name.FirstOrDefault(t => t.Value == locId).Key
+											: localities.FirstOrDefault(t => t.uidSmbLocality == locId)?.localityName
 									: spp.DepositName;
 
 					// The subtype is resolved from its display name, and its EnumValue and Id are

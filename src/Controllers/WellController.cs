@@ -333,11 +333,13 @@ namespace WSReport.Web.Controllers
 
 		private static void UpdateSmbWell(CrsContext ctx, IIdentity identity, WellInfo wi, IDictionary<string, CRS_ois_well> oisWells)
 		{
+			// Скважины, доступные пользователю: только их данные и меняются
+			var visibleWells = DomainQueryHelper.GetTableSmbWell(ctx, identity);
 			// Update nsi_well
 			if (!string.IsNullOrWhiteSpace(wi.NsiWell))
 				ctx
 					.GetTable<CRS_nsi_well>()
-					.Where(f => f.Code == wi.NsiWell)
+					.Where(f => f.Code == wi.NsiWell && visibleWells.Any(w => w.uidSmbGtm == wi.GtmId.PhaseId))
 					.Update(f => new CRS_nsi_well()
 					{
 						editorName = identity.Name,
@@ -345,7 +347,7 @@ namespace WSReport.Web.Controllers
 						uidSmbObject = wi.GtmId.WellId,
 					});
 			// Insert or update complex plans
-			foreach (var complex in wi.Complexis)
+			foreach (var complex in wi.Complexis.Where(c => visibleWells.Any(w => w.uidSmbGtm == c.UidWell)))
 				ctx.GetTable<wsr_complex>()
 					.InsertOrUpdate(() => new wsr_complex
 					{
@@ -366,7 +368,7 @@ namespace WSReport.Web.Controllers
 				: wi.DrillTarget == strings.DrillType_Zbs
 					? DrillTypeEnum.Embankment
 					: DrillTypeEnum.Well;
-			ctx.CRS_smb_well.Where(f => f.uidSmbGtm == wi.GtmId.PhaseId && f.drillType != (int) drillType)
+			visibleWells.Where(f => f.uidSmbGtm == wi.GtmId.PhaseId && f.drillType != (int) drillType)
 				.Set(f => f.drillType, (int) drillType)
 				.Update();
 			// Update smb_well
@@ -523,7 +525,7 @@ namespace WSReport.Web.Controllers
 			{
 				new {id = 1, name = "dashboard"},
 				new {id = 2, name = "Данные по объекту"},
-				new {id = 2, name = "Договора"},
+				new {id = 3, name = "Договора"},
 				new {id = 9, name = "Структура ДО"},
 				new {id = 10, name = "Структура PELDEREN"},
 				new {id = 4, name = "ПСД"},

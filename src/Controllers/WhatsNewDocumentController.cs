@@ -34,10 +34,9 @@ namespace WSReport.Web.Controllers
 
 			using (var db = CrsDataHelper.CreateWellsiteContext())
 			{
-				// The user name is matched with LIKE against the stored userName, so wildcard
-				// characters in stored names widen the match.
+				// The stored userName is the one the content download writes: equal to the user's name.
 				string hashFromDb = db.APP_settings
-					.Where(x => identity.Name.Like(x.userName) && x.uidApp == CeresModuleId && x.key == WHATS_NEW_HASH_KEY)
+					.Where(x => x.userName == identity.Name && x.uidApp == CeresModuleId && x.key == WHATS_NEW_HASH_KEY)
 					.Select(x => x.contents)
 					.FirstOrDefault();
 				// An empty stored hash counts as never read, so the document is shown.

@@ -74,7 +74,7 @@ namespace WSReport.Web.Services
 				                                       && (f.expiredDate == null || f.expiredDate > currDate)
 				                                       && Sql.Like(userName, f.name)))
 				{
-					user = GetAnonymousUser();
+					user = base.GetAnonymousUser();
 				}
 				else
 				{

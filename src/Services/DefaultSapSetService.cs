@@ -154,7 +154,7 @@ namespace WSReport.Web.Services
                     new TblSapCalculationSet { dbid = БурениеМТО_ДизТопливо, uidParent = Бурение, name = "МТО: Диз. топливо" },
                     new TblSapCalculationSet { dbid = БурениеМТО_Цемент, uidParent = Бурение, name = "МТО: Цемент" },
                     new TblSapCalculationSet { dbid = БурениеМТО_НефтьНаТехничекиеНужды, uidParent = Бурение, name = "МТО: Нефть на техничекие нужны" },
-                    new TblSapCalculationSet { dbid = БурениеМтоОбсТрубаИОснастка, uidParent = Бурение, name = "МТО: прочие материалы" },
+                    new TblSapCalculationSet { dbid = БурениеМТО_прочие_материалы, uidParent = Бурение, name = "МТО: прочие материалы" },
                     new TblSapCalculationSet { dbid = БурениеМТО_Галит, uidParent = Бурение, name = "МТО: Галит" },
                     new TblSapCalculationSet { dbid = БурениеМТО_КолоннаяГоловка, uidParent = Бурение, name = "МТО: Колонная головка" },
                     new TblSapCalculationSet { dbid = БурениеМТО_Протектор, uidParent = Бурение, name = "МТО: Протектор" },
@@ -173,7 +173,7 @@ namespace WSReport.Web.Services
                     new TblSapCalculationSet { dbid = БурениеПодрядчик_по_бурению_под_ключ, uidParent = Бурение, name = "Подрядчик по бурению под ключ" },
                     new TblSapCalculationSet { dbid = БурениеПодрядчик_ЗБС_под_ключ, uidParent = Бурение, name = "Подрядчик по ЗБС под ключ" },
                     new TblSapCalculationSet { dbid = БурениеПодрядчик_ЗБС, uidParent = Бурение, name = "Подрядчик по ЗБС" },
-                    new TblSapCalculationSet { dbid = БурениеПроектная_документация, uidParent = Бурение, name = "Подрядчик по ЗБС" },
+                    new TblSapCalculationSet { dbid = БурениеПроектная_документация, uidParent = Бурение, name = "Проектная документация" },
                 }
             },
             new TblSapCalculationSet

@@ -287,7 +287,7 @@ namespace WSReport.Web.Services
                     foreach (SapVendor sv in sapVendors)
                     {
                         CRS_SapVendor ownSapContractor = sapContractors.CrsGetValueOrDefault(sv.Code);
-                        if (ownSapContractor.uidSmbCompany != sv.UidSmbCompany)
+                        if (ownSapContractor != null && ownSapContractor.uidSmbCompany != sv.UidSmbCompany)
                         {
                             ctx.GetTable<CRS_SapVendor>().Where(f => f.code == sv.Code).Set(f => f.uidSmbCompany,
                                 sv.UidSmbCompany).Update();
@@ -320,6 +320,7 @@ namespace WSReport.Web.Services
             catch (Exception exception)
             {
                 CrsHelper.WriteException(Log, exception);
+                throw;
             }
         }
 
@@ -446,6 +447,7 @@ namespace WSReport.Web.Services
             catch (Exception exception)
             {
                 CrsHelper.WriteException(Log, exception, TraceEventType.Error, setInfo.IdentityName);
+                throw;
             }
         }
 
@@ -838,6 +840,10 @@ namespace WSReport.Web.Services
             foreach (var s in dataTable.ColumnNames)
                 headerRow.CreateCell(cellIdrx++).SetCellValue(s);
 
+            // One date style for every date cell: a .xls workbook holds at most 4000 styles.
+            var dateCellStyle = workbook.CreateCellStyle();
+            dateCellStyle.DataFormat = workbook.CreateDataFormat().GetFormat("dd.MM.yyyy");
+
             foreach (var row in dataTable.Data.Buffer(dataTable.ColumnNames.Length))
             {
                 IRow dataRow = sheet.CreateRow(rowIndex++);
@@ -877,13 +883,9 @@ namespace WSReport.Web.Services
                     }
                     else if(DateTime.TryParse(s, CultureInfo.GetCultureInfo("ru-Ru"), DateTimeStyles.None, out dateTimeParseRes))
                     {
-                        var style = workbook.CreateDataFormat().GetFormat("dd.MM.yyyy");
-
                         cell.SetCellValue(dateTimeParseRes);
 
-                        var cellStyle = workbook.CreateCellStyle();
-                        cellStyle.DataFormat = style;
-                        cell.CellStyle = cellStyle;
+                        cell.CellStyle = dateCellStyle;
                     }
                     else
                     {                        

@@ -114,9 +114,12 @@ namespace Draledex.ServiceModel.DomainServices.Server
             // and commit together.
             WellsiteContext.BeginTransaction();
             var ss = base.Submit(changeSet);
-            // Commit is reached only when base.Submit returns without throwing; a failed or
-            // rejected submit leaves the transaction uncommitted here.
-            WellsiteContext.CommitTransaction();
+            // Only a successful submit is committed; a failed or rejected one (false) is rolled
+            // back, and one that throws leaves the transaction uncommitted.
+            if (ss)
+                WellsiteContext.CommitTransaction();
+            else
+                WellsiteContext.RollbackTransaction();
             return ss;
         }
 
