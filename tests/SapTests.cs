@@ -75,7 +75,7 @@ public class SapTests
 		Assert.Equal(1, Site.Sql("wellsite", "SELECT \"drillType\" FROM \"CRS_smb_well\" WHERE \"uidSmbGtm\" = @p0", w.Gtm));
 		Assert.Equal(new DateTime(2024, 2, 1), Site.Sql("wellsite", "SELECT \"timeEnd\" FROM wsr_complex WHERE dbid = @p0", complex));
 
-		// Пользователь другого ДЗО не меняет ни скважину, ни её вид бурения, комплекс и скважину НСИ
+		// Пользователь другого ДЗО не меняет ни скважину, ни её вид бурения, ни комплекс, ни скважину НСИ
 		var other = Site.Unique("nsi");
 		Site.Sql("wellsite", "INSERT INTO \"CRS_nsi_well\"(\"Code\") VALUES (@p0)", other);
 		await Site.Client(Data.User(("ДЗО-2", Data.Dzo2))).PostAsync("api/ru/well", Body(WellInfo(w, "ЭБ",

@@ -372,7 +372,7 @@ namespace WSReport.Web.Controllers
 				.Set(f => f.drillType, (int) drillType)
 				.Update();
 			// Update smb_well
-			DomainQueryHelper.GetTableSmbWell(ctx, identity)
+			visibleWells
 				.Where(f => f.uidSmbGtm == wi.GtmId.PhaseId)
 				.Update(f => new CRS_smb_well
 				{
