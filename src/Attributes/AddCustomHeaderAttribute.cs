@@ -49,13 +49,13 @@ namespace WSReport.Web.Attributes
 			{
 				// The value list is rebuilt and the header re-added, so the name is appended once
 				// and not duplicated on later calls.
-				var exposeHeaderValue = header.Where(x => x.Key == EXPOSE_HEADERS_HEADER).First();
-				var exposeHeader = exposeHeaderValue.Value.ToList();
-				if (!exposeHeader.Contains(_customHeaderName))
+				var exposeHeader = header.Where(x => x.Key == EXPOSE_HEADERS_HEADER).First();
+				var exposeHeaderValues = exposeHeader.Value.ToList();
+				if (!exposeHeaderValues.Contains(_customHeaderName))
 				{
-					exposeHeader.Add(_customHeaderName);
+					exposeHeaderValues.Add(_customHeaderName);
 					header.Remove(EXPOSE_HEADERS_HEADER);
-					header.Add(EXPOSE_HEADERS_HEADER, exposeHeader);
+					header.Add(EXPOSE_HEADERS_HEADER, exposeHeaderValues);
 				}
 			}
 		}

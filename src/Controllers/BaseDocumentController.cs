@@ -27,9 +27,9 @@ namespace WSReport.Web.Controllers
             // The stream is not disposed here. StreamContent owns it and releases it along with
             // the response.
             var stream = new MemoryStream(doc.frontPage);
-            var b = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(stream) };
+            var response = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(stream) };
 
-            b.Content.Headers.ContentType = new MediaTypeHeaderValue(GetMimeType(doc.fileType));
+            response.Content.Headers.ContentType = new MediaTypeHeaderValue(GetMimeType(doc.fileType));
 
             var name = doc.name ?? doc.title ?? "Документ";
 
@@ -53,15 +53,15 @@ namespace WSReport.Web.Controllers
                 // the header. If adding the header still throws, the catch uses a generic
                 // "document" name.
                 var value = $"attachment; filename={Uri.EscapeDataString(name)}";
-                b.Content.Headers.Add("content-disposition", value);
+                response.Content.Headers.Add("content-disposition", value);
             }
             catch (Exception)
             {
                 var value = $"attachment; filename=document{doc.fileType}";
-                b.Content.Headers.Add("content-disposition", value);
+                response.Content.Headers.Add("content-disposition", value);
             }
 
-            return b;
+            return response;
         }
 
         /// <summary>
@@ -71,29 +71,29 @@ namespace WSReport.Web.Controllers
         /// </summary>
         internal static string CreateOdataQueryString(string filter, string orderby, string top, string skip)
         {
-            var a = new List<string>();
+            var parts = new List<string>();
 
             if (!string.IsNullOrWhiteSpace(filter))
             {
-                a.Add("$filter=" + filter);
+                parts.Add("$filter=" + filter);
             }
 
             if (!string.IsNullOrWhiteSpace(orderby))
             {
-                a.Add("$orderby=" + orderby);
+                parts.Add("$orderby=" + orderby);
             }
 
             if (!string.IsNullOrWhiteSpace(top))
             {
-                a.Add("$top=" + top);
+                parts.Add("$top=" + top);
             }
 
             if (!string.IsNullOrWhiteSpace(skip))
             {
-                a.Add("$skip=" + skip);
+                parts.Add("$skip=" + skip);
             }
 
-            return string.Join("&", a);
+            return string.Join("&", parts);
         }
 
     }

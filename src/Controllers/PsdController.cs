@@ -44,7 +44,7 @@ namespace WSReport.Web.Controllers
             return Path.Combine(CrsDataHelper.PsdRoot, projId.ToString("B"));
         }
 
-        public HttpResponseMessage Put([FromODataUri] Guid key, [FromBody] PsdOdataItem employee)
+        public HttpResponseMessage Put([FromODataUri] Guid key, [FromBody] PsdOdataItem item)
         {
             return null;
         }

@@ -135,7 +135,7 @@ namespace WSReport.Web.Controllers
 
 			using (var context = CrsDataHelper.CreateWellsiteContext())
 			{
-				CRS_doc_object frontPage = context.CRS_report
+				CRS_doc_object document = context.CRS_report
 						.Where(f => f.dbid == idReport)
 						.Select(f => new CRS_doc_object
 						{
@@ -152,7 +152,7 @@ namespace WSReport.Web.Controllers
 					.Update()
 					;
 
-				return CreateContentHttpResponseMessage(frontPage);
+				return CreateContentHttpResponseMessage(document);
 			}
 		}
 	}

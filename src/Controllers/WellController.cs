@@ -135,7 +135,7 @@ namespace WSReport.Web.Controllers
 		private static IQueryable<Guid> ActiveWellWorkIds(CrsContext ctx)
 		{
 			return ctx.wsr_well_work
-				.Join(ctx.CRS_smb_well, uid => uid.dbid, f => f.uidSmbGtm, (ww, smbw) => new {ww, smbw})
+				.Join(ctx.CRS_smb_well, ww => ww.dbid, f => f.uidSmbGtm, (ww, smbw) => new {ww, smbw})
 				.Where(h1 => h1.ww.@operator.company.uidParent == CrsDataHelper.RootCompany)
 				.Where(h1 => CrsDataHelper.IncludedSmbDzo.Contains(h1.ww.@operator.dbid))
 				.Where(h1 => h1.smbw.drillBeginActual < DateTime.Now)
@@ -268,7 +268,7 @@ namespace WSReport.Web.Controllers
 			var active = ActiveWellWorkIds(ctx);
 			var wells = DomainQueryHelper.FilterByAcl(ctx.wsr_well_work, acl)
 				.Where(ww => active.Contains(ww.dbid))
-				.Join(ctx.CRS_smb_well, uid => uid.dbid, f => f.uidSmbGtm, (ww, smbw) => new {ww, smbw})
+				.Join(ctx.CRS_smb_well, ww => ww.dbid, f => f.uidSmbGtm, (ww, smbw) => new {ww, smbw})
 				.OrderBy(h => h.ww.@operator.num)
 				.Select(h => new
 				{

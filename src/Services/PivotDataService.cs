@@ -71,13 +71,13 @@ namespace WSReport.Web.Services
             {
                 using (var taskDb = CrsDataHelper.CreateWellsiteContext())
                 {
-                    var nzUidWell = taskDb.GetTable<wsr_well_work>()
+                    var clusterId = taskDb.GetTable<wsr_well_work>()
                         .Where(f => f.uidWell == uidWell && f.well.uidCluster != null).Select(f => f.well.uidCluster)
                         .Distinct().Single();
                     var smbDzoId = taskDb.GetTable<CRS_smb_well>().Where(f => f.uidSmbWell == uidWell).Select(f => f.uidSmbCompany).FirstOrDefault();
                     if (smbDzoId == Guid.Empty)
                         throw new ArgumentOutOfRangeException("uidWell", "Не найдена скважина");
-                    NzHelper.AddOrBindNarZakaz(taskDb, identity, nzUidWell, docInfo.Name, docInfo.Bytes, smbDzoId == company.PeldaniaОренбург);
+                    NzHelper.AddOrBindNarZakaz(taskDb, identity, clusterId, docInfo.Name, docInfo.Bytes, smbDzoId == company.PeldaniaОренбург);
 
                     return GetNarZakaz(taskDb, identity, uidWell);
                 }

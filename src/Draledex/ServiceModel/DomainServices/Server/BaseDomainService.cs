@@ -113,14 +113,14 @@ namespace Draledex.ServiceModel.DomainServices.Server
             // exists before base.Submit runs the change set; all operations in one submit share it
             // and commit together.
             WellsiteContext.BeginTransaction();
-            var ss = base.Submit(changeSet);
+            var succeeded = base.Submit(changeSet);
             // Only a successful submit is committed; a failed or rejected one (false) is rolled
             // back, and one that throws leaves the transaction uncommitted.
-            if (ss)
+            if (succeeded)
                 WellsiteContext.CommitTransaction();
             else
                 WellsiteContext.RollbackTransaction();
-            return ss;
+            return succeeded;
         }
 
         /// <summary>
