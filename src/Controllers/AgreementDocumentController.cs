@@ -24,8 +24,7 @@ namespace WSReport.Web.Controllers
         [HttpGet, Route("api/agreement/count")]
         public IHttpActionResult GetAggreementCount()
         {
-            var ids = CrsAnaliticHelperEx.GetAgreementItems().Count();
-            return Ok(ids);
+            return Ok(CrsAnaliticHelperEx.GetAgreementItems().Count());
         }
 
         /// <summary>

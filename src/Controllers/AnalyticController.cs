@@ -285,9 +285,7 @@ namespace WSReport.Web.Controllers
         [Route("api/fin/paramlist")]
         public IHttpActionResult GetFinParListActionResult()
         {
-            var chartInfos = CrsAnaliticHelperEx.GetCostParameters(GetIdentity());
-
-            return Ok(chartInfos);
+            return Ok(CrsAnaliticHelperEx.GetCostParameters(GetIdentity()));
         }
 
         #endregion
@@ -593,7 +591,7 @@ namespace WSReport.Web.Controllers
             }
 
             var fileBytes = CrsReportHelper.CreateAnalylicChart(level, periodBy, targetObject, b);
-            // Only the most specific of these is kept, with branch first. If branchId and wellId
+            // Only the first given of these is kept, with branch first. If branchId and wellId
             // are both given, the branch id names the file.
             var id = branchId ?? localityId ?? clusterId ?? wellId;
             // Level 0 names the file without a target object. Otherwise the DisplayName of the

@@ -44,7 +44,7 @@ namespace WSReport.Web.Controllers
 						// updates and no audit text.
 						if (crsSapVendor != null && crsSapVendor.uidSmbCompany != sv.UidSmbCompany)
 						{
-							var updatedCount = ctx.GetTable<CRS_SapVendor>()
+							ctx.GetTable<CRS_SapVendor>()
 								.Where(f => f.code == sv.Code)
 								.Set(f => f.uidSmbCompany, sv.UidSmbCompany)
 								.Update();

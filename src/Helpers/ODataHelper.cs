@@ -34,7 +34,6 @@ namespace WSReport.Web.Helpers
             odataQueryContext.DefaultQuerySettings.EnableCount = true;
             odataQueryContext.DefaultQuerySettings.EnableExpand = true;
             odataQueryContext.DefaultQuerySettings.EnableFilter = true;
-            odataQueryContext.DefaultQuerySettings.EnableFilter = true;
             odataQueryContext.DefaultQuerySettings.EnableOrderBy = true;
             odataQueryContext.DefaultQuerySettings.EnableSelect = true;
             // MaxTop is raised so a large $top would not fail validation.
@@ -55,8 +54,7 @@ namespace WSReport.Web.Helpers
                 queryable = opts.OrderBy.ApplyTo(queryable, sett);
             }
             // The cast is needed because ApplyTo returns a non-generic IQueryable.
-            result = queryable.Cast<T>().ToArray();
-            return result;
+            return queryable.Cast<T>().ToArray();
         }
     }
 }
