@@ -71,7 +71,7 @@ namespace WSReport.Web.Controllers
                     .Where(log => log.serviceId == serviceId)
                     .OrderByDescending(t => t.startDate).FirstOrDefault();
 
-                if (lastLog != null && lastLog.status == 1)
+                if (lastLog != null && lastLog.status == CrsIntegrationHelper.RunningStatus)
                 {
                     return BadRequest("Процесс интеграции не завершен!");
                 }

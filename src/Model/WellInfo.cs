@@ -56,31 +56,31 @@ namespace WSReport.Web.Model {
         /// Label text comes from the strings resource by this key, so renaming the key breaks the
         /// label.
         /// </summary>
-        [Display(Order = 6, Name = "Shell_WellInfo_Well", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
+        [Display(Order = (int)DisplayOrderEnum.Скважина, Name = "Shell_WellInfo_Well", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
         [Editable(false)]
         public string WellName { get; set; }
 
-        [Display(Order = 5, Name = "Shell_WellInfo_Cluster", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
+        [Display(Order = (int)DisplayOrderEnum.Куст, Name = "Shell_WellInfo_Cluster", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
         [Editable(false)]
         public string ClusterName { get; set; }
 
-        [Display(Order = 4, Name = "Shell_WellInfo_Field", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
+        [Display(Order = (int)DisplayOrderEnum.Месторождение, Name = "Shell_WellInfo_Field", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
         [Editable(false)]
         public string LocalityName { get; set; }
 
-        [Display(Order = 1, Name = "Shell_WellInfo_ДЗО", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
+        [Display(Order = (int)DisplayOrderEnum.Дзо, Name = "Shell_WellInfo_ДЗО", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
         [Editable(false)]
         public string CompanyName { get; set; }
 
-        [Display(Order = 13, Name = "Shell_WellInfo_IsActive", ResourceType = typeof(strings))]
+        [Display(Order = (int)DisplayOrderEnum.Активные, Name = "Shell_WellInfo_IsActive", ResourceType = typeof(strings))]
         [Editable(false)]
         public string ActiveComplex { get; set; }
 
-        [Display(Order = 2, Name = "WellInfo_DrillType", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
+        [Display(Order = (int)DisplayOrderEnum.ТипСтроительства, Name = "WellInfo_DrillType", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
         [Editable(false)]
         public string DrillTarget { get; set; }
 
-        [Display(Order = 57, Name = "WellInfo_GrpCount", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
+        [Display(Order = (int)DisplayOrderEnum.GrpCount, Name = "WellInfo_GrpCount", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
         [Editable(false)]
         public int GrpCount { get; set; }
 
@@ -193,7 +193,7 @@ namespace WSReport.Web.Model {
         [Display(AutoGenerateField = false)]
         public GeoTargetEnum GeoTarget { get; set; }
 
-        [Display(Order = 11, Name = "WellInfo_categoryName", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
+        [Display(Order = (int)DisplayOrderEnum.Category, Name = "WellInfo_categoryName", ResourceType = typeof(strings), GroupName = "GRP_WELL_ATTRIBUTES")]
         [Editable(false)]
         public string CategoryName { get; set; }
 
