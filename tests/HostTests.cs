@@ -3,7 +3,7 @@ using NPOI.HSSF.UserModel;
 
 namespace WSReport.Tests;
 
-/// <summary>Сборка, хост и обработчик RIA: то, на чём стоят все задачи.</summary>
+/// <summary>Сборка, хост и обработчик RIA: то, на чём стоит весь сайт.</summary>
 public class HostTests
 {
 	[Fact]

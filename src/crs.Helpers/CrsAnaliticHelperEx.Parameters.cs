@@ -197,7 +197,7 @@ namespace crs.Helpers
 				.Select(f => new ChartInfo { Name = f.Name, Caption = f.Caption + ", " + f.Unit, Parameters = new[] { f.Name } }).ToArray();
 		}
 
-		/// <summary>Ряды физических показателей по периодам и объектам; по одному элементу на показатель</summary>
+		/// <summary>Ряды физических показателей по периодам и объектам; по одному элементу на показатель и объект</summary>
 		public static ParameterOut[] GetParameterOuts(IIdentity identity, DrillTypeEnum drillType, WellStateEnum wellState, DateTime start, DateTime end, string[] parameters,
 			ParameterOut.PeriodGroupModeEnum periodBy, ParameterOut.ObjectGroupModeEnum targetObject,
 			Guid? branchId, Guid? localityId, Guid? clusterId, Guid? wellId,

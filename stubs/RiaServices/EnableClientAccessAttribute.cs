@@ -4,7 +4,7 @@ using System;
 namespace System.ServiceModel.DomainServices.Hosting
 {
 	/// <summary>
-	/// Marks a domain service the host serves. With RequiresSecureEndpoint the host serves it over HTTPS only.
+	/// Marks a domain service the host serves. RequiresSecureEndpoint is accepted; this host serves over either scheme.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
 	public sealed class EnableClientAccessAttribute : Attribute
