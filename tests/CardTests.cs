@@ -130,7 +130,7 @@ public class CardTests
 		foreach (var (x, days, meters) in new[] { (w, 3, 100f), (fast, 2, 150f), (slow, 4, 75f), (deep, 3, 1000f), (other, 3, 100f) })
 			for (var i = 0; i < days; i++)
 				Data.AddDrilling(x, d.AddDays(i), meters, 43200);
-		var user = Data.User(("Администратор", null));
+		var user = Data.User((Data.Admin, null));
 		var url = $"api/ru/well/{w.Gtm}/daydepth";
 		static string[] Ids(JsonElement j) => j.GetProperty("Similar").EnumerateArray().Select(f => f.GetProperty("GtmId").GetString()).OrderBy(f => f).ToArray();
 		static double[] Depths(JsonElement s) => s.GetProperty("Points").EnumerateArray().Select(f => f.GetProperty("Depth").GetDouble()).ToArray();

@@ -70,7 +70,7 @@ public static class Data
 			(lostReason == null ? "" : "INSERT INTO \"wsr_losttime_incident\"(dbid, \"uidReason\") VALUES (@p9, @p13);") +
 			"INSERT INTO \"wsr_drill_base_work\"(dbid, \"uidDrillActivity\", \"uidWellbore\", \"uidIncident\", penetration) VALUES (@p8, @p6, @p7, " + (lostReason == null ? "NULL" : "@p9") + ", @p11);" +
 			"INSERT INTO \"wsr_drill_time_balance\"(dbid, \"uidDrillBaseWork\", duration) VALUES (@p9, @p8, @p12)",
-			w.Gtm, id[1], id[2], id[3], id[4], id[5], id[6], id[7], id[8], id[9], time, (object)penetration ?? DBNull.Value, seconds, lostReason ?? Guid.Empty);
+			w.Gtm, id[1], id[2], id[3], id[4], id[5], id[6], id[7], id[8], id[9], time, penetration, seconds, lostReason ?? Guid.Empty);
 	}
 
 	/// <summary>Затраты скважины: проводка SAP по её СПП-элементу, позиция наряд-заказа (цена 3) с плановой стоимостью plan и суточные суммы факта скважины.</summary>

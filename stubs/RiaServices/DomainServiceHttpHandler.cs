@@ -146,8 +146,7 @@ namespace System.ServiceModel.DomainServices.Hosting
 					text = reader.ReadToEnd();
 				if (!string.IsNullOrWhiteSpace(text))
 				{
-					var token = JToken.Parse(text);
-					body = token as JObject;
+					body = JToken.Parse(text) as JObject;
 					if (body == null)
 						throw new ArgumentException("the body must be a JSON object.");
 				}
